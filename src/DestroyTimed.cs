@@ -1,0 +1,22 @@
+using UnityEngine;
+
+[System.Serializable]
+public class DestroyTimed : MonoBehaviour {
+	public float time = 2;
+	public bool detach;
+	public AudioClip[] clip;
+	public void Start () {
+		// Destruction is scheduled before the SFX check, so the object is removed after time
+		// seconds even when no sound plays.
+		Destroy(gameObject, time);
+		if (detach) transform.parent = null;
+		// A sound-effects volume at or below 0.1 skips playback entirely.
+		if (MUI_data.GetFloat(eSlider.SFX)<=0.1f) return;
+		var a = GetComponent(typeof(AudioSource)) as AudioSource;
+		if (a) {
+			if (clip!=null && clip.Length>0) a.clip = clip[Random.Range(0, clip.Length)];
+			a.volume = MUI_data.GetFloat(eSlider.SFX);
+			a.Play();
+		}
+	}
+}

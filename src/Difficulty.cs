@@ -1,0 +1,13 @@
+using UnityEngine;
+
+[System.Serializable]
+public class Difficulty : MonoBehaviour {
+	public bool requireExactDif;
+	public eDifficulty dif = eDifficulty.medium;
+	public void Start () {
+		var d = Player.GetDifficulty();
+		// Removes the object below the required difficulty or, with requireExactDif, at any other
+		// difficulty.
+		if (d<(int)dif || (requireExactDif && (int)dif!=d)) Destroy(gameObject);
+	}
+}

@@ -1,0 +1,46 @@
+using System;
+using UnityEngine;
+
+
+[Serializable]
+public class DisableIfArmySmaller : MonoBehaviour
+{
+    public GameObject button;
+    public GameObject info;
+    [NonSerialized]
+    public static int amount = 4;
+    public virtual void OnEnable()
+    {
+        bool disabled = IsDisabled();
+        button.SetActive(!disabled);
+        info.SetActive(disabled);
+    }
+    public static bool IsDisabled()
+    {
+        int count = 0;
+        // Unit upgrades are counted over an enum range, so that range must stay contiguous for
+        // each race.
+        eUpgrade first = default(eUpgrade);
+        eUpgrade last = default(eUpgrade);
+        if (Player.currentRace == 0)
+        {
+            first = eUpgrade.human_ShieldBearer;
+            last = eUpgrade.human_BallistaP;
+        }
+        else
+            if (Player.currentRace == 2)
+        {
+            first = eUpgrade.elf_Ballista;
+            last = eUpgrade.elf_Bear;
+        }
+        else
+            Debug.LogError("Other races - uzupelnic");
+        for (eUpgrade i = first; (int)i <= (int)last; i = (eUpgrade)((int)i + 1))
+        {
+            UParam p = Upgrades.GetParam((int)i);
+            if (p && p.unit && p.GetVal() > 0)
+                count += p.GetUnitsCount();
+        }
+        return count < amount;
+    }
+}
