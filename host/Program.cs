@@ -1,0 +1,2 @@
+// placeholder
+public static class Program { public static void Main(string[] args) { } }
