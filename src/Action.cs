@@ -264,7 +264,7 @@ public class Action
 						}
 					}
 				} else
-					u.AddScroll( eScroll.heal, 1 );
+					u.AddScroll( (int)eScroll.healing_200, 1 );
 				// Step is rewritten to the enemy cyclops count plus what was just spawned, so a
 				// missing cyclops shows up next time as a positive diff. With 3 alive and 2
 				// spawned, step becomes 5.
@@ -379,7 +379,7 @@ public class Action
 							iU.SetParty( eParty.enemy );
 							// A heal scroll with a long duration is what lifts the golem's
 							// invulnerability here; the duration only needs to outlast the fight.
-							iU.AddScroll( eScroll.heal, 1000 );  //removes invulnerability.
+							iU.AddScroll( (int)eScroll.healing_200, 1000 );  //removes invulnerability.
 							// Shrinking view range to attack range makes nearby units see and
 							// target the golem right after it turns enemy.
 							iU.SetViewRange( iU.attackRange ); //forces units to attack golem after summon.

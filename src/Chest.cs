@@ -59,7 +59,7 @@ public class Chest : MonoBehaviour
 			// from 80 to 159.
 			scrollCount = Random.Range(1+dif,3+dif);
 			scroll2Count = Random.Range(0+dif,4+dif);
-			if( scroll2Count>0 ) scroll2 = (eScroll)Random.Range((int)eScroll.challangerScroll,(int)eScroll.conflagerationScroll+1);
+			if( scroll2Count>0 ) scroll2 = (eScroll)Random.Range((int)eScroll.healing_50,(int)eScroll.reg_20+1);
 			else scroll2 = eScroll.none;
 			
 			goldMin = 20 + dif*30;
@@ -71,7 +71,7 @@ public class Chest : MonoBehaviour
 			
 			scroll = (eScroll)Random.Range(1,Random.Range(0,2)!=0 ? 16 : 19);
 			scrollCount = Random.Range(baseLenght,Random.Range(2,5));
-			scroll2 = (eScroll)Random.Range((int)eScroll.challangerScroll,(int)eScroll.conflagerationScroll+1);
+			scroll2 = (eScroll)Random.Range((int)eScroll.healing_50,(int)eScroll.reg_20+1);
 			scroll2Count = Random.Range(baseLenght>0?0:1,Random.Range(2,5));
 			
 			goldMin = 40 + Random.Range(20,100);

@@ -84,7 +84,7 @@ public class IAPSku
 	
 		// Starts at 1, skipping upgrade id 0. Upgrades with no sku are not sold, so only those
 		// with one get a non-consumable store item.
-		for (int i =1;i<(int)eUpgrade.MAX;i++)
+		for (int i =1;i<(int)eUpgrade.num;i++)
 		{
 			UParam up = Upgrades.GetParam(i); 
 		    if (!up || up.sku==string.Empty) 
@@ -101,7 +101,7 @@ public class IAPSku
 	/// </summary>
 	public static bool IsNonConsumablePurchased(string sku)
 	{		
-		for (int i=1;i<(int)eUpgrade.MAX;i++)
+		for (int i=1;i<(int)eUpgrade.num;i++)
 		{
 			UParam up = Upgrades.GetParam(i); 
 		    if (up && prefix+up.sku==sku) 
@@ -201,11 +201,11 @@ public class IAPSku
 		UParam up = Upgrades.GetParam(uprg);
 		Debug.Log(uprg+" "+up.maxVal);
 		if (up) up.SetVal( up.maxVal ); else Debug.LogError("Error purchasing upgrade id: "+ uprg);
-		if (uprg == (int)eUpgrade.remove_ads ) AdsManager.UpdateRemovedAds();
+		if (uprg == (int)eUpgrade.removeAds ) AdsManager.UpdateRemovedAds();
 		
 		// Buying the all-templars bundle maxes every templar upgrade; prices are refreshed since
 		// those single items are now owned.
-		if (uprg==(int)eUpgrade.templarsAllOfIt)
+		if (uprg==(int)eUpgrade.allTemplars)
 		{
 			foreach(eUpgrade u in UParam.allTemplarsUpgrades)
 			{
@@ -234,7 +234,7 @@ public class IAPSku
 			
 			if (all)
 			{
-				up=Upgrades.GetParam((int)eUpgrade.templarsAllOfIt);
+				up=Upgrades.GetParam((int)eUpgrade.allTemplars);
 				up.SetVal( up.maxVal );
 			}
 			

@@ -168,4 +168,26 @@ public partial class MUI_multipage_text : MonoBehaviour
 		ShowLines();
 	}
 	
+	/// <summary>
+	/// Breaks the text into lines (the text's "BreakNow") and shows the first page; the close button
+	/// waits for the last page.
+	/// </summary>
+	private void SetTextInternal(string t)
+	{
+		if (translate)
+			t = Trl.Get(t);
+		text.text = t.Replace("\r", "");
+		text.gameObject.SendMessage("BreakNow", SendMessageOptions.DontRequireReceiver);
+		lines = text.text.Split('\n');
+		lineToShow = 0;
+		if (buttonClose)
+			buttonClose.SetActive(false);
+		ShowLines();
+	}
+	
+	private bool IsEmpty(string s)
+	{
+		return s.Trim().Length == 0;
+	}
+	
 }

@@ -728,7 +728,7 @@ public class MultiplayerGame : MonoBehaviour
 					disconnectedFromServer = true;
 					MessageBox.Show(Trl.Get("tNetDisconnedtedFromServerInGame")
 						, false
-						, OnClosedDisconnectedMessage);
+						, new BoolCallable(OnClosedDisconnectedMessage));
 				}
 				break;
 		}
@@ -1345,7 +1345,7 @@ public class MultiplayerGame : MonoBehaviour
 		player.defeat = true;
 
 		sendStream.ClearWrite(playerNum, wonPlayersCnt, defeatedPlayersCnt);
-		session.SendR(SendTarget.All, PacketType.SetPlayerDefeat, sendStream);
+		if (session != null) session.SendR(SendTarget.All, PacketType.SetPlayerDefeat, sendStream);
 	}
 
 	public void Receive_SetPlayerDefeat(short fromPlayerID, NetByteStream stream) {
@@ -1380,7 +1380,7 @@ public class MultiplayerGame : MonoBehaviour
 		player.victory = true;
 
 		sendStream.ClearWrite(playerNum, wonPlayersCnt, defeatedPlayersCnt);
-		session.SendR(SendTarget.All, PacketType.SetPlayerVictory, sendStream);
+		if (session != null) session.SendR(SendTarget.All, PacketType.SetPlayerVictory, sendStream);
 	}
 
 	public void Receive_SetPlayerVictory(short fromPlayerID, NetByteStream stream) {
@@ -1416,7 +1416,7 @@ public class MultiplayerGame : MonoBehaviour
 		player.draw = true;
 
 		sendStream.ClearWrite(playerNum);
-		session.SendR(SendTarget.All, PacketType.SetPlayerDraw, sendStream);
+		if (session != null) session.SendR(SendTarget.All, PacketType.SetPlayerDraw, sendStream);
 	}
 
 	public void Receive_SetPlayerDraw(short fromPlayerID, NetByteStream stream) {

@@ -17,15 +17,15 @@ public class MultiplayerGlobalChatScreenKeyboard : ChatScreenKeyboard {
 		UpdatePlayersCount();
 	}
 
-	public virtual void SendChat(string chatText) {
+	public override void SendChat(string chatText) {
 		globalChat.SendChat(chatText);
 	}
 
-	public virtual List<string> GetChatLines() {
+	public override List<string> GetChatLines() {
 		return globalChat.GetChatLines();
 	}
 
-	public virtual List<bool> GetChatLinesForTeamOnly() {
+	public override List<bool> GetChatLinesForTeamOnly() {
 		return globalChat.GetChatLinesForTeamOnly();
 	}
 

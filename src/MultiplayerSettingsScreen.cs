@@ -77,7 +77,7 @@ public class MultiplayerSettingsScreen : MonoBehaviour
             // In-game the screen hides behind the message box and comes back in
             // OnCloseIngameInfoPlayerNameMessage.
             gameObject.SetActive(false);
-            MessageBox.Show(msg, false, OnCloseIngameInfoPlayerNameMessage);
+            MessageBox.Show(msg, false, new BoolCallable(OnCloseIngameInfoPlayerNameMessage));
         }
     }
 

@@ -72,7 +72,7 @@ public class MultiplayerTournamentsScreen : MultiplayerLeaderboardsScreen
 		RequestCurrLeaderboard();
 	}
 
-	public override void OnShowMoreInfo()
+	public virtual void OnShowMoreInfo()
 	{
 		if (request != null)
 			return;
@@ -110,7 +110,7 @@ public class MultiplayerTournamentsScreen : MultiplayerLeaderboardsScreen
 	/// Rebuilds the name, ranking and info text from the last reply. With no reply yet, it shows
 	/// only the labels.
 	/// </summary>
-	public override void UpdateTournamentInfo()
+	public virtual void UpdateTournamentInfo()
 	{
 		bool showInfo = currTournamentInfo != null && currTournamentInfo.leaderboard != null;
 
@@ -201,7 +201,7 @@ public class MultiplayerTournamentsScreen : MultiplayerLeaderboardsScreen
 	/// rubies label with 50, then the any-premium-item name. A single place such as "2-2" prints
 	/// "2. ". A missing part or a non-numeric range returns an empty string.
 	/// </summary>
-	public override string ParsePrizesInfo(string prize)
+	public virtual string ParsePrizesInfo(string prize)
 	{
 		var parts = prize.Split("|"[0]);
 		
@@ -254,7 +254,7 @@ public class MultiplayerTournamentsScreen : MultiplayerLeaderboardsScreen
 		return info;
 	}
 
-	public override void CallbackGetTournamentInfo(int type, TournamentInfo info)
+	public virtual void CallbackGetTournamentInfo(int type, TournamentInfo info)
 	{
 		// Clears the pending request first, so navigation unlocks even if the redraw below fails.
 		request = null;
@@ -266,7 +266,7 @@ public class MultiplayerTournamentsScreen : MultiplayerLeaderboardsScreen
 		UpdateTournamentInfo();
 	}
 
-	public override void CallbackGetTournamentInfoError(MultiplayerWWWErrorCode e)
+	public virtual void CallbackGetTournamentInfoError(MultiplayerWWWErrorCode e)
 	{
 		request = null;
 		

@@ -877,9 +877,9 @@ public class Player
 		switch(race)
 		{
 			case eRace.human	:	return eUpgrade.none;
-			case eRace.greenskin:	return eUpgrade.greenskin;
-			case eRace.elf		:	return eUpgrade.elf;
-			case eRace.dwarf	:	return eUpgrade.dwarf;
+			case eRace.greenskin:	return eUpgrade.greenskin_Race;
+			case eRace.elf		:	return eUpgrade.elf_Race;
+			case eRace.dwarf	:	return eUpgrade.dwarf_Race;
 		}
 
 		Debug.LogError("Wrong race " + race);

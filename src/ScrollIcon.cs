@@ -68,7 +68,7 @@ public class ScrollIcon : MonoBehaviour
 	{
 		if( (bool)MultiplayerGame.instance)
 		{
-			if( MultiplayerGame.instance.GetGameConfig().useScrollsAndPotions != eMultiUseScrolls.disabled )
+			if( MultiplayerGame.instance.GetGameConfig().useScrollsAndPotions != eMultiUseScrolls.none )
 			{
 				// Checks run in order always, limited, army-size-2x, then hidden start, so only
 				// the first matching reason is shown.

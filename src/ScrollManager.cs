@@ -140,9 +140,9 @@ public class ScrollManager : MonoBehaviour {
 		} else if (instance.BuildHexes(heroPos)){
 			description += "\n" + Trl.Get ("tCastRemaining") + " " + casterUnit.castCount;
 			instance.phase = 1;
-			// Relies on the scroll enum order: every id from healingSpring upward counts as a
+			// Relies on the scroll enum order: every id from healing_50 upward counts as a
 			// potion.
-			if(sParam.id >= eScroll.healingSpring){
+			if(sParam.id >= eScroll.healing_50){
 				description += "\n" + "\n" + Trl.Get("tTapUnitToDrink");
 			}else if (sParam.castOn == eCastPlace.anywhere || sParam.castOn == eCastPlace.emptyGround){
 				description += "\n" + "\n" + Trl.Get("tTapGroundToCast");
@@ -348,18 +348,15 @@ public class ScrollManager : MonoBehaviour {
 			// Effects started here are local. The replay in OnRemoteCastScroll passes true.
 			var remote = false;
 			switch (scrollID) {
-			case (int)eScroll.mana_5:
-			case (int)eScroll.healing_5:
-			case (int)eScroll.healingSpring:
+			case (int)eScroll.healing_50:
+			case (int)eScroll.healing_100:
+			case (int)eScroll.healing_200:
 				u.Heal (ScrollParam.GetHealing ((eScroll)scrollID), remote);
 				break;
-			case (int)eScroll.fire_5:
-				u.Hit ((float)param.damage, null, casterUnit, remote);
-				break;
-			case (int)eScroll.skeleton_5:
-			case (int)eScroll.ogre_5:
-			case (int)eScroll.snake_5:
-			case (int)eScroll.sminion_5:
+			case (int)eScroll.spawn_Skeletons:
+			case (int)eScroll.golem_stone:
+			case (int)eScroll.spawn_SkeletonsArchers:
+			case (int)eScroll.golem_lava:
 				// Checked again at cast time, because the hex list may not have been filtered.
 				if (MissionRules.CanSummonAtPos(selectedHex.transform.position)){
 					var go = (GameObject)Instantiate(param.Prefab(), selectedHex.transform.position, Quaternion.identity);
@@ -385,7 +382,7 @@ public class ScrollManager : MonoBehaviour {
 					return false;
 				}
 				break;
-			case (int)eScroll.charm_5:
+			case (int)eScroll.rage:
 				if (MultiplayerGame.instance){
 					u.SetPartyByScroll (Party.GetLocalPlayerParty());
 					MultiplayerMission.OnUnitChangedParty(u);
@@ -396,17 +393,17 @@ public class ScrollManager : MonoBehaviour {
 					u.viewRange = 55;
 				}
 				break;
-			case (int)eScroll.dispel_5:
+			case (int)eScroll.mindControl:
 				u.SetPartyByScroll (Party.GetLocalPlayerParty ());
 				if (MultiplayerGame.instance)
 					MultiplayerMission.OnUnitChangedParty(u);
 				else
 					Chest.Check (u.transform.position, u.hero);
 				break;
-			case (int)eScroll.fireball:
+			case (int)eScroll.fireRain:
 				StartCoroutine (DeployRangeSpell(casterUnit, param, selectedHex.transform.position, 100, oldSeed, remote));
 				break;
-			case (int)eScroll.protection_5:
+			case (int)eScroll.storm:
 				StartCoroutine (DeployDirectSpell(casterUnit, param, selectedHex.transform.position, 40, oldSeed, remote));
 				break;
 			}
@@ -451,18 +448,15 @@ public class ScrollManager : MonoBehaviour {
 			caster.castCount = castCount;
 		var remote = true;
 		switch (scroll_ID) {
-		case (int)eScroll.mana_5:
-		case (int)eScroll.healing_5:
-		case (int)eScroll.healingSpring:
+		case (int)eScroll.healing_50:
+		case (int)eScroll.healing_100:
+		case (int)eScroll.healing_200:
 			target.Heal (ScrollParam.GetHealing ((eScroll)scroll_ID), remote);
 			break;
-		case (int)eScroll.fire_5:
-			target.Hit ((float)param.damage, null, caster, remote);
-			break;
-		case (int)eScroll.skeleton_5:
-		case (int)eScroll.ogre_5:
-		case (int)eScroll.snake_5:
-		case (int)eScroll.sminion_5:
+		case (int)eScroll.spawn_Skeletons:
+		case (int)eScroll.golem_stone:
+		case (int)eScroll.spawn_SkeletonsArchers:
+		case (int)eScroll.golem_lava:
 			// A zero id means the sender summoned nothing, for example when the position was
 			// refused, so nothing is created.
 			if (summonedUID != 0) {
@@ -476,18 +470,18 @@ public class ScrollManager : MonoBehaviour {
 				MultiplayerMission.UpdateUnitHidden(unit);
 			}
 			break;
-		case (int)eScroll.charm_5:
+		case (int)eScroll.rage:
 			target.SetPartyByScroll(casterParty);
 			MultiplayerMission.OnUnitChangedParty(target);
 			break;
-		case (int)eScroll.dispel_5:
+		case (int)eScroll.mindControl:
 			target.SetPartyByScroll(casterParty);
 			MultiplayerMission.OnUnitChangedParty(target);
 			break;
-		case (int)eScroll.fireball:
+		case (int)eScroll.fireRain:
 			StartCoroutine (DeployRangeSpell(caster, param, worldpos, 100, rseed, remote));
 			break;
-		case (int)eScroll.protection_5:
+		case (int)eScroll.storm:
 			StartCoroutine (DeployDirectSpell(caster, param, worldpos, 40, rseed, remote));
 			break;
 		}

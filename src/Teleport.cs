@@ -219,7 +219,7 @@ public class Teleport : MonoBehaviour
             }
 
             // Matches within a squared distance of 24, about 4.9 world units.
-            if((allTeleports[i].transform.position - pos).SqrMagnitude() < 4*4*1.5f)
+            if((allTeleports[i].transform.position - pos).sqrMagnitude < 4*4*1.5f)
             {
                 return allTeleports[i];
             }

@@ -90,6 +90,51 @@ public partial class UI_Missions : MonoBehaviour
 		UpdateDescription();
 	}
 
+	/// <summary>
+	/// Shows the chosen mission: name, description, the difficulty it will be played at (a new
+	/// game may pick any difficulty up to the one earned; a saved game goes on at its own), the
+	/// reward at that difficulty as UI_Victory pays it, and start, or continue and restart when
+	/// the mission has a saved game. The goal is shown by the window's UI_Goal.
+	/// </summary>
+	virtual public void UpdateDescription()
+	{
+		buttons.SetActive(false);
+		descriptionWindow.SetActive(true);
+		descriptionTitle.text = Trl.Get("t" + missionID);
+		descriptionText.text = Trl.Get("t" + missionID + "_D");
+
+		bool save = SaveLoadManager.HasSave();
+		if (save && currDifficulty < 0)
+			currDifficulty = SaveLoadManager.GetDifficultyFromSave(missionID);
+		int earned = Player.GetDifficultyWithoutOverwrite(missionID);
+		int dif = currDifficulty < 0 ? earned : currDifficulty;
+		difficultyText.text = Trl.Get("tDifficulty_" + (eDifficulty)dif);
+		if (difficultySwitchDefaultScale == Vector3.zero && difficultySwitch.Length > 0)
+			difficultySwitchDefaultScale = difficultySwitch[0].transform.localScale;
+		for (int i = 0; i < difficultySwitch.Length; i++)
+		{
+			difficultySwitch[i].SetActive(!save && i <= earned);
+			// The chosen difficulty's switch stands out.
+			difficultySwitch[i].transform.localScale = difficultySwitchDefaultScale * (i == dif ? 1.2f : 1f);
+		}
+
+		// 100 gold and 50 a star, the stars capped below the earned difficulty; a gem only at the
+		// earned difficulty while the mission has fewer than 3 stars.
+		int stars = MissionManager.GetStars(missionID);
+		if (dif < earned)
+			stars = dif;
+		int gold = (int)((100 + stars * 50) * Player.GetExtraMissionGoldMul(eParty.player));
+		int gems = (dif == earned && stars < 3) ? 1 : 0;
+		rewardValueGoldText.text = "" + gold;
+		rewardValueGemsText.text = "" + gems;
+		rewardValueGemsText.gameObject.SetActive(gems > 0);
+		rewardValueGemsIcon.SetActive(gems > 0);
+
+		startButton.SetActive(!save);
+		continueButton.SetActive(save);
+		restartButton.SetActive(save);
+	}
+
 	virtual public IEnumerator StartMission()
 	{
 		// save current player settings, so when we will try to load game

@@ -34,13 +34,13 @@ public class UI_Settings : MonoBehaviour
     {
         // Deleting needs two separate confirmations, the second shown only after a yes to the
         // first.
-        MessageBox.Show(Trl.Get("tDeleteSaveWarningInfo1"), true, false, OnDeleteSaveConfirm1);
+        MessageBox.Show(Trl.Get("tDeleteSaveWarningInfo1"), true, false, new BoolCallable(OnDeleteSaveConfirm1));
     }
 
     public virtual void OnDeleteSaveConfirm1(bool yes)
     {
         if (yes)
-            MessageBox.Show(Trl.Get("tDeleteSaveWarningInfo2"), true, true, OnDeleteSaveConfirm2);
+            MessageBox.Show(Trl.Get("tDeleteSaveWarningInfo2"), true, true, new BoolCallable(OnDeleteSaveConfirm2));
     }
 
 

@@ -59,8 +59,8 @@ public class UnitWindow : MonoBehaviour {
 		
 		inst.typeScroll = false;
 		
-		inst.text.text = u.GetText();
-		inst.text2.text = u.GetInfo();
+		inst.text.text = u.uName;
+		inst.text2.text = u.info;
 		
 		inst.progress.enabled = true;
 		inst.progress.material.SetFloat("_progress", u.GetCondition());
