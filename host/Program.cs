@@ -6,7 +6,10 @@ using UnityEngine;
 /// The start: plays the Unity player's part on the engine stand-in. Sets the screen and the PlayerPrefs
 /// folder (--data DIR), registers the scenes (Scenes.cs), loads the main menu, then runs typed commands,
 /// one a line, until `quit` or the end of the input:
-///   click NAME|PATH  key KEYCODE  type TEXT  wait SECONDS  frames N  load SCENE  show [NAME]  prefs  quit
+///   click NAME|NAME#N|PATH  key KEYCODE  type TEXT  wait SECONDS  frames N  load SCENE  show [NAME]  prefs  quit
+/// and in a battle: hex X Y (clicks the map's hex X;Y: its marker, unit or ground, as the player
+/// taps it, after the camera looks there if it is off the screen), units (each unit: name, party,
+/// hex, HP, men).
 /// </summary>
 public static class Program
 {
@@ -32,7 +35,7 @@ public static class Program
 		Application.Quit();
 	}
 
-	static void Run(string cmd, string arg)
+	public static void Run(string cmd, string arg)
 	{
 		switch (cmd)
 		{
@@ -51,16 +54,21 @@ public static class Program
 			case "prefs":
 				foreach (var p in EngineHost.PrefsEntries()) Console.WriteLine(p.Key + " = " + p.Value);
 				break;
+			case "hex": Hex(arg); break;
+			case "units": Units(); break;
 			case "quit": Application.Quit(); break;
 			default: Console.WriteLine("error: unknown command " + cmd); break;
 		}
 	}
 
+	// NAME#N is the N-th active object of that name (e.g. the icons a window makes from one template).
 	static GameObject Find(string nameOrPath)
 	{
 		if (nameOrPath.Contains("/")) return GameObject.Find(nameOrPath);
+		int n = 1, hash = nameOrPath.LastIndexOf('#');
+		if (hash > 0 && int.TryParse(nameOrPath.Substring(hash + 1), out n)) nameOrPath = nameOrPath.Substring(0, hash);
 		foreach (var go in EngineHost.AllObjects())
-			if (go.name == nameOrPath && go.activeInHierarchy) return go;
+			if (go.name == nameOrPath && go.activeInHierarchy && --n == 0) return go;
 		return null;
 	}
 
@@ -90,6 +98,39 @@ public static class Program
 		EngineHost.Frame();
 		EngineHost.SetMouseButton(0, false);
 		EngineHost.Frames(4);
+	}
+
+	// Presses and releases the mouse over a hex of the battle map, where its marker or unit lies
+	// (1.1 above the ground), through the world camera; the camera looks at it first if it is off
+	// the screen.
+	static void Hex(string arg)
+	{
+		string[] xy = arg.Split(' ');
+		if (!Map.instance || xy.Length < 2) { Console.WriteLine("error: hex X Y in a battle"); return; }
+		Vector3 p = Map.Cube2World(new Vector3(int.Parse(xy[0]), int.Parse(xy[1]), 0)) + Vector3.up * 1.1f;
+		Camera cam = MUI_Input.GetCamera();
+		Vector3 s = cam.WorldToScreenPoint(p);
+		if (s.x < 0 || s.y < 0 || s.x > Screen.width || s.y > Screen.height)
+		{
+			CameraMove.LookAt(p);
+			EngineHost.Wait(2);
+			s = cam.WorldToScreenPoint(p);
+		}
+		EngineHost.SetMousePosition(new Vector3(s.x, s.y, 0));
+		EngineHost.Frame();
+		EngineHost.SetMouseButton(0, true);
+		EngineHost.Frame();
+		EngineHost.SetMouseButton(0, false);
+		EngineHost.Frames(4);
+	}
+
+	static void Units()
+	{
+		Unit[] all = UnitManager.GetAllUnits();
+		if (all == null) return;
+		foreach (Unit u in all)
+			if (u && u.IsAlive())
+				Console.WriteLine(u.uName + "  " + u.party + "  " + u.pos.x + ";" + u.pos.y + "  HP " + u.GetHP() + "/" + (int)u.GetMaxHP() + "  men " + u.count + (u.CanDoSomething() ? "" : "  done"));
 	}
 
 	static void Show(string target)

@@ -34,7 +34,19 @@ public class DisableIfArmySmaller : MonoBehaviour
             last = eUpgrade.elf_Bear;
         }
         else
-            Debug.LogError("Other races - uzupelnic");
+            if (Player.currentRace == 1)
+        {
+            first = eUpgrade.greenskin_Mage;
+            last = eUpgrade.greenskin_WyvernNew;
+        }
+        else
+            if (Player.currentRace == 3)
+        {
+            first = eUpgrade.dwarf_Hero1;
+            last = eUpgrade.dwarf_BoarP;
+        }
+        else
+            Debug.LogError("Wrong race " + Player.currentRace);
         for (eUpgrade i = first; (int)i <= (int)last; i = (eUpgrade)((int)i + 1))
         {
             UParam p = Upgrades.GetParam((int)i);

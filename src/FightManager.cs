@@ -112,7 +112,7 @@ public class FightManager : MonoBehaviour
         if (hexesH == null)
         {
             hexesH = new GameObject[32];
-            hexAttack.SetActive(false);
+            hexHeal.SetActive(false);
             for (int i = 0; i < hexesH.Length; i++)
             {
                 hexesH[i] = (GameObject)Instantiate(hexHeal, Vector3.zero, hexHeal.transform.rotation);
@@ -769,9 +769,24 @@ public class FightManager : MonoBehaviour
             }
         }
     }
+    /// <summary>
+    /// Join markers go on the squads of the selected local unit's party next to it that can take in
+    /// its soldiers (Unit.CanJoin); they are made new each time and ClearHexes destroys them.
+    /// </summary>
     public virtual void BuildHexesJoin()
     {
-        return;
+        if (!selected || !Party.IsLocalPlayerParty(selected) || !selected.CanDoSomething()) return;
+        Unit[] units = UnitManager.GetUnitsInRange(selected.GetPos(), 1, 1, selected.party, false, false, null);
+        if (units == null) return;
+        System.Collections.Generic.List<GameObject> join = new System.Collections.Generic.List<GameObject>();
+        foreach (Unit u in units)
+            if (u.CanJoin(selected))
+            {
+                GameObject h = (GameObject)Instantiate(hexJoin, u.transform.position + Vector3.up * 0.1f, hexJoin.transform.rotation);
+                h.SetActive(true);
+                join.Add(h);
+            }
+        hexesJ = join.ToArray();
     }
     /// <summary>
     /// Collects allies that can be healed from the current hex or any reachable hex. The first

@@ -320,7 +320,7 @@ public class Gate : MonoBehaviour
 
 	public virtual void Update()
 	{
-		if (!unit && 1 > unit.HP)
+		if (!unit || 1 > unit.HP)
 		{
 			return;
 		}

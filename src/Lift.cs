@@ -9,7 +9,12 @@ public class Lift : MonoBehaviour
     public Transform platform;
     [NonSerialized]
     public static Lift[] lifts;
-    public virtual void Start() => Register(this);
+    public virtual void Start()
+    {
+        Register(this);
+        // The lift's hex carries units up and down whatever the height (Map.MoveHeigthDiff).
+        Map.Set(Map.World2Cube(platform.position), eMapObject.lift);
+    }
     /// <summary>
     /// Stores the lift in the first free slot among 32; past 32 lifts it is silently dropped.
     /// </summary>

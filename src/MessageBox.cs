@@ -79,22 +79,26 @@ public class MessageBox : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Close reports true to the callback, same as Yes, so callers cannot tell them apart.
+	/// Close reports true to the callback, same as Yes, so callers cannot tell them apart. The box
+	/// is hidden before the callback, so a callback may show the next question.
 	/// </summary>
 	public virtual void  OnClickClose() 
 	{
+		gameObject.SetActive(false);
 		if (callback != null)
 			callback.Call (new object[] { true });
 	}
 	
 	public virtual void  OnClickYes() 
 	{
+		gameObject.SetActive(false);
 		if (callback != null)
 			callback.Call (new object[] { true });
 	}
 	
 	public virtual void  OnClickNo() 
 	{
+		gameObject.SetActive(false);
 		if (callback != null)
 			callback.Call (new object[] { false });
 	}

@@ -70,6 +70,7 @@ public class MultiplayerSession : MonoBehaviour
 			startupInitialized = true;
 			MultiplayerConfig.StartupIninitialize();
 		}
+		Player.StepMultiplayerFairnessRating();
 		MultiplayerConfig.SetupHomeNetConfig();
 		if (infoBox)
 			infoBox.SetActive(false);

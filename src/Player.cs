@@ -158,6 +158,7 @@ public class Player
 			
 			jsonObject.GetField(ref tmpInt, "gold");
 			SetGold(tmpInt, true);
+			jsonObject.GetField(ref currentRace, "race");
 			
 			Upgrades.LoadSave(jsonObject.GetField("upgrade"));
 			MissionManager.LoadSave(jsonObject.GetField("missions"));

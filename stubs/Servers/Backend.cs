@@ -57,7 +57,7 @@ namespace Servers
 
 	public class Data
 	{
-		public uint nextAccountId = 1, nextClanId = 1;
+		public uint nextAccountId = 1000, nextClanId = 1; // the game reserves low account ids for its developers (MultiplayerConfig.IsTestLevelCloudAccount)
 		public bool autoMonthlyTournaments = true;
 		public List<Account> accounts = new List<Account>();
 		public List<Clan> clans = new List<Clan>();

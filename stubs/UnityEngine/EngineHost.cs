@@ -8,6 +8,8 @@
 //   quitRequested          set by Application.Quit (after OnApplicationQuit was sent); the host then exits.
 //   Shutdown()             sends OnApplicationQuit to every script and saves PlayerPrefs (host exit).
 //   PrefsEntries()         the PlayerPrefs keys and values (the host's `prefs` command).
+//   speedHack              game time per unit of real time (1): above 1, Time.time runs ahead of
+//                          Time.realtimeSinceStartup as under a speed-hack tool (tests); Reset sets 1.
 //
 // One frame: Time advances by frameTime; the input set since the last frame takes effect; Start for
 // scripts not yet started; Update; due Invokes; coroutines (yield null, WaitForSeconds, WWW, finished
@@ -30,6 +32,7 @@ namespace UnityEngine
 	public static class EngineHost
 	{
 		public static float frameTime = 1f / 30f;
+		public static float speedHack = 1f;
 		public static Action<string> log = Console.WriteLine;
 		public static bool quitRequested;
 
@@ -180,7 +183,7 @@ namespace UnityEngine
 				Time.frameCount++;
 				Time.unscaledDeltaTime = frameTime;
 				Time.unscaledTime += frameTime;
-				Time.deltaTime = frameTime;
+				Time.deltaTime = frameTime * speedHack;
 				Time.time += Time.deltaTime;
 				Input.NextFrame();
 				WWW.WaitForRequests(frameTime);
@@ -222,6 +225,7 @@ namespace UnityEngine
 			pendingDestroy.Clear();
 			pendingLevel = null;
 			quitRequested = false;
+			speedHack = 1f;
 			Coroutines.Clear();
 			Invoker.Clear();
 			Resources.Clear();

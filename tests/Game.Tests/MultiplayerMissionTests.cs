@@ -1,15 +1,16 @@
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class MultiplayerMissionTests
 {
-	static MultiplayerGame StartMatch(eParty localParty, bool hiddenStart)
+	static MultiplayerGame StartMatch(eParty localParty, bool hiddenStart, eMultiGameType type = eMultiGameType.Battle)
 	{
 		EngineHost.Reset();
 		EngineHost.dataFolder = Directory.CreateTempSubdirectory("multi").FullName;
 		MultiplayerGame game = (MultiplayerGame)new GameObject("MultiplayerGame").AddComponent(typeof(MultiplayerGame));
-		game.SetGameConfig(0, 2, (int)eMultiGameType.Battle, true, false, eMultiTimeLimitType.normal, false, hiddenStart, eMultiUseScrolls.unlimited, false);
+		game.SetGameConfig(0, 2, (int)type, true, false, eMultiTimeLimitType.normal, false, hiddenStart, eMultiUseScrolls.unlimited, false);
 		game.GetLocalPlayer().party = localParty;
 		return game;
 	}
@@ -78,5 +79,44 @@ public class MultiplayerMissionTests
 		Mission.turn = 2;
 		MultiplayerMission.UpdateUnitsHidden();
 		Assert.False(enemy.IsHidden());
+	}
+
+	/// <summary>
+	/// A team is beaten when an enemy held its flag for a whole round (one end of turn for each
+	/// playing party) or when its players lost their units; both teams beaten at once is a draw.
+	/// </summary>
+	[Fact]
+	public void CapturedFlagsAndLostUnitsGiveVictoryDefeatOrDraw()
+	{
+		Assert.Equal("victory", Outcome(new int[] { 0, 0, 0, 2 }, true));
+		Assert.Equal("defeat", Outcome(new int[] { 2, 0, 0, 0 }, true));
+		Assert.Equal("draw", Outcome(new int[] { 2, 0, 0, 2 }, true));
+		Assert.Equal("playing", Outcome(new int[] { 0, 0, 0, 1 }, true));
+		Assert.Equal("victory", Outcome(new int[4], false));
+	}
+
+	/// <summary>
+	/// A capture-the-flag match in its second turn, the local player against netPlayer4, after the
+	/// other game ended its turn with these flag counts.
+	/// </summary>
+	static string Outcome(int[] capturedTurns, bool enemyHasUnits)
+	{
+		MultiplayerGame game = StartMatch(eParty.netPlayer1, false, eMultiGameType.CTF);
+		AddPlayer(game, 2, eParty.netPlayer4, MultiplayerTeam.TeamB);
+		typeof(MultiplayerGame).GetField("gameStarted", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, true);
+		Unit own = (Unit)new GameObject("own").AddComponent(typeof(Unit));
+		own.party = eParty.netPlayer1;
+		UnitManager.Register(own);
+		if (enemyHasUnits)
+		{
+			Unit enemy = (Unit)new GameObject("enemy").AddComponent(typeof(Unit));
+			enemy.party = eParty.netPlayer4;
+			UnitManager.Register(enemy);
+		}
+		new GameObject("MultiplayerMission").AddComponent(typeof(MultiplayerMission));
+		Mission.turn = 2;
+		MultiplayerMission.OnRemoteStartTurn(capturedTurns);
+		EngineHost.Frame();
+		return game.IsLocalPlayerVictory() ? "victory" : game.IsLocalPlayerDefeat() ? "defeat" : game.IsLocalPlayerDraw() ? "draw" : "playing";
 	}
 }

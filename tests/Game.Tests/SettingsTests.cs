@@ -1,0 +1,46 @@
+using UnityEngine;
+using Xunit;
+using static MenuTests;
+
+/// <summary>
+/// Job 14, the settings of the host's base: options and sliders, the team colours and flag of the
+/// player's race, a keyboard shortcut rebound.
+/// </summary>
+public class SettingsTests
+{
+	[Fact]
+	public void OptionsSlidersColoursAndShortcutsAreKept()
+	{
+		Start("Base_human");
+		Click("Settings");
+		Click("Check_lowQuality");
+		Click("Check_labels");
+		Click("Slider_Sound");
+		Assert.True(MUI_data.Get(eCheck.lowQuality));
+		Assert.False(MUI_data.Get(eCheck.labels));
+		Assert.Equal(0.5f, MUI_data.GetFloat(eSlider.Sound));
+
+		Click("TeamColorsOpen");
+		Click("Color_slider1");
+		Click("Flag(Clone)");
+		Click("AcceptColors");
+		FlagSetup colors = TeamColorManager.GetColors((int)eRace.human);
+		Assert.Equal(Color.blue, colors.color1);
+		Assert.Equal(0, colors.textureNum);
+		Assert.Equal(Color.blue, GameObject.Find("House_human_Militia/Flag").renderer.material.GetColor("_Color1"));
+		Player.ClearAllMembers();
+		Player.LoadFromDisk();
+		Assert.Equal(Color.blue, TeamColorManager.GetColors((int)eRace.human).color1);
+
+		Click("KeyboardOpen");
+		Click("Shortcut(Clone)");
+		Click("Shortcut(Clone)");
+		EngineHost.PressKey(KeyCode.F5);
+		EngineHost.Frame();
+		Assert.StartsWith("F5", Text("Shortcut(Clone)"));
+		Click("CloseToSettings");
+		Assert.Equal((int)KeyCode.F5, PlayerPrefs.GetInt("KbdShortcut_Back"));
+		Assert.Equal(KeyCode.F5, KeyboardShortcuts.backKey);
+		KeyboardShortcuts.ResetCustomShortcuts();
+	}
+}
