@@ -3,9 +3,9 @@ using UnityEngine;
 
 /// <summary>
 /// The battle scenes: every mission id of _PARAMETERS/MissionManager (campaign and skirmish missions)
-/// and the "Tutorial". A mission is one map (Ground below), the player's army of the mission's race,
-/// the enemy, a friend and a creature, a gate, a chest, a lift, a teleport, waypoints and the mission
-/// script (Script below); the tutorial is a small map with its own script of steps. BuildBattle makes
+/// and the "Tutorial". A mission is one map (Ground below), the army of the player's race, the enemy,
+/// a friend and a creature, a gate, a chest, a lift, a teleport, waypoints and the mission script
+/// (Script below); the tutorial is a small army on that map with its own script of steps. BuildBattle makes
 /// what every battle needs (map, FightManager, windows, cameras) and is what multiplayer builds on.
 /// The UI objects are in ScenesMissionUI.cs.
 /// </summary>
@@ -67,11 +67,24 @@ public static partial class Scenes
 		new Placed("greenskin_Wolf", 13, 9, eParty.creatureUnprovoked, -2, eAIType.standard, 3),
 	};
 
-	/// <summary>Goblins fight humans, elves and dwarves; greenskins raid a human outpost.</summary>
-	static string[] Foes(eRace race)
+	// The foe's squads by its race: melee, shooters.
+	static readonly Dictionary<eRace, string[]> FoeSquads = new Dictionary<eRace, string[]>
 	{
-		return race == eRace.greenskin ? new[] { "human_Militia", "human_Crossbow", "greenskin_Melee" }
-			: new[] { "greenskin_Melee", "greenskin_Bow", "human_Militia" };
+		{ eRace.human,     new[] { "human_Militia", "human_Crossbow" } },
+		{ eRace.greenskin, new[] { "greenskin_Melee", "greenskin_Bow" } },
+		{ eRace.elf,       new[] { "elf_Sword", "elf_Archer" } },
+		{ eRace.dwarf,     new[] { "dwarf_Hammer", "dwarf_Rifle" } },
+	};
+
+	/// <summary>
+	/// The foe's melee and shooters and the friend (the player's own infantry): goblins fight the
+	/// humans, elves and dwarves, the greenskins raid a human outpost, a skirmish fights Skirmish.race.
+	/// </summary>
+	static string[] Foes(string id, eRace race)
+	{
+		eRace foe = id.StartsWith("skirmish") ? Skirmish.race : race == eRace.greenskin ? eRace.human : eRace.greenskin;
+		if (!FoeSquads.ContainsKey(foe)) foe = eRace.greenskin;
+		return new[] { FoeSquads[foe][0], FoeSquads[foe][1], Army[race][1] };
 	}
 
 	// Hexes of the map objects.
@@ -102,11 +115,11 @@ public static partial class Scenes
 		EngineHost.RegisterScene(LoadingLevel.levelTutorial, BuildTutorial);
 	}
 
-	/// <summary>The race whose army plays a mission: the race of the map it is started from; a
-	/// skirmish plays Skirmish.race.</summary>
-	static eRace MissionRace(string id)
+	/// <summary>The race whose army plays a mission: the player's race (that of the map it is
+	/// started from).</summary>
+	static eRace MissionRace()
 	{
-		eRace race = id.StartsWith("skirmish") ? Skirmish.race : (eRace)Player.currentRace;
+		eRace race = (eRace)Player.currentRace;
 		return Army.ContainsKey(race) ? race : eRace.human;
 	}
 
@@ -124,11 +137,11 @@ public static partial class Scenes
 		MissionRules rules = (MissionRules)new GameObject("MissionRules").AddComponent(typeof(MissionRules));
 		rules.handleGoblinSpirit = true;
 
-		eRace race = MissionRace(id);
+		eRace race = MissionRace();
 		string[] army = Army[race];
 		for (int i = 0; i < army.Length; i++)
 			PlaceUnit("Units/" + army[i] + "_1", ArmyAt[i, 0], ArmyAt[i, 1], eParty.player).missionID = i == 0 ? 1 : 2 + i;
-		string[] foes = Foes(race);
+		string[] foes = Foes(id, race);
 		foreach (Placed p in Others)
 		{
 			if (FirstMission(id) && (p.id == 11 || p.id == 13))
@@ -225,9 +238,9 @@ public static partial class Scenes
 	/// <summary>
 	/// The mission script, one MissionLogic node a line: the intro dialogue in turn 1 (step 1), a hint
 	/// message in turn 2, the friend joining the player once a player unit reaches the friend's first
-	/// waypoint, goblins coming out of the forest to the archers when a player unit stands on the
-	/// last waypoint, victory with a closing dialogue when no enemy is left, defeat when the hero or
-	/// the whole army is lost or the goblins still hold out when turn 8 starts.
+	/// waypoint, the foe's melee squad coming out of the forest to its shooters when a player unit
+	/// stands on the last waypoint, victory with a closing dialogue when no enemy is left, defeat when
+	/// the hero or the whole army is lost or the foe still holds out when turn 8 starts.
 	/// </summary>
 	static void Script(Battle b, string[] foes)
 	{

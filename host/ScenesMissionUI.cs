@@ -116,19 +116,19 @@ public static partial class Scenes
 		box.buttonYes = Button("BoxYes", boxGo, -2, -1.5f, "tYes", boxGo, "OnClickYes", boxGo);
 		box.buttonNo = Button("BoxNo", boxGo, 2, -1.5f, "tNo", boxGo, "OnClickNo", boxGo);
 
+		// the dialogue stands at y 0 (Dialogue.Unhide puts it back there), its content at the bottom
 		GameObject dlg = Window("Dialogue", ui, -2);
-		dlg.transform.localPosition = new Vector3(0, -3, -2);
 		Dialogue d = (Dialogue)dlg.AddComponent(typeof(Dialogue));
 		d.hideGO = ingame;
 		d.maxLines = 3;
-		d.picture = Quad("Picture", dlg, -8, 0).renderer;
-		d.bkg = Quad("Bkg", dlg, 0, 0);
-		d.buttonsPivot = Node("Buttons", dlg, 0, -2, 0).transform;
-		d.textName = Text("Name", dlg, -6, 1.5f, "", 0);
-		d.text = Text("Text", dlg, -6, 0.8f, "", 60);
-		d.buttonNext = Button("DialogueNext", dlg, 6, -2, "Next", dlg, "Next");
-		d.buttonPrev = Button("DialoguePrev", dlg, 3, -2, "Back", dlg, "Prev");
-		d.buttonClose = Button("DialogueClose", dlg, 6, -2, "OK", dlg, "CloseConsoleNow");
+		d.picture = Quad("Picture", dlg, -8, -3).renderer;
+		d.bkg = Quad("Bkg", dlg, 0, -3);
+		d.buttonsPivot = Node("Buttons", dlg, 0, -5, 0).transform;
+		d.textName = Text("Name", dlg, -6, -1.5f, "", 0);
+		d.text = Text("Text", dlg, -6, -2.2f, "", 60);
+		d.buttonNext = Button("DialogueNext", dlg, 6, -5, "Next", dlg, "Next");
+		d.buttonPrev = Button("DialoguePrev", dlg, 3, -5, "Back", dlg, "Prev");
+		d.buttonClose = Button("DialogueClose", dlg, 6, -5, "OK", dlg, "CloseConsoleNow");
 
 		// scrolls and potions of the selected hero
 		UI_ScrollsWindow sw = (UI_ScrollsWindow)Node("Scrolls", ui, 0, 0, 0).AddComponent(typeof(UI_ScrollsWindow));

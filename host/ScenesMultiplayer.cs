@@ -68,7 +68,7 @@ static partial class Scenes
 			((MultiplayerFlag)flag.AddComponent(typeof(MultiplayerFlag))).party = party;
 			GameObject tp = new GameObject("Teleport_" + party);
 			tp.layer = LayerMask.NameToLayer("unit");
-			tp.transform.position = HexPos(at[10], at[11]) + new Vector3(0, 4.5f, 0);
+			tp.transform.position = HexPos(at[10], at[11]) + new Vector3(0, 0.5f, 0);
 			tp.transform.localScale = new Vector3(4, 1, 4);
 			tp.AddComponent(typeof(MeshRenderer));
 			tp.AddComponent(typeof(BoxCollider));
@@ -110,6 +110,25 @@ static partial class Scenes
 		ui.finishInfoText = Text("Info", win, 0, 2, "", 60);
 		ui.revengeButton = Button("Revenge", win, -3, -3, "Revenge", ui.gameObject, "OnRevenge");
 		Button("BackToBase", win, 3, -3, "OK", ui.gameObject, "OnBackToBase");
+		// the other players of the match, with their pings and a ban button each
+		GameObject list = Window("PlayersWindow", ui.transform, -7);
+		UI_Multiplayer_Players players = (UI_Multiplayer_Players)list.AddComponent(typeof(UI_Multiplayer_Players));
+		players.playersNames = new TextMesh[3];
+		players.playersPingTexts = new TextMesh[3];
+		players.playersBanButtons = new GameObject[3];
+		for (int i = 0; i < 3; i++)
+		{
+			players.playersNames[i] = Text("Player" + i, list, -6, 3 - i, "", 0);
+			players.playersPingTexts[i] = Text("Ping" + i, list, 0, 3 - i, "", 0);
+			players.playersBanButtons[i] = Button("Ban" + i, list, 3, 3 - i, "Ban", list, "OnBanPlayer");
+			((MUI_Button)players.playersBanButtons[i].GetComponent(typeof(MUI_Button))).MUI_SetParam(i);
+		}
+		players.buttonScrollPrev = Button("PlayersPrev", list, 6, 3, "-", list, "OnScrollPrev");
+		players.buttonScrollNext = Button("PlayersNext", list, 6, 1, "+", list, "OnScrollNext");
+		players.buttonClose = Button("PlayersClose", list, 0, -3, "OK", null, "", list);
+		list.SetActive(false);
+		Button("Players", win, 0, -3, "Players", null, "", win, list);
+		Button("Players", b.ingame, -6, 5, "Players", null, "", null, list);
 		GameObject kbo = Window("MatchChat", ui.transform, -4);
 		MultiplayerSessionChatScreenKeyboard kb = (MultiplayerSessionChatScreenKeyboard)kbo.AddComponent(typeof(MultiplayerSessionChatScreenKeyboard));
 		kb.chatLines = new TextMesh[6];

@@ -52,7 +52,8 @@ public class MultiplayerTests
 	/// Job 20: in a capture-the-flag match Alice's crossbowmen shoot, her hero takes Bobby's flag and
 	/// she writes to Bobby; he sees it all in his game, answers and ends his turn with the flag still
 	/// held, a whole round: Alice wins and Bobby loses in both games, each reads the other's chat;
-	/// both ask for revenge and the match starts again on the same map.
+	/// her list of the match's players shows him; both ask for revenge and the match starts again
+	/// on the same map.
 	/// </summary>
 	[Fact]
 	public void MatchToVictoryAndDefeatWithChatBothWaysThenRevenge()
@@ -74,6 +75,10 @@ public class MultiplayerTests
 			Assert.Equal(Trl.Get("tDefeatMsg"), (string)two.InB("Text", "FinishWindow/Title"));
 			Assert.Equal("Alice: hello Bobby,Bobby: hi Alice", Side.Chat());
 			Assert.Equal(Side.Chat(), (string)two.InB("Chat"));
+			two.A("click Players");
+			Assert.Equal("Bobby", Side.Text("PlayersWindow/Player0"));
+			two.A("click PlayersClose");
+			Assert.True(Side.Active("FinishWindow"));
 
 			two.A("click Revenge");
 			two.B("click Revenge");
@@ -119,7 +124,7 @@ public class MultiplayerTests
 
 	/// <summary>
 	/// Job 20: the turn passes to the other player when its time runs out; a player who leaves the
-	/// match loses it, and the other wins it.
+	/// match loses it, a point off his score, and the other wins it.
 	/// </summary>
 	[Fact]
 	public void TimeLimitEndsTheTurnAndALeavingPlayerLoses()
@@ -350,10 +355,12 @@ public class MultiplayerTests
 			two.A("wait 6");
 			EngineHost.speedHack = 1;
 			two.Wait(() => (string)two.InB("Cheating") == "Alice");
+			Assert.Equal("Alice", (string)two.InB("Cheating"));
 			Assert.Equal(Trl.GetFormat("tMultiOtherPlayerIsCheating", "Alice"), ((string)two.InB("Text", "MessageBox/Text")).Replace("\n", " "));
 
 			two.InB("ChangeGoldInMemory");
 			two.Wait(() => Side.Cheating() == "Alice,Bobby");
+			Assert.Equal("Alice,Bobby", Side.Cheating());
 			Assert.Equal(Trl.GetFormat("tMultiOtherPlayerIsCheating", "Bobby"), Side.Text("MessageBox/Text").Replace("\n", " "));
 		}
 	}
@@ -434,6 +441,7 @@ public class MultiplayerTests
 		{
 			MultiplayerSessionTests.Lobby.Start(folder, multiplayerServer, backendPort);
 			Player.ClearAllMembers();
+			console = Console.Out;
 			log = new StreamWriter(folder + ".log") { AutoFlush = true };
 			EngineHost.log = log.WriteLine;
 			Screen.SetResolution(1280, 720, false);
@@ -446,7 +454,7 @@ public class MultiplayerTests
 			Host("load Base_human", "click Multiplayer", "wait 1.5", "click Back", "click PlayerName", "type " + name, "click ChangeName");
 		}
 
-		static TextWriter log;
+		static TextWriter log, console;
 
 		public static void Host(params string[] lines)
 		{
@@ -543,6 +551,9 @@ public class MultiplayerTests
 			EngineHost.Reset();
 			CloudSave_UserSession.logged_account_id = 0;
 			CloudSave_UserSession.logged_player_name = string.Empty;
+			Console.SetOut(console);
+			EngineHost.log = Console.WriteLine;
+			log.Dispose();
 		}
 	}
 }
