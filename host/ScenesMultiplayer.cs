@@ -192,6 +192,7 @@ static partial class Scenes
 		s.gameRulesScreen = go;
 
 		s.clanSetupScreen = MpClanSetupScreen(s);
+		s.clanMainScreen = MpClanMainScreen(s);
 
 		go = MpScreen("InfoScreen");
 		s.infoScreen = (MultiplayerInfoScreen)go.AddComponent(typeof(MultiplayerInfoScreen));
@@ -403,6 +404,22 @@ static partial class Scenes
 		MpButton("ClanRules", go, 0, -2, go, "OnShowClanRulesScreen");
 		MpButton("Back", go, -7, -4, go, "OnBack");
 		return go;
+	}
+
+	// The clan, its members, and for its owner the invite line and the setup button.
+	static MultiplayerClanMainScreen MpClanMainScreen(MultiplayerSession s)
+	{
+		GameObject go = MpScreen("ClanMainScreen");
+		MultiplayerClanMainScreen screen = (MultiplayerClanMainScreen)go.AddComponent(typeof(MultiplayerClanMainScreen));
+		screen.session = s;
+		screen.infoText = MpText("Info", go, -7, 4, "", 60);
+		screen.membersText = MpText("Members", go, -7, 2, "");
+		screen.inviteInput = MpInput("InviteName", go, 2, 2);
+		screen.ownerItems = new GameObject[] { screen.inviteInput.gameObject, MpButton("Invite", go, 6, 2, go, "OnInvitePlayer"),
+			MpButton("ClanSetup", go, 4, -2, go, "OnShowClanSetupScreen") };
+		screen.leaveButton = MpButton("Leave", go, 0, -2, go, "OnLeaveClan");
+		MpButton("Back", go, -7, -4, go, "OnBack");
+		return screen;
 	}
 
 	// The global chat keyboards: the whole chat, or its input line only.

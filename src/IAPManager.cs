@@ -669,7 +669,7 @@ public class IAPManager : MonoBehaviour
 		{
 			string currencyCode = "$";
 			float priceValue = 0;
-			float.TryParse(items[index].price.Replace("$",string.Empty), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out priceValue);
+			float.TryParse(items[index].price.Split('/')[0].Replace("$",string.Empty), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out priceValue);
 			if (Platform.androidXiaomi)
 			{
 				currencyCode = Trl.Get("tIAPXiaomiCurrency");

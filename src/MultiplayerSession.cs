@@ -26,7 +26,8 @@ public class MultiplayerSession : MonoBehaviour
 	public GameObject manualSessionsListScreen;
 	public GameObject gameRulesScreen;
 	public GameObject clanSetupScreen;
-	public MultiplayerInfoScreen infoScreen;		// info and failure messages, clan info and rules
+	public MultiplayerClanMainScreen clanMainScreen;
+	public MultiplayerInfoScreen infoScreen;		// info and failure messages, clan rules
 	public MultiplayerGlobalChat globalChat;		// on an always active object; its keyboards are the screen
 	public ChatScreenKeyboard sessionChatKeyboard;
 	public GameObject infoBox;						// "processing" box over the screens
@@ -123,7 +124,7 @@ public class MultiplayerSession : MonoBehaviour
 	{
 		return new GameObject[] { startScreen, playerScoreScreen, leaderboardsScreen, tournamentsScreen, settingsScreen, startGameScreen,
 			waitForQuickStartScreen, manualLaunchSessionScreen, manualSessionsListScreen, gameRulesScreen, clanSetupScreen,
-			infoScreen ? infoScreen.gameObject : null };
+			clanMainScreen ? clanMainScreen.gameObject : null, infoScreen ? infoScreen.gameObject : null };
 	}
 
 	protected GameObject GetScreen(UIState state)
@@ -141,6 +142,7 @@ public class MultiplayerSession : MonoBehaviour
 			case UIState.manualSessionsListScreen: return manualSessionsListScreen;
 			case UIState.gameRulesScreen: return gameRulesScreen;
 			case UIState.clanSetupScreen: return clanSetupScreen;
+			case UIState.clanMainScreen: return clanMainScreen ? clanMainScreen.gameObject : null;
 			case UIState.globalChat: return null;
 			default: return infoScreen ? infoScreen.gameObject : null;	// the info states
 		}
@@ -236,15 +238,45 @@ public class MultiplayerSession : MonoBehaviour
 	// ---- clans ----
 
 	/// <summary>
-	/// The clan setup screen creates a clan, or edits the player's own; going back from it returns
-	/// to the start screen.
+	/// A member sees the clan's main screen; a player with no clan answers the first clan that
+	/// invited him, else the clan setup screen creates one.
 	/// </summary>
 	public virtual void OnShowClanScreen()
 	{
-		if (uiState == UIState.clanSetupScreen)
-			SetUIState(UIState.startScreen);
-		else
-			SetUIState(UIState.clanSetupScreen);
+		if (CloudSave_UserSession.logged_clan_id != 0u)
+		{
+			ShowClanMainScreen(CloudSave_UserSession.logged_clan_id, null, UIState.startScreen);
+			return;
+		}
+		int box = ShowInfoBox(Trl.Get("tNetClanProcessingWWWRequest"));
+		MultiplayerWWW.GetClanInvites(
+			(ClanInfo[] invites) => {
+				HideInfoBox(box);
+				if (invites.Length == 0)
+					SetUIState(UIState.clanSetupScreen);
+				else
+					ShowMessageBox(Trl.GetFormat("tNetClanInvitation", MultiplayerConfig.ClanTag(invites[0].tag) + " " + invites[0].name),
+						MultiMessageBoxButtons.Yes_No, new BoolCallable(accept => InviteToClanReply(invites[0], accept)));
+			},
+			(MultiplayerWWWErrorCode e) => {
+				HideInfoBox(box);
+				ShowMessageBox(Trl.Get("tNetWWWRequestResultGenericError"), MultiMessageBoxButtons.Close, null);
+			});
+	}
+
+	/// <summary>
+	/// Once answered, the clan screen shows again: the clan joined, or the next invitation.
+	/// </summary>
+	protected virtual void InviteToClanReply(ClanInfo clan, bool accept)
+	{
+		MultiplayerWWW.InviteToClanReply(clan, accept,
+			(WWWReplyResult result) => {
+				if (result == WWWReplyResult.OK)
+					OnShowClanScreen();
+				else
+					ShowMessageBox(MultiplayerClanMainScreen.GetResultText(result), MultiMessageBoxButtons.Close, null);
+			},
+			(MultiplayerWWWErrorCode e) => ShowMessageBox(Trl.Get("tNetWWWRequestResultGenericError"), MultiMessageBoxButtons.Close, null));
 	}
 
 	public virtual void OnShowClanRulesScreen()
@@ -253,38 +285,13 @@ public class MultiplayerSession : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows a clan's tag, name and public link on the info screen, asking the backend when clanInfo
-	/// is null; Back returns to backState.
+	/// The clan's main screen shows the clan, asked from the backend when clanInfo is null; Back
+	/// returns to backState.
 	/// </summary>
 	public virtual void ShowClanMainScreen(uint clanId, ClanInfo clanInfo, UIState backState)
 	{
-		if (clanInfo != null)
-		{
-			ShowInfo(UIState.clanMainScreen, GetClanInfoText(clanInfo), backState);
-			return;
-		}
-		ShowInfo(UIState.clanMainScreen, Trl.Get("tNetClanProcessingWWWRequest"), backState);
-		MultiplayerWWW.GetClanInfo(clanId, string.Empty,
-			(WWWReplyResult result, ClanInfo info) => {
-				if (uiState != UIState.clanMainScreen)
-					return;
-				if (result == WWWReplyResult.OK && info != null)
-					infoScreen.Show(GetClanInfoText(info));
-				else
-					infoScreen.Show(Trl.Get("tNetWWWRequestResultGenericError"));
-			},
-			(MultiplayerWWWErrorCode e) => {
-				if (uiState == UIState.clanMainScreen)
-					infoScreen.Show(Trl.Get("tNetWWWRequestResultGenericError"));
-			});
-	}
-
-	protected static string GetClanInfoText(ClanInfo clan)
-	{
-		string text = MultiplayerConfig.ClanTag(clan.tag) + " " + clan.name;
-		if (clan.public_www.Length > 0)
-			text += "\n" + clan.public_www;
-		return text;
+		clanMainScreen.SetClan(clanId, clanInfo, backState);
+		SetUIState(UIState.clanMainScreen);
 	}
 
 	// ---- message and info boxes ----

@@ -350,6 +350,72 @@ public class MultiplayerWWW : MonoBehaviour
 			"name", name, "public_www", publicWWW, "private_www", privateWWW);
 	}
 
+	/// <summary>
+	/// The names of the clan's members.
+	/// </summary>
+	public static MultiplayerWWW GetClanMembers(uint clanId, Action<WWWReplyResult, string[]> callback, Action<MultiplayerWWWErrorCode> errorCallback)
+	{
+		return Send("GetClanMembers", false, false, (result, reply) => {
+			JSONObject list = reply.GetField("members");
+			string[] names = new string[list ? list.Count : 0];
+			for (int i = 0; i < names.Length; i++)
+				names[i] = Str(list[i], "name");
+			callback(Result(result), names);
+		}, errorCallback, "clan_id", clanId.ToString());
+	}
+
+	/// <summary>
+	/// The owner invites a player by name; the player answers with InviteToClanReply.
+	/// </summary>
+	public static MultiplayerWWW SendInviteToClan(string playerName, Action<WWWReplyResult> callback, Action<MultiplayerWWWErrorCode> errorCallback)
+	{
+		return Send("SendInviteToClan", false, true, (result, reply) => callback(Result(result)), errorCallback, "player_name", playerName);
+	}
+
+	/// <summary>
+	/// The clans that invited the player.
+	/// </summary>
+	public static MultiplayerWWW GetClanInvites(Action<ClanInfo[]> callback, Action<MultiplayerWWWErrorCode> errorCallback)
+	{
+		return Send("GetClanInvites", false, false, (result, reply) => {
+			JSONObject list = reply.GetField("invites");
+			ClanInfo[] clans = new ClanInfo[list ? list.Count : 0];
+			for (int i = 0; i < clans.Length; i++)
+				clans[i] = Clan(list[i]);
+			callback(clans);
+		}, errorCallback);
+	}
+
+	/// <summary>
+	/// Accepting makes the player a member of the clan.
+	/// </summary>
+	public static MultiplayerWWW InviteToClanReply(ClanInfo clan, bool accept, Action<WWWReplyResult> callback, Action<MultiplayerWWWErrorCode> errorCallback)
+	{
+		return Send("InviteToClanReply", false, true, (result, reply) => {
+			if (Result(result) == WWWReplyResult.OK && accept)
+			{
+				CloudSave_UserSession.logged_clan_id = clan.clan_id;
+				CloudSave_UserSession.logged_clan_tag = clan.tag;
+			}
+			callback(Result(result));
+		}, errorCallback, "clan_id", clan.clan_id.ToString(), "accept", Flag(accept));
+	}
+
+	/// <summary>
+	/// The owner leaving passes the clan to the oldest member; the last one leaving ends it.
+	/// </summary>
+	public static MultiplayerWWW LeaveClan(Action<WWWReplyResult> callback, Action<MultiplayerWWWErrorCode> errorCallback)
+	{
+		return Send("LeaveClan", false, true, (result, reply) => {
+			if (Result(result) == WWWReplyResult.OK)
+			{
+				CloudSave_UserSession.logged_clan_id = 0;
+				CloudSave_UserSession.logged_clan_tag = string.Empty;
+			}
+			callback(Result(result));
+		}, errorCallback);
+	}
+
 	public static void SetNewsletterSetting(bool agree)
 	{
 		Send("SetNewsletterSetting", false, true, null, null, "agree", Flag(agree));

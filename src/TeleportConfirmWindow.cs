@@ -11,7 +11,7 @@ public class TeleportConfirmWindow : MonoBehaviour
     {
         unit = u;
         // Shows the unit's name and summon cost in the confirm prompt.
-        text.text = Trl.GetFormat("tTeleportConfirm", unit.uName, "" + u.TeleportCost());
+        text.text = Trl.GetFormat("tTeleportConfirm", Trl.Get(unit.uName), "" + u.TeleportCost());
     }
 
     /// <summary>

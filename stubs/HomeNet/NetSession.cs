@@ -235,8 +235,10 @@ namespace HomeNet
 
 		public void RequestNewMasterServerSessionID()
 		{
-			if (isServer && master != null && info.masterServerSessionID != 0)
-				master.Send("NEWID", info.masterServerSessionID, info.masterServerSessionKey);
+			if (!isServer || master == null || info.masterServerSessionID == 0) return;
+			master.Send("NEWID", info.masterServerSessionID, info.masterServerSessionKey);
+			// no id until the master's reply (OnMasterLine), so the game waits for the new one
+			info.masterServerSessionID = info.masterServerSessionKey = 0;
 		}
 
 		/// Leaves the session (the server ends it for everyone unless host migration is on).

@@ -53,7 +53,7 @@ public class MultiplayerTests
 	/// she writes to Bobby; he sees it all in his game, answers and ends his turn with the flag still
 	/// held, a whole round: Alice wins and Bobby loses in both games, each reads the other's chat;
 	/// her list of the match's players shows him; both ask for revenge and the match starts again
-	/// on the same map.
+	/// on the same map, and Alice's win of it counts as a second game.
 	/// </summary>
 	[Fact]
 	public void MatchToVictoryAndDefeatWithChatBothWaysThenRevenge()
@@ -85,6 +85,15 @@ public class MultiplayerTests
 			two.Wait(() => Side.Started() && (bool)two.InB("Started") && Side.Text("FinishWindow/Title") == "");
 			Assert.Contains("Hero netPlayer1 3;2", Side.Units());
 			Assert.Equal(Side.Units(), (string)two.InB("Units"));
+
+			// the revenge's win counts on its own (a new session id from the master)
+			two.A("hex 3 2", "hex 3 6", "hex 3 6", "wait 3", "click EndTurn");
+			two.Wait(() => (bool)two.InB("LocalTurn"));
+			two.B("click EndTurn");
+			two.Wait(() => Side.Text("FinishWindow/Title") != "");
+			two.A("click BackToBase", "wait 2", "click Multiplayer", "wait 1", "click PlayerScore");
+			two.Wait(() => Side.Text("PlayerScoreScreen/Games0") != "");
+			Assert.Equal("2", Side.Text("PlayerScoreScreen/Games0"));
 		}
 	}
 
@@ -291,7 +300,7 @@ public class MultiplayerTests
 
 	/// <summary>
 	/// Job 23: Alice founds a clan for its price in gold; her name carries its tag in the session
-	/// Bobby lists; she changes the clan's name.
+	/// Bobby lists; she changes the clan's name from its main screen.
 	/// </summary>
 	[Fact]
 	public void ClanCreatedAndChanged()
@@ -304,6 +313,8 @@ public class MultiplayerTests
 			Assert.Equal(Trl.Get("tNetClanCreatedInfo"), Side.Text("MessageBox/Text"));
 			Assert.Equal(500, Player.GetGold());
 			two.A("click Close");
+			two.Wait(() => Side.Active("ClanSetup"));
+			two.A("click ClanSetup");
 			two.Wait(() => Side.Text("ClanSetupScreen/Name") == "Alpha Wolves");
 			Assert.Equal("[ABC]", Side.Text("ClanSetupScreen/TagValue"));
 			two.A("click Name", "key Backspace", "key Backspace", "key Backspace", "key Backspace", "key Backspace", "type Lions", "click Setup");
@@ -315,6 +326,41 @@ public class MultiplayerTests
 			two.B("click JoinSession");
 			two.Wait(() => (bool)two.InB("Active", "Session(Clone)"));
 			Assert.StartsWith("Host: Alice[ABC]", (string)two.InB("Text", "Session(Clone)/Info1"));
+		}
+	}
+
+	/// <summary>
+	/// Job 23: Alice invites Bobby to her clan by his name; he accepts the invitation and both see
+	/// the two of them as its members; he leaves it and she is its only member again.
+	/// </summary>
+	[Fact]
+	public void ClanInviteAcceptedThenMemberLeaves()
+	{
+		using (Two two = new Two())
+		{
+			Player.AddGold(1500);
+			two.A("click Clan", "click Tag", "type ABC", "click Name", "type Alpha Wolves", "click Setup");
+			two.Wait(() => Side.Active("MessageBox"));
+			two.A("click Close");
+			two.Wait(() => Side.Active("Invite"));
+			two.A("click InviteName", "type Bobby", "click Invite");
+			two.Wait(() => Side.Active("MessageBox"));
+			Assert.Equal(Trl.Get("tNetClanInviteSent"), Side.Text("MessageBox/Text"));
+			two.B("click Clan");
+			two.Wait(() => (bool)two.InB("Active", "MessageBox"));
+			Assert.Equal(Trl.GetFormat("tNetClanInvitation", "[ABC] Alpha Wolves"), (string)two.InB("Text", "MessageBox/Text"));
+			two.B("click Yes");
+			two.Wait(() => (string)two.InB("Text", "ClanMainScreen/Members") != "");
+			Assert.Equal("Alice\nBobby", (string)two.InB("Text", "ClanMainScreen/Members"));
+			two.A("click Close", "click Back", "click Clan");
+			two.Wait(() => Side.Text("ClanMainScreen/Members") != "");
+			Assert.Equal("Alice\nBobby", Side.Text("ClanMainScreen/Members"));
+
+			two.B("click Leave", "click Yes");
+			two.Wait(() => (bool)two.InB("Active", "StartScreen"));
+			two.A("click Back", "click Clan");
+			two.Wait(() => Side.Text("ClanMainScreen/Members") != "");
+			Assert.Equal("Alice", Side.Text("ClanMainScreen/Members"));
 		}
 	}
 
