@@ -27,12 +27,24 @@ public static class Program
 			line = line.Trim();
 			if (line.Length == 0 || line.StartsWith("#")) continue;
 			Console.WriteLine("> " + line);
-			int space = line.IndexOf(' ');
-			string cmd = space < 0 ? line : line.Substring(0, space), arg = space < 0 ? "" : line.Substring(space + 1).Trim();
-			try { Run(cmd, arg); }
+			try { Run(line); }
+			catch (CommandError e) { Console.WriteLine("error: " + e.Message); }
 			catch (Exception e) { Console.WriteLine("error: " + e.GetType().Name + ": " + e.Message); }
 		}
 		Application.Quit();
+	}
+
+	/// <summary>A command the host can't carry out (no such object, key or command); the host prints it and goes on.</summary>
+	public class CommandError : Exception
+	{
+		public CommandError(string message) : base(message) { }
+	}
+
+	/// <summary>Runs one typed line: the command, a space, its argument.</summary>
+	public static void Run(string line)
+	{
+		int space = line.IndexOf(' ');
+		Run(space < 0 ? line : line.Substring(0, space), space < 0 ? "" : line.Substring(space + 1).Trim());
 	}
 
 	public static void Run(string cmd, string arg)
@@ -42,7 +54,7 @@ public static class Program
 			case "click": Click(arg); break;
 			case "key":
 				KeyCode key;
-				if (!Enum.TryParse(arg, true, out key)) { Console.WriteLine("error: no key " + arg); return; }
+				if (!Enum.TryParse(arg, true, out key)) throw new CommandError("no key " + arg);
 				EngineHost.PressKey(key);
 				EngineHost.Frames(3);
 				break;
@@ -57,19 +69,23 @@ public static class Program
 			case "hex": Hex(arg); break;
 			case "units": Units(); break;
 			case "quit": Application.Quit(); break;
-			default: Console.WriteLine("error: unknown command " + cmd); break;
+			default: throw new CommandError("unknown command " + cmd);
 		}
 	}
 
-	// NAME#N is the N-th active object of that name (e.g. the icons a window makes from one template).
-	static GameObject Find(string nameOrPath)
+	/// <summary>
+	/// The active object of that name or path, the commands' target; NAME#N is the N-th active object
+	/// of that name (e.g. the icons a window makes from one template). None is a CommandError.
+	/// </summary>
+	public static GameObject Find(string nameOrPath)
 	{
-		if (nameOrPath.Contains("/")) return GameObject.Find(nameOrPath);
-		int n = 1, hash = nameOrPath.LastIndexOf('#');
-		if (hash > 0 && int.TryParse(nameOrPath.Substring(hash + 1), out n)) nameOrPath = nameOrPath.Substring(0, hash);
+		if (nameOrPath.Contains("/")) return GameObject.Find(nameOrPath) ?? throw new CommandError("no active object " + nameOrPath);
+		string name = nameOrPath;
+		int n = 1, hash = name.LastIndexOf('#');
+		if (hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) name = name.Substring(0, hash);
 		foreach (var go in EngineHost.AllObjects())
-			if (go.name == nameOrPath && go.activeInHierarchy && --n == 0) return go;
-		return null;
+			if (go.name == name && go.activeInHierarchy && --n == 0) return go;
+		throw new CommandError("no active object " + nameOrPath);
 	}
 
 	// Puts the mouse on the object's collider through the camera that sees its layer (the nearest one
@@ -77,9 +93,8 @@ public static class Program
 	static void Click(string target)
 	{
 		var go = Find(target);
-		if (go == null) { Console.WriteLine("error: no active object " + target); return; }
 		var col = go.GetComponent<Collider>();
-		if (col == null || !col.enabled) { Console.WriteLine("error: " + target + " has no collider"); return; }
+		if (col == null || !col.enabled) throw new CommandError(target + " has no collider");
 		Camera cam = null;
 		Vector3 pos = Vector3.zero;
 		foreach (var c in Camera.allCameras)
@@ -91,8 +106,14 @@ public static class Program
 			cam = c;
 			pos = new Vector3(p.x * Screen.width / c.pixelWidth, p.y * Screen.height / c.pixelHeight, 0);
 		}
-		if (cam == null) { Console.WriteLine("error: no camera sees " + target); return; }
-		EngineHost.SetMousePosition(pos);
+		if (cam == null) throw new CommandError("no camera sees " + target);
+		Press(pos);
+	}
+
+	// Puts the mouse there, presses it for one frame and releases it.
+	static void Press(Vector3 screenPos)
+	{
+		EngineHost.SetMousePosition(screenPos);
 		EngineHost.Frame();
 		EngineHost.SetMouseButton(0, true);
 		EngineHost.Frame();
@@ -106,7 +127,7 @@ public static class Program
 	static void Hex(string arg)
 	{
 		string[] xy = arg.Split(' ');
-		if (!Map.instance || xy.Length < 2) { Console.WriteLine("error: hex X Y in a battle"); return; }
+		if (!Map.instance || xy.Length < 2) throw new CommandError("hex X Y in a battle");
 		Vector3 p = Map.Cube2World(new Vector3(int.Parse(xy[0]), int.Parse(xy[1]), 0)) + Vector3.up * 1.1f;
 		Camera cam = MUI_Input.GetCamera();
 		Vector3 s = cam.WorldToScreenPoint(p);
@@ -116,12 +137,7 @@ public static class Program
 			EngineHost.Wait(2);
 			s = cam.WorldToScreenPoint(p);
 		}
-		EngineHost.SetMousePosition(new Vector3(s.x, s.y, 0));
-		EngineHost.Frame();
-		EngineHost.SetMouseButton(0, true);
-		EngineHost.Frame();
-		EngineHost.SetMouseButton(0, false);
-		EngineHost.Frames(4);
+		Press(new Vector3(s.x, s.y, 0));
 	}
 
 	static void Units()
@@ -137,9 +153,7 @@ public static class Program
 	{
 		if (target.Length > 0)
 		{
-			var go = Find(target);
-			if (go == null) Console.WriteLine("error: no active object " + target);
-			else Print(go.transform, 0);
+			Print(Find(target).transform, 0);
 			return;
 		}
 		foreach (var go in EngineHost.AllObjects())

@@ -25,6 +25,33 @@ public static partial class Scenes
 				m.Invoke(null, null);
 	}
 
+	/// <summary>The layer of the interface, seen by the UI camera only.</summary>
+	internal static readonly int MuiLayer = LayerMask.NameToLayer("MUI");
+
+	/// <summary>
+	/// The UI camera with MUI_Input (orthographic, seeing only the MUI layer). Alone in its scene it is
+	/// the main camera; over a world camera it is drawn on top of it (depth 1, clearing depth only) at
+	/// size 6.
+	/// </summary>
+	internal static Camera UICamera(string name, Vector3 position, bool overWorld)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.position = position;
+		Camera c = (Camera)go.AddComponent(typeof(Camera));
+		c.orthographic = true;
+		c.cullingMask = 1 << MuiLayer;
+		if (overWorld)
+		{
+			c.orthographicSize = 6;
+			c.depth = 1;
+			c.clearFlags = CameraClearFlags.Depth;
+		}
+		else
+			go.tag = "MainCamera";
+		go.AddComponent(typeof(MUI_Input));
+		return c;
+	}
+
 	static void EmptyScene()
 	{
 		var cam = new GameObject("Main Camera");

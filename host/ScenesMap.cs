@@ -9,8 +9,6 @@ using UnityEngine;
 /// </summary>
 static partial class Scenes
 {
-	const int MapLayerMui = 14;
-
 	// The pins of each race's map: mission id and place on the map.
 	static readonly object[][] mapPins = {
 		new object[] { "Tutorial", -6f, 2f, "M_IceHorn", -3f, -1f, "human_2", 1f, 1f, "human_3", 5f, -1f },
@@ -31,7 +29,7 @@ static partial class Scenes
 
 	static void BuildMap(object[] pins)
 	{
-		MapCamera();
+		UICamera("MUI_Camera", new Vector3(0, 0, -10), false);
 		// The pins come first, so they find the missions before UI_Missions wakes and looks at them.
 		GameObject buttons = new GameObject("buttons");
 		for (int i = 0; i < pins.Length; i += 3)
@@ -79,7 +77,7 @@ static partial class Scenes
 
 	static void BuildSkirmish()
 	{
-		MapCamera();
+		UICamera("MUI_Camera", new Vector3(0, 0, -10), false);
 		GameObject root = new GameObject("Skirmish");
 		UI_MissionsSkirmish ui = (UI_MissionsSkirmish)root.AddComponent(typeof(UI_MissionsSkirmish));
 		GameObject buttons = new GameObject("buttons");
@@ -126,22 +124,11 @@ static partial class Scenes
 		MapBack().AddComponent(typeof(SetupBaseScene));
 	}
 
-	static void MapCamera()
-	{
-		GameObject go = new GameObject("MUI_Camera");
-		go.tag = "MainCamera";
-		go.transform.position = new Vector3(0, 0, -10);
-		Camera cam = (Camera)go.AddComponent(typeof(Camera));
-		cam.orthographic = true;
-		cam.cullingMask = 1 << MapLayerMui;
-		go.AddComponent(typeof(MUI_Input));
-	}
-
 	// A UI button: a collider on the MUI layer and MUI_Button calling function on target (itself when null).
 	static GameObject MapButton(string name, GameObject parent, float x, float y, GameObject target, string function)
 	{
 		GameObject go = new GameObject(name);
-		go.layer = MapLayerMui;
+		go.layer = MuiLayer;
 		go.transform.parent = parent.transform;
 		go.transform.localPosition = new Vector3(x, y, 0);
 		go.AddComponent(typeof(BoxCollider));
@@ -174,7 +161,7 @@ static partial class Scenes
 	static GameObject MapBack()
 	{
 		GameObject go = new GameObject("Back");
-		go.layer = MapLayerMui;
+		go.layer = MuiLayer;
 		go.transform.position = new Vector3(-7.5f, 4, 0);
 		go.AddComponent(typeof(BoxCollider));
 		go.AddComponent(typeof(MUI_click_LoadScene_Fade));

@@ -56,7 +56,6 @@ public static partial class Scenes
 /// </summary>
 public static class MenuKit
 {
-	const int mui = 14;
 	static readonly Vector3 origin = new Vector3(2000, 0, 0);
 	static int slot;
 
@@ -67,16 +66,8 @@ public static class MenuKit
 		GameObject cam = new GameObject("Main Camera");
 		cam.tag = "MainCamera";
 		cam.transform.position = worldCam;
-		((Camera)cam.AddComponent(typeof(Camera))).cullingMask = ~(1 << mui);
-		GameObject uiCam = new GameObject("MUI_Camera");
-		uiCam.transform.position = origin + new Vector3(0, 0, -10);
-		Camera c = (Camera)uiCam.AddComponent(typeof(Camera));
-		c.orthographic = true;
-		c.orthographicSize = 6;
-		c.cullingMask = 1 << mui;
-		c.depth = 1;
-		c.clearFlags = CameraClearFlags.Depth;
-		uiCam.AddComponent(typeof(MUI_Input));
+		((Camera)cam.AddComponent(typeof(Camera))).cullingMask = ~(1 << Scenes.MuiLayer);
+		Scenes.UICamera("MUI_Camera", origin + new Vector3(0, 0, -10), true);
 		GameObject ui = new GameObject("UI");
 		ui.transform.position = origin;
 		return ui;
@@ -86,7 +77,7 @@ public static class MenuKit
 	public static GameObject Node(string name, GameObject parent, float z)
 	{
 		GameObject go = new GameObject(name);
-		go.layer = mui;
+		go.layer = Scenes.MuiLayer;
 		if (parent)
 			go.transform.parent = parent.transform;
 		go.transform.localPosition = new Vector3(0, 0, z);

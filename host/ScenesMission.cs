@@ -177,34 +177,11 @@ public static partial class Scenes
 	/// </summary>
 	static void MapObjects(Battle b)
 	{
-		GameObject gate = new GameObject("Gate");
-		gate.transform.position = HexPos(GateAt[0], GateAt[1]);
-		gate.transform.eulerAngles = new Vector3(0, 180, 0);
-		Gate g = (Gate)gate.AddComponent(typeof(Gate));
-		GameObject bars = new GameObject("Bars");
-		bars.AddComponent(typeof(MeshRenderer));
-		bars.transform.parent = gate.transform;
-		bars.transform.localPosition = Vector3.zero;
-		g.bars = bars.transform;
-		GameObject guard = new GameObject("GateGuard");
-		guard.layer = LayerMask.NameToLayer("unit");
-		guard.transform.parent = gate.transform;
-		guard.transform.localPosition = Vector3.zero;
-		guard.transform.localScale = new Vector3(3.6f, 0.2f, 3.6f);
-		guard.AddComponent(typeof(MeshRenderer));
-		guard.AddComponent(typeof(MeshCollider));
-		g.unit = (Unit)guard.AddComponent(typeof(Unit));
-		g.unit.party = eParty.enemy;
-		g.unit.AIsetting = eAIType.PassTurn;
-		g.unit.uName = "tGate";
-		g.unit.HP = 300;
-		g.unit.attack = 0;
-		g.unit.count = 1;
-		g.unit.prefab = Resources.Load("Soldiers/Gate") as GameObject;
-		g.unit.armor = 50;
-		g.unit.simple = true;
-		g.unit.inanimate = true;
-		g.unit.missionID = 30;
+		Unit guard = PlaceGate(GateAt[0], GateAt[1], 180, eParty.enemy);
+		guard.AIsetting = eAIType.PassTurn;
+		guard.attack = 0;
+		guard.armor = 50;
+		guard.missionID = 30;
 
 		GameObject chest = new GameObject("Chest");
 		chest.transform.position = HexPos(ChestAt[0], ChestAt[1]);
@@ -226,13 +203,52 @@ public static partial class Scenes
 		platform.AddComponent(typeof(BoxCollider));
 		((Lift)lift.AddComponent(typeof(Lift))).platform = platform.transform;
 
-		GameObject tp = new GameObject("Teleport");
+		PlaceTeleport("Teleport", TeleportAt[0], TeleportAt[1]);
+	}
+
+	/// <summary>
+	/// A gate on hex (x, y) turned by yaw degrees, with its bars and its guard, the unit that stands for
+	/// the gate (of that party, 300 HP, one man, simple and inanimate). Returns the guard.
+	/// </summary>
+	static Unit PlaceGate(int x, int y, float yaw, eParty party)
+	{
+		GameObject gate = new GameObject("Gate");
+		gate.transform.position = HexPos(x, y);
+		gate.transform.eulerAngles = new Vector3(0, yaw, 0);
+		Gate g = (Gate)gate.AddComponent(typeof(Gate));
+		GameObject bars = new GameObject("Bars");
+		bars.AddComponent(typeof(MeshRenderer));
+		bars.transform.parent = gate.transform;
+		bars.transform.localPosition = Vector3.zero;
+		g.bars = bars.transform;
+		GameObject guard = new GameObject("GateGuard");
+		guard.layer = LayerMask.NameToLayer("unit");
+		guard.transform.parent = gate.transform;
+		guard.transform.localPosition = Vector3.zero;
+		guard.transform.localScale = new Vector3(3.6f, 0.2f, 3.6f);
+		guard.AddComponent(typeof(MeshRenderer));
+		guard.AddComponent(typeof(MeshCollider));
+		g.unit = (Unit)guard.AddComponent(typeof(Unit));
+		g.unit.party = party;
+		g.unit.uName = "tGate";
+		g.unit.HP = 300;
+		g.unit.count = 1;
+		g.unit.prefab = Resources.Load("Soldiers/Gate") as GameObject;
+		g.unit.simple = true;
+		g.unit.inanimate = true;
+		return g.unit;
+	}
+
+	/// <summary>A teleport on hex (x, y): the object the player taps (on the unit layer) to bring units in.</summary>
+	static Teleport PlaceTeleport(string name, int x, int y)
+	{
+		GameObject tp = new GameObject(name);
 		tp.layer = LayerMask.NameToLayer("unit");
-		tp.transform.position = HexPos(TeleportAt[0], TeleportAt[1]) + new Vector3(0, 0.5f, 0);
+		tp.transform.position = HexPos(x, y) + new Vector3(0, 0.5f, 0);
 		tp.transform.localScale = new Vector3(4, 1, 4);
 		tp.AddComponent(typeof(MeshRenderer));
 		tp.AddComponent(typeof(BoxCollider));
-		tp.AddComponent(typeof(Teleport));
+		return (Teleport)tp.AddComponent(typeof(Teleport));
 	}
 
 	/// <summary>
@@ -403,7 +419,7 @@ public static partial class Scenes
 		GameObject cam = new GameObject("Main Camera");
 		cam.tag = "MainCamera";
 		cam.transform.parent = pivot.transform;
-		((Camera)cam.AddComponent(typeof(Camera))).cullingMask = ~(1 << LayerMask.NameToLayer("MUI"));
+		((Camera)cam.AddComponent(typeof(Camera))).cullingMask = ~(1 << MuiLayer);
 		CameraMove move = (CameraMove)cam.AddComponent(typeof(CameraMove));
 		move.pivot = pivot.transform;
 

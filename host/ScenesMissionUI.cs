@@ -9,20 +9,9 @@ using UnityEngine;
 /// </summary>
 public static partial class Scenes
 {
-	static int muiLayer;
-
 	static void BuildUI(Battle b, CameraMove move, GameObject saveLoad)
 	{
-		muiLayer = LayerMask.NameToLayer("MUI");
-		GameObject uiCam = new GameObject("UICamera");
-		uiCam.transform.position = new Vector3(-1000, 0, -10);
-		Camera c = (Camera)uiCam.AddComponent(typeof(Camera));
-		c.orthographic = true;
-		c.orthographicSize = 6;
-		c.cullingMask = 1 << muiLayer;
-		c.depth = 1;
-		c.clearFlags = CameraClearFlags.Depth;
-		uiCam.AddComponent(typeof(MUI_Input));
+		UICamera("UICamera", new Vector3(-1000, 0, -10), true);
 		GameObject root = new GameObject("UI");
 		root.transform.position = new Vector3(-1000, 0, 0);
 		Transform ui = b.ui = root.transform;
@@ -230,7 +219,7 @@ public static partial class Scenes
 	static GameObject Node(string name, Transform parent, float x, float y, float z)
 	{
 		GameObject go = new GameObject(name);
-		go.layer = muiLayer;
+		go.layer = MuiLayer;
 		go.transform.parent = parent;
 		go.transform.localPosition = new Vector3(x, y, z);
 		return go;

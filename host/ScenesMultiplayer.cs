@@ -10,8 +10,6 @@ using UnityEngine;
 /// </summary>
 static partial class Scenes
 {
-	const int MpLayerMui = 14;
-
 	static void RegisterMultiplayer()
 	{
 		EngineHost.RegisterScene(LoadingLevel.levelMultiplayer, BuildMultiplayer);
@@ -66,37 +64,11 @@ static partial class Scenes
 			GameObject flag = new GameObject("Flag_" + party);
 			flag.transform.position = HexPos(at[8], at[9]);
 			((MultiplayerFlag)flag.AddComponent(typeof(MultiplayerFlag))).party = party;
-			GameObject tp = new GameObject("Teleport_" + party);
-			tp.layer = LayerMask.NameToLayer("unit");
-			tp.transform.position = HexPos(at[10], at[11]) + new Vector3(0, 0.5f, 0);
-			tp.transform.localScale = new Vector3(4, 1, 4);
-			tp.AddComponent(typeof(MeshRenderer));
-			tp.AddComponent(typeof(BoxCollider));
-			((Teleport)tp.AddComponent(typeof(Teleport))).multiplayerParty = party;
+			PlaceTeleport("Teleport_" + party, at[10], at[11]).multiplayerParty = party;
 		}
 
 		// the gate belongs to nobody until a unit stands in it or north of it
-		GameObject gate = new GameObject("Gate");
-		gate.transform.position = HexPos(5, 4);
-		Gate g = (Gate)gate.AddComponent(typeof(Gate));
-		g.bars = new GameObject("Bars").transform;
-		g.bars.gameObject.AddComponent(typeof(MeshRenderer));
-		g.bars.parent = gate.transform;
-		GameObject guard = new GameObject("GateGuard");
-		guard.layer = LayerMask.NameToLayer("unit");
-		guard.transform.parent = gate.transform;
-		guard.transform.localPosition = Vector3.zero;
-		guard.transform.localScale = new Vector3(3.6f, 0.2f, 3.6f);
-		guard.AddComponent(typeof(MeshRenderer));
-		guard.AddComponent(typeof(MeshCollider));
-		g.unit = (Unit)guard.AddComponent(typeof(Unit));
-		g.unit.party = eParty.neutral;
-		g.unit.uName = "tGate";
-		g.unit.HP = 300;
-		g.unit.count = 1;
-		g.unit.prefab = Resources.Load("Soldiers/Gate") as GameObject;
-		g.unit.simple = true;
-		g.unit.inanimate = true;
+		PlaceGate(5, 4, 0, eParty.neutral);
 		GameObject chest = new GameObject("Chest");
 		chest.transform.position = HexPos(5, 3);
 		chest.AddComponent(typeof(Chest));
@@ -148,13 +120,7 @@ static partial class Scenes
 
 	static void BuildMultiplayer()
 	{
-		GameObject cam = new GameObject("MUI_Camera");
-		cam.tag = "MainCamera";
-		cam.transform.position = new Vector3(0, 0, -10);
-		Camera c = (Camera)cam.AddComponent(typeof(Camera));
-		c.orthographic = true;
-		c.cullingMask = 1 << MpLayerMui;
-		cam.AddComponent(typeof(MUI_Input));
+		UICamera("MUI_Camera", new Vector3(0, 0, -10), false);
 
 		GameObject root = new GameObject("MultiplayerSession");
 		MultiplayerSession s = (MultiplayerSession)root.AddComponent(typeof(MultiplayerSession));
@@ -467,7 +433,7 @@ static partial class Scenes
 	static GameObject MpNode(string name, GameObject parent, float x, float y, float z)
 	{
 		GameObject go = new GameObject(name);
-		go.layer = MpLayerMui;
+		go.layer = MuiLayer;
 		if (parent)
 			go.transform.parent = parent.transform;
 		go.transform.localPosition = new Vector3(x, y, z);

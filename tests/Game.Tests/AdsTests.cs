@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
-using static MenuTests;
+using static TestKit;
 
 /// <summary>
 /// Job 17, the ads of the host's menu and base: a rewarded video asked for, watched and rewarded

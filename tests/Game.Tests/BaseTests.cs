@@ -1,6 +1,6 @@
 using UnityEngine;
 using Xunit;
-using static MenuTests;
+using static TestKit;
 
 /// <summary>
 /// Jobs 9, 10 and 11, the host's human base: upgrades for gems, houses and the army, the

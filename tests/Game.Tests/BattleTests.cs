@@ -1,6 +1,6 @@
-using System.IO;
 using UnityEngine;
 using Xunit;
+using static TestKit;
 
 /// <summary>
 /// Job 3, the player's turn in a battle (the host's mission scene, played with the host's commands:
@@ -16,11 +16,7 @@ public class BattleTests
 	/// </summary>
 	internal static string Start(eRace race)
 	{
-		EngineHost.Reset();
-		EngineHost.dataFolder = Directory.CreateTempSubdirectory("battle").FullName;
-		Scenes.Register();
-		Player.Init();
-		Player.ClearAllMembers();
+		NewProfile();
 		Player.SetTutorialFinished(true);
 		Player.SetCurrentRace(race);
 		string id = MissionManager.instance.greenskinFirstMission;
@@ -62,32 +58,12 @@ public class BattleTests
 			EngineHost.Wait(0.5f);
 	}
 
-	/// <summary>A typed command of the host, e.g. "hex 4 2" or "click EndTurn".</summary>
-	internal static void Do(string line)
-	{
-		int space = line.IndexOf(' ');
-		Program.Run(line.Substring(0, space), line.Substring(space + 1));
-	}
-
 	/// <summary>Taps a hex twice (select the target, then act) and waits for the action.</summary>
 	internal static void Twice(int x, int y)
 	{
 		Do("hex " + x + " " + y);
 		Do("hex " + x + " " + y);
 		EngineHost.Wait(4);
-	}
-
-	internal static GameObject Find(string name)
-	{
-		foreach (GameObject go in EngineHost.AllObjects())
-			if (go.name == name && go.activeInHierarchy)
-				return go;
-		return null;
-	}
-
-	internal static string Text(string path)
-	{
-		return ((TextMesh)GameObject.Find(path).GetComponent(typeof(TextMesh))).text;
 	}
 
 	internal static Unit U(int id)

@@ -1,6 +1,6 @@
-using System.IO;
 using UnityEngine;
 using Xunit;
+using static TestKit;
 
 /// <summary>
 /// Job 2, the campaign map (Map_human of the host): pins unlocked by the mission before, stars,
@@ -8,46 +8,7 @@ using Xunit;
 /// </summary>
 public class CampaignTests
 {
-	// A fresh engine, data folder and profile, the host's scenes registered; the missions' own scenes
-	// are left empty, so a test sees what the map asked for.
-	internal static void NewProfile(params string[] missions)
-	{
-		EngineHost.Reset();
-		EngineHost.dataFolder = Directory.CreateTempSubdirectory("campaign").FullName;
-		Scenes.Register();
-		foreach (string id in missions)
-			EngineHost.RegisterScene(id, () => { });
-		Player.Init();
-		Player.ClearAllMembers();
-		// A mission scene would have taken this up (SaveLoadManager.Start); none runs here.
-		SaveLoadManager.loadOnStart = false;
-	}
-
-	internal static GameObject Find(string name)
-	{
-		foreach (GameObject go in EngineHost.AllObjects())
-			if (go.name == name && go.activeInHierarchy)
-				return go;
-		return null;
-	}
-
-	internal static string Text(string path)
-	{
-		return ((TextMesh)GameObject.Find(path).GetComponent(typeof(TextMesh))).text;
-	}
-
-	// Presses and releases the mouse on the object, through MUI_Input on the UI camera.
-	internal static void Click(string name)
-	{
-		Collider col = (Collider)Find(name).GetComponent(typeof(Collider));
-		EngineHost.SetMousePosition(Camera.main.WorldToScreenPoint(col.bounds.center));
-		EngineHost.Frame();
-		EngineHost.SetMouseButton(0, true);
-		EngineHost.Frame();
-		EngineHost.SetMouseButton(0, false);
-		EngineHost.Frames(4);
-	}
-
+	// The missions' own scenes are left empty (NewProfile), so a test sees what the map asked for.
 	static string Marker(string pin)
 	{
 		return Find(pin).renderer.sharedMaterial.name;

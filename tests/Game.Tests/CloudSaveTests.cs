@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
-using static MenuTests;
+using static TestKit;
 
 public class CloudSaveTests
 {
@@ -12,8 +10,7 @@ public class CloudSaveTests
 	static void StartServers(string folder)
 	{
 		Servers.ServersMain.Start(0, Path.Combine(folder, "servers"));
-		Dictionary<string, List<string>> values = (Dictionary<string, List<string>>)typeof(GameConfig).GetMethod("Values", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-		values["CloudSaveServer"] = new List<string> { "http://127.0.0.1:" + Servers.ServersMain.BackendPort + "/" };
+		SetConfig("CloudSaveServer", "http://127.0.0.1:" + Servers.ServersMain.BackendPort + "/");
 	}
 
 	/// <summary>
@@ -23,9 +20,7 @@ public class CloudSaveTests
 	[Fact]
 	public void SignInSendsLocalSaveAndImportsItBack()
 	{
-		EngineHost.Reset();
-		string folder = Directory.CreateTempSubdirectory("cloudsave").FullName;
-		EngineHost.dataFolder = folder;
+		string folder = Fresh();
 		StartServers(folder);
 		try
 		{
@@ -87,14 +82,7 @@ public class CloudSaveTests
 
 	static void SignIn()
 	{
-		Click("SignIn");
-		Click("Mail");
-		EngineHost.TypeText("player@test");
-		EngineHost.Frames(2);
-		Click("Password");
-		EngineHost.TypeText("secret");
-		EngineHost.Frames(2);
-		Click("Login");
+		Do("click SignIn", "click Mail", "type player@test", "click Password", "type secret", "click Login");
 		WaitFor(() => CloudSave_UserSession.IsLoggedIn());
 		EngineHost.Frames(30);
 	}

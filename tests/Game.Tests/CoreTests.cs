@@ -1,17 +1,11 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static TestKit;
 
 public class CoreTests
 {
-	static void StartEngine()
-	{
-		EngineHost.Reset();
-		EngineHost.dataFolder = Directory.CreateTempSubdirectory("core").FullName;
-	}
-
 	/// <summary>
 	/// The multiplayer rules screen shows its translated text with the five config values put in
 	/// their places.
@@ -19,7 +13,7 @@ public class CoreTests
 	[Fact]
 	public void RulesScreenShowsTextWithConfigValues()
 	{
-		StartEngine();
+		Fresh();
 		GameObject textObject = new GameObject("InfoText");
 		TextMesh text = (TextMesh)textObject.AddComponent(typeof(TextMesh));
 		textObject.AddComponent(typeof(MUI_Text));
@@ -42,7 +36,7 @@ public class CoreTests
 	[Fact]
 	public void TextsByKey()
 	{
-		StartEngine();
+		Fresh();
 		Assert.Equal("tNoSuchKey", Trl.Get("tNoSuchKey"));
 		Assert.False(Trl.Has("tNoSuchKey"));
 		Assert.Equal("Leaderboard: Elves, March 2024", Trl.GetFormat("tNetLeaderboardNameTypeMonthYearDateFormat", Trl.Get(Race.raceNames[(int)eRace.elf]), Trl.Get("tMonth_03"), "2024"));
@@ -56,7 +50,7 @@ public class CoreTests
 	[Fact]
 	public void SkirmishSettingsRoundTrip()
 	{
-		StartEngine();
+		Fresh();
 		Skirmish.difficulty = 2;
 		Skirmish.seed = 517;
 		Skirmish.race = eRace.dwarf;
@@ -79,7 +73,7 @@ public class CoreTests
 	[Fact]
 	public void ChangedGoldIsReportedInMultiplayer()
 	{
-		StartEngine();
+		Fresh();
 		List<string> log = new List<string>();
 		System.Action<string> consoleLog = EngineHost.log;
 		EngineHost.log = log.Add;

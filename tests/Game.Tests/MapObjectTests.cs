@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static TestKit;
 
 /// <summary>
 /// Job 7, the map objects of a battle: the chest on the high rock reached by the lift, the gate, the
@@ -24,22 +25,22 @@ public class MapObjectTests
 
 		hero.Hit(100, null, null, false);
 		hero.TeleportTo(BattleTests.Hex(8, 2));
-		BattleTests.Do("hex 8 2");
+		Do("hex 8 2");
 		BattleTests.Twice(11, 3);
 		Assert.Equal(BattleTests.Hex(11, 3), hero.GetPos());
 		Assert.True(lift.platform.position.y > 12);
-		Assert.True(BattleTests.Find("ChestWindow"));
+		Assert.True(Find("ChestWindow"));
 		Assert.Equal(1, Mission.GetScrolls().GetScrollAmount(eScroll.fireRain));
 		Assert.Equal(2, Mission.GetScrolls().GetScrollAmount(eScroll.healing_100));
 		Assert.InRange(Mission.gold, 50, 99);
-		BattleTests.Do("click ChestClose");
+		Do("click ChestClose");
 		EngineHost.Frames(3);
 		Assert.Null(Object.FindObjectOfType(typeof(Chest)));
 
 		int gold = Mission.gold;
-		BattleTests.Do("hex 2 1");
-		BattleTests.Do("click UnitSlot(Clone)#1");
-		BattleTests.Do("click TeleportYes");
+		Do("hex 2 1");
+		Do("click UnitSlot(Clone)#1");
+		Do("click TeleportYes");
 		EngineHost.Wait(1);
 		Unit brought = UnitManager.GetUnitAt(BattleTests.Hex(2, 1));
 		Assert.Equal(eUpgrade.human_Militia, brought.upgrade);
@@ -50,7 +51,7 @@ public class MapObjectTests
 		BattleTests.EndTurn();
 		Assert.Equal(300 + 5, hero.GetHP());
 		Assert.Equal(eParty.player, gate.unit.party);
-		Assert.Equal(Trl.Get("tGateCaptured"), BattleTests.Text("UI/Message/Text"));
+		Assert.Equal(Trl.Get("tGateCaptured"), Text("UI/Message/Text"));
 		BattleTests.NewTurn();
 		Assert.False(gate.unit.IsObstacle());
 	}
@@ -63,7 +64,7 @@ public class MapObjectTests
 	public void GoblinHeroLeavesASpiritForTheTurn()
 	{
 		BattleTests.Start(eRace.greenskin);
-		BattleTests.Do("hex 4 2");
+		Do("hex 4 2");
 		BattleTests.Twice(4, 4);
 		Unit spirit = UnitManager.GetUnitAt(BattleTests.Hex(4, 2));
 		Assert.Equal(eUnitIdentifier.GoblinSpirit, spirit.uIdentifier);

@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -13,8 +12,7 @@ public class MapTests
 	[Fact]
 	public void UnitPathFollowsTheTerrainHeightsAndMapObjects()
 	{
-		EngineHost.Reset();
-		EngineHost.dataFolder = Directory.CreateTempSubdirectory("map").FullName;
+		TestKit.Fresh();
 
 		Texture2D tex = new Texture2D(8, 8);
 		for (int x = 0; x < 8; x++)

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static TestKit;
 
 /// <summary>
 /// Job 8, the mission save: made when each turn starts, continued from the campaign map after
@@ -10,13 +11,13 @@ public class MissionSaveTests
 {
 	static void LeaveAndContinue()
 	{
-		BattleTests.Do("click Exit");
-		BattleTests.Do("click ExitYes");
+		Do("click Exit");
+		Do("click ExitYes");
 		EngineHost.Wait(2);
 		Assert.Equal("Base_human", Application.loadedLevelName);
-		BattleTests.Do("load Map_human");
-		BattleTests.Do("click Pin_" + Player.currentMission);
-		BattleTests.Do("click Continue");
+		Do("load Map_human");
+		Do("click Pin_" + Player.currentMission);
+		Do("click Continue");
 		EngineHost.Wait(2);
 		Assert.Equal(Player.currentMission, Application.loadedLevelName);
 		BattleTests.NewTurn();
@@ -31,7 +32,7 @@ public class MissionSaveTests
 	{
 		BattleTests.Start(eRace.human);
 		Assert.True(SaveLoadManager.HasSave());
-		BattleTests.Do("hex 7 2");
+		Do("hex 7 2");
 		BattleTests.Twice(7, 6);
 		Assert.Equal(BattleTests.Hex(7, 6), BattleTests.U(6).GetPos());
 
@@ -40,9 +41,9 @@ public class MissionSaveTests
 		Assert.Equal(BattleTests.Hex(7, 2), BattleTests.U(6).GetPos());
 		Assert.Equal(6, UnitManager.CountUnits(eParty.player));
 
-		BattleTests.Do("hex 7 2");
+		Do("hex 7 2");
 		BattleTests.Twice(7, 6);
-		BattleTests.Do("click RestartTurn");
+		Do("click RestartTurn");
 		EngineHost.Wait(1);
 		BattleTests.NewTurn();
 		Assert.Equal(BattleTests.Hex(7, 2), BattleTests.U(6).GetPos());
@@ -56,7 +57,7 @@ public class MissionSaveTests
 		string before = SaveLoadManager.GetCurrentSavedMissionSave();
 		BattleTests.U(1).Die(false);
 		BattleTests.EndTurn();
-		BattleTests.Do("click StartTurn");
+		Do("click StartTurn");
 		Assert.True(UI_Victory.IsDefeatVisible());
 		Assert.Equal(before, SaveLoadManager.GetCurrentSavedMissionSave());
 	}
@@ -76,9 +77,9 @@ public class MissionSaveTests
 		Gate gate = (Gate)Object.FindObjectOfType(typeof(Gate));
 		gate.unit.Hit(100, null, null, false);
 		hero.TeleportTo(BattleTests.Hex(8, 2));
-		BattleTests.Do("hex 8 2");
+		Do("hex 8 2");
 		BattleTests.Twice(11, 3);
-		BattleTests.Do("click ChestClose");
+		Do("click ChestClose");
 		int gold = Mission.gold;
 		BattleTests.EndTurn();
 		BattleTests.NewTurn();

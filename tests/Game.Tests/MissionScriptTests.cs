@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static TestKit;
 
 /// <summary>
 /// Job 5, the mission script and the outcome: the conditions of the mission's MissionLogic nodes are
@@ -24,19 +25,19 @@ public class MissionScriptTests
 		BattleTests.NewTurn();
 		Assert.Equal(2, Mission.turn);
 		Assert.Equal(eParty.player, friend.party);
-		Assert.Equal(Trl.Get("tM_Ambush"), BattleTests.Text("UI/Message/Text"));
+		Assert.Equal(Trl.Get("tM_Ambush"), Text("UI/Message/Text"));
 		Assert.Equal(5, UnitManager.CountUnits(eParty.enemy));
 
 		foreach (Unit u in UnitManager.GetUnits(eParty.enemy))
 			u.Die(false);
 		BattleTests.EndTurn();
 		Player.AddGold(-Player.GetGold());
-		BattleTests.Do("click StartTurn");
-		Assert.Equal("Captain", BattleTests.Text("UI/Dialogue/Name"));
+		Do("click StartTurn");
+		Assert.Equal("Captain", Text("UI/Dialogue/Name"));
 		Assert.False(UI_Victory.shown);
-		BattleTests.Do("click DialogueClose");
-		Assert.True(BattleTests.Find("VictoryWindow"));
-		Assert.Contains("100 gold", BattleTests.Text("UI/VictoryUI/VictoryWindow/Text"));
+		Do("click DialogueClose");
+		Assert.True(Find("VictoryWindow"));
+		Assert.Contains("100 gold", Text("UI/VictoryUI/VictoryWindow/Text"));
 		Assert.Equal(100 + 7 * 10, Player.GetGold());
 		Assert.Equal(1, MissionManager.GetStars(id));
 		Player.ClearAllMembers();
@@ -51,9 +52,9 @@ public class MissionScriptTests
 		string id = BattleTests.Start(eRace.human);
 		BattleTests.U(1).Die(false);
 		BattleTests.EndTurn();
-		BattleTests.Do("click StartTurn");
-		Assert.True(BattleTests.Find("DefeatWindow"));
-		Assert.Equal(Trl.Get("tDefeatMsg"), BattleTests.Text("UI/VictoryUI/DefeatWindow/Text"));
+		Do("click StartTurn");
+		Assert.True(Find("DefeatWindow"));
+		Assert.Equal(Trl.Get("tDefeatMsg"), Text("UI/VictoryUI/DefeatWindow/Text"));
 		Assert.Equal(0, MissionManager.GetStars(id));
 	}
 }

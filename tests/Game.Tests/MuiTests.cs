@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -11,8 +10,7 @@ public class MuiTests
 	[Fact]
 	public void ButtonClickThroughInputRunsItsHandler()
 	{
-		EngineHost.Reset();
-		EngineHost.dataFolder = Directory.CreateTempSubdirectory("mui").FullName;
+		TestKit.Fresh();
 
 		GameObject cameraObject = new GameObject("MUI_Camera");
 		Camera cam = (Camera)cameraObject.AddComponent(typeof(Camera));

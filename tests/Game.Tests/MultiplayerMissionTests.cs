@@ -1,4 +1,3 @@
-using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -7,8 +6,7 @@ public class MultiplayerMissionTests
 {
 	static MultiplayerGame StartMatch(eParty localParty, bool hiddenStart, eMultiGameType type = eMultiGameType.Battle)
 	{
-		EngineHost.Reset();
-		EngineHost.dataFolder = Directory.CreateTempSubdirectory("multi").FullName;
+		TestKit.Fresh();
 		MultiplayerGame game = (MultiplayerGame)new GameObject("MultiplayerGame").AddComponent(typeof(MultiplayerGame));
 		game.SetGameConfig(0, 2, (int)type, true, false, eMultiTimeLimitType.normal, false, hiddenStart, eMultiUseScrolls.unlimited, false);
 		game.GetLocalPlayer().party = localParty;

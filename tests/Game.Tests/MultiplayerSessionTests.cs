@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -101,9 +100,9 @@ public class MultiplayerSessionTests
 			EngineHost.Reset();
 			EngineHost.dataFolder = folder;
 			EngineHost.log = line => { };
-			Dictionary<string, List<string>> values = (Dictionary<string, List<string>>)typeof(GameConfig).GetMethod("Values", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-			values["MultiplayerServer"] = new List<string> { multiplayerServer };
-			values["MultiplayerWWWServer"] = values["CloudSaveServer"] = new List<string> { "http://127.0.0.1:" + backendPort + "/" };
+			TestKit.SetConfig("MultiplayerServer", multiplayerServer);
+			TestKit.SetConfig("MultiplayerWWWServer", "http://127.0.0.1:" + backendPort + "/");
+			TestKit.SetConfig("CloudSaveServer", "http://127.0.0.1:" + backendPort + "/");
 		}
 
 		/// <summary>

@@ -87,12 +87,7 @@ public class MultiplayerTests
 			Assert.Equal(Side.Units(), (string)two.InB("Units"));
 
 			// the revenge's win counts on its own (a new session id from the master)
-			two.A("hex 3 2", "hex 3 6", "hex 3 6", "wait 3", "click EndTurn");
-			two.Wait(() => (bool)two.InB("LocalTurn"));
-			two.B("click EndTurn");
-			two.Wait(() => Side.Text("FinishWindow/Title") != "");
-			two.A("click BackToBase", "wait 2", "click Multiplayer", "wait 1", "click PlayerScore");
-			two.Wait(() => Side.Text("PlayerScoreScreen/Games0") != "");
+			two.WinAndShowScore();
 			Assert.Equal("2", Side.Text("PlayerScoreScreen/Games0"));
 		}
 	}
@@ -168,10 +163,7 @@ public class MultiplayerTests
 	[Fact]
 	public void FairnessRatingRules()
 	{
-		EngineHost.Reset();
-		EngineHost.dataFolder = Directory.CreateTempSubdirectory("fairness").FullName;
-		Player.ClearAllMembers();
-		Scenes.Register();
+		TestKit.NewProfile();
 		Player.UpdateFairnessRatingOnStartMultiplayerGame();
 		Player.UpdateFairnessRatingOnEndMultiplayerGame(false);
 		Assert.Equal(1, Player.netFairnessRatingVal);
@@ -277,12 +269,7 @@ public class MultiplayerTests
 		using (Two two = new Two())
 		{
 			two.Match();
-			two.A("hex 3 2", "hex 3 6", "hex 3 6", "wait 3", "click EndTurn");
-			two.Wait(() => (bool)two.InB("LocalTurn"));
-			two.B("click EndTurn");
-			two.Wait(() => Side.Text("FinishWindow/Title") != "");
-			two.A("click BackToBase", "wait 2", "click Multiplayer", "wait 1", "click PlayerScore");
-			two.Wait(() => Side.Text("PlayerScoreScreen/Games0") != "");
+			two.WinAndShowScore();
 			Assert.Equal("1", Side.Text("PlayerScoreScreen/Games0"));
 			Assert.Equal("1", Side.Text("PlayerScoreScreen/Points0"));
 			Assert.Equal("1", Side.Text("PlayerScoreScreen/Points1"));
@@ -307,9 +294,7 @@ public class MultiplayerTests
 	{
 		using (Two two = new Two())
 		{
-			Player.AddGold(1500);
-			two.A("click Clan", "click Tag", "type ABC", "click Name", "type Alpha Wolves", "click Setup");
-			two.Wait(() => Side.Active("MessageBox"));
+			two.FoundClan();
 			Assert.Equal(Trl.Get("tNetClanCreatedInfo"), Side.Text("MessageBox/Text"));
 			Assert.Equal(500, Player.GetGold());
 			two.A("click Close");
@@ -338,9 +323,7 @@ public class MultiplayerTests
 	{
 		using (Two two = new Two())
 		{
-			Player.AddGold(1500);
-			two.A("click Clan", "click Tag", "type ABC", "click Name", "type Alpha Wolves", "click Setup");
-			two.Wait(() => Side.Active("MessageBox"));
+			two.FoundClan();
 			two.A("click Close");
 			two.Wait(() => Side.Active("Invite"));
 			two.A("click InviteName", "type Bobby", "click Invite");
@@ -446,6 +429,28 @@ public class MultiplayerTests
 			Wait(() => Side.Started() && (bool)InB("Started") && MultiplayerMission.IsCurrentTurnOfLocalPlayer());
 		}
 
+		/// <summary>
+		/// Alice's hero takes Bobby's flag and holds it while Bobby ends his turn: she wins; back in
+		/// the lobby she opens her score screen.
+		/// </summary>
+		public void WinAndShowScore()
+		{
+			A("hex 3 2", "hex 3 6", "hex 3 6", "wait 3", "click EndTurn");
+			Wait(() => (bool)InB("LocalTurn"));
+			B("click EndTurn");
+			Wait(() => Side.Text("FinishWindow/Title") != "");
+			A("click BackToBase", "wait 2", "click Multiplayer", "wait 1", "click PlayerScore");
+			Wait(() => Side.Text("PlayerScoreScreen/Games0") != "");
+		}
+
+		/// <summary>Alice, given the gold, founds the clan [ABC] Alpha Wolves; a message box answers.</summary>
+		public void FoundClan()
+		{
+			Player.AddGold(1500);
+			A("click Clan", "click Tag", "type ABC", "click Name", "type Alpha Wolves", "click Setup");
+			Wait(() => Side.Active("MessageBox"));
+		}
+
 		public void A(params string[] lines) { Side.Host(lines); }
 		public void B(params string[] lines) { InB("Host", (object)lines); }
 		public object InB(string method, params object[] args) { return other.CallOn(typeof(Side), method, args); }
@@ -508,8 +513,7 @@ public class MultiplayerTests
 			foreach (string line in lines)
 			{
 				log.WriteLine("> " + line);
-				int space = line.IndexOf(' ');
-				Program.Run(space < 0 ? line : line.Substring(0, space), space < 0 ? "" : line.Substring(space + 1));
+				Program.Run(line);
 			}
 		}
 
@@ -594,9 +598,7 @@ public class MultiplayerTests
 
 		public static void Quit()
 		{
-			EngineHost.Reset();
-			CloudSave_UserSession.logged_account_id = 0;
-			CloudSave_UserSession.logged_player_name = string.Empty;
+			MultiplayerSessionTests.Lobby.Quit();
 			Console.SetOut(console);
 			EngineHost.log = Console.WriteLine;
 			log.Dispose();

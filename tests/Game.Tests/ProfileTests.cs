@@ -1,6 +1,6 @@
 using UnityEngine;
 using Xunit;
-using static MenuTests;
+using static TestKit;
 
 /// <summary>
 /// Job 13 (and issue 3): the player's profile written by Player's own save code through JSONObject

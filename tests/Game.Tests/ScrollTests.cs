@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static TestKit;
 
 /// <summary>
 /// Job 6, scrolls and potions in battle: the selected hero's window lists the player's stock, a
@@ -11,10 +12,7 @@ public class ScrollTests
 	// The count shown on the n-th icon of the scrolls window (the icons are sorted by scroll id).
 	static string IconCount(int n)
 	{
-		foreach (GameObject go in EngineHost.AllObjects())
-			if (go.name == "ScrollIcon(Clone)" && go.activeInHierarchy && --n == 0)
-				return ((TextMesh)go.GetComponentInChildren(typeof(TextMesh))).text;
-		return null;
+		return ((TextMesh)Program.Find("ScrollIcon(Clone)#" + n).GetComponentInChildren(typeof(TextMesh))).text;
 	}
 
 	/// <summary>
@@ -32,25 +30,25 @@ public class ScrollTests
 		Unit hero = BattleTests.U(1), militia = BattleTests.U(3), goblins = BattleTests.U(10);
 		militia.Hit(300, null, null, false);
 
-		BattleTests.Do("hex 4 2");
-		BattleTests.Do("click ScrollsOpen");
+		Do("hex 4 2");
+		Do("click ScrollsOpen");
 		Assert.Equal("2", IconCount(3));
-		BattleTests.Do("click ScrollIcon(Clone)#3");
-		BattleTests.Do("hex 5 3");
+		Do("click ScrollIcon(Clone)#3");
+		Do("hex 5 3");
 		Assert.Equal(400, militia.GetHP());
 		Assert.Equal(-1, Mission.GetScrolls().GetScrollAmount(eScroll.healing_100));
-		BattleTests.Do("hex 4 2");
-		BattleTests.Do("click ScrollsOpen");
+		Do("hex 4 2");
+		Do("click ScrollsOpen");
 		Assert.Equal("1", IconCount(3));
-		BattleTests.Do("click ScrollIcon(Clone)#3");
-		Assert.Contains(Trl.Get("tCantCastInThisTurn"), BattleTests.Text("UI/UnitWindow/Name"));
+		Do("click ScrollIcon(Clone)#3");
+		Assert.Contains(Trl.Get("tCantCastInThisTurn"), Text("UI/UnitWindow/Name"));
 
 		BattleTests.EndTurn();
 		BattleTests.NewTurn();
-		BattleTests.Do("hex 4 2");
-		BattleTests.Do("click ScrollsOpen");
-		BattleTests.Do("click ScrollIcon(Clone)#2");
-		BattleTests.Do("hex 4 2");
+		Do("hex 4 2");
+		Do("click ScrollsOpen");
+		Do("click ScrollIcon(Clone)#2");
+		Do("hex 4 2");
 		Assert.True(hero.HasScroll(eScroll.shield_50));
 		Assert.Equal(1 - (30 + 50) / 100f, hero.GetArmorMul(goblins), 3);
 		for (int turn = 0; turn < 3; turn++)
@@ -62,12 +60,12 @@ public class ScrollTests
 
 		goblins.TeleportTo(BattleTests.Hex(5, 5));
 		float hp = goblins.HP;
-		BattleTests.Do("hex 4 2");
-		BattleTests.Do("click ScrollsOpen");
-		BattleTests.Do("click ScrollIcon(Clone)#1");
-		BattleTests.Do("hex 5 5");
+		Do("hex 4 2");
+		Do("click ScrollsOpen");
+		Do("click ScrollIcon(Clone)#1");
+		Do("hex 5 5");
 		Assert.Equal(hp, goblins.HP);
-		BattleTests.Do("hex 5 5");
+		Do("hex 5 5");
 		EngineHost.Wait(5);
 		Assert.Equal(hp - 100, goblins.HP);
 		Assert.Equal(-1, Mission.GetScrolls().GetScrollAmount(eScroll.fireRain));

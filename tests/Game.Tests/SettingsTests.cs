@@ -1,6 +1,6 @@
 using UnityEngine;
 using Xunit;
-using static MenuTests;
+using static TestKit;
 
 /// <summary>
 /// Job 14, the settings of the host's base: options and sliders, the team colours and flag of the

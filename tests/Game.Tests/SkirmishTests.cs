@@ -1,6 +1,6 @@
 using UnityEngine;
 using Xunit;
-using static CampaignTests;
+using static TestKit;
 
 /// <summary>
 /// Job 12, the skirmish map (the host's "Skirmish" scene): race and difficulty, reward by

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Xunit;
-using static MenuTests;
+using static TestKit;
 
 public class StoreTests
 {

@@ -1,6 +1,6 @@
-using System.IO;
 using UnityEngine;
 using Xunit;
+using static TestKit;
 
 /// <summary>
 /// Job 15: the tutorial's steps with their helpers, the help pages, dialogue pages, a cutscene, the
@@ -16,48 +16,43 @@ public class TutorialTests
 	[Fact]
 	public void TutorialStepsWithHelpDialoguesAndCutscene()
 	{
-		EngineHost.Reset();
-		EngineHost.dataFolder = Directory.CreateTempSubdirectory("tutorial").FullName;
-		Scenes.Register();
-		Player.Init();
-		Player.ClearAllMembers();
+		NewProfile();
 		Player.SetCurrentMission("");
 		Application.LoadLevel(LoadingLevel.levelTutorial);
 		EngineHost.Frames(5);
-		Assert.True(BattleTests.Find("Help"));
-		Assert.False(BattleTests.Find("Ingame"));
-		BattleTests.Do("click HelpNext");
-		BattleTests.Do("click HelpPrev");
-		Assert.StartsWith("Tap a squad", BattleTests.Text("UI/Help/Text"));
-		BattleTests.Do("click HelpNext");
-		BattleTests.Do("click HelpClose");
+		Assert.True(Find("Help"));
+		Assert.False(Find("Ingame"));
+		Do("click HelpNext");
+		Do("click HelpPrev");
+		Assert.StartsWith("Tap a squad", Text("UI/Help/Text"));
+		Do("click HelpNext");
+		Do("click HelpClose");
 
 		EngineHost.Frames(10);
-		BattleTests.Do("click StartTurn");
-		Assert.Equal("Welcome, commander!", BattleTests.Text("UI/Dialogue/Text").Split('\n')[0]);
-		BattleTests.Do("click DialogueNext");
-		BattleTests.Do("click DialogueClose");
+		Do("click StartTurn");
+		Assert.Equal("Welcome, commander!", Text("UI/Dialogue/Text").Split('\n')[0]);
+		Do("click DialogueClose");
 		Assert.Equal(1, Tutorial.step);
-		Assert.Equal(Trl.Get("tTut_Helper1"), BattleTests.Text("UI/Helper1/Text"));
-		Assert.Null(BattleTests.Find("RestartTurn"));
+		Assert.Equal(Trl.Get("tTut_Helper1"), Text("UI/Helper1/Text"));
+		Assert.Null(Find("RestartTurn"));
 
 		BattleTests.EndTurn();
-		BattleTests.Do("click StartTurn");
+		Do("click StartTurn");
 		Assert.True(CutsceneManager.IsPlaying());
-		BattleTests.Do("click DialogueClose");
+		Do("click DialogueClose");
 		Assert.Equal(2, Tutorial.step);
-		Assert.Null(BattleTests.Find("Helper1/Text"));
-		Assert.True(BattleTests.Find("Helper2"));
-		BattleTests.Do("click EndTurn");
-		Assert.True(BattleTests.Find("StartTurn") == null && CutsceneManager.IsPlaying());
+		Assert.Null(Find("UI/Helper1/Text"));
+		Assert.True(Find("Helper2"));
+		Do("click EndTurn");
+		Assert.True(Find("StartTurn") == null && CutsceneManager.IsPlaying());
 		EngineHost.Wait(1);
 
 		foreach (Unit u in UnitManager.GetUnits(eParty.enemy))
 			u.Die(false);
 		BattleTests.EndTurn();
-		BattleTests.Do("click StartTurn");
+		Do("click StartTurn");
 		EngineHost.Frames(2);
-		Assert.Equal(Trl.Get("tTutorialFinished"), BattleTests.Text("UI/VictoryUI/VictoryWindow/Text"));
+		Assert.Equal(Trl.Get("tTutorialFinished"), Text("UI/VictoryUI/VictoryWindow/Text"));
 		Player.ClearAllMembers();
 		Player.LoadFromDisk();
 		Assert.True(Player.IsTutorialFinished());
@@ -73,26 +68,26 @@ public class TutorialTests
 	{
 		BattleTests.Start(eRace.human);
 		Dialogue.Show("tM_Intro");
-		Assert.Equal("Captain", BattleTests.Text("UI/Dialogue/Name"));
-		BattleTests.Do("click DialogueNext");
-		Assert.Equal("Hero", BattleTests.Text("UI/Dialogue/Name"));
-		BattleTests.Do("click DialoguePrev");
-		Assert.Equal("Captain", BattleTests.Text("UI/Dialogue/Name"));
-		BattleTests.Do("click DialogueNext");
-		BattleTests.Do("click DialogueClose");
+		Assert.Equal("Captain", Text("UI/Dialogue/Name"));
+		Do("click DialogueNext");
+		Assert.Equal("Hero", Text("UI/Dialogue/Name"));
+		Do("click DialoguePrev");
+		Assert.Equal("Captain", Text("UI/Dialogue/Name"));
+		Do("click DialogueNext");
+		Do("click DialogueClose");
 		Assert.False(Dialogue.IsVisible());
 
 		BattleTests.U(3).TeleportTo(BattleTests.Hex(8, 2));
-		BattleTests.Do("hex 8 2");
+		Do("hex 8 2");
 		BattleTests.Twice(11, 3);
-		Assert.Equal(Trl.Get("tChestHeroInfo"), BattleTests.Text("UI/MessageBox/Text"));
-		BattleTests.Do("click BoxClose");
+		Assert.Equal(Trl.Get("tChestHeroInfo"), Text("UI/MessageBox/Text"));
+		Do("click BoxClose");
 		Assert.False(MessageBox.IsVisible());
 
 		bool? answer = null;
 		MessageBox.Show("Sure?", true, new BoolCallable(b => answer = b));
-		Assert.Null(BattleTests.Find("BoxClose"));
-		BattleTests.Do("click BoxNo");
+		Assert.Null(Find("BoxClose"));
+		Do("click BoxNo");
 		Assert.False(answer);
 		Assert.False(MessageBox.IsVisible());
 
@@ -101,6 +96,6 @@ public class TutorialTests
 			BattleTests.EndTurn();
 			if (turn < 3) BattleTests.NewTurn();
 		}
-		Assert.StartsWith(Trl.Get("tHint") + ":", BattleTests.Text("UI/NewTurn/Hint"));
+		Assert.StartsWith(Trl.Get("tHint") + ":", Text("UI/NewTurn/Hint"));
 	}
 }
