@@ -88,9 +88,9 @@ public class UI_Victory : MonoBehaviour
 			textVictory.text += "\n\n" + Trl.GetFormat ("tRewardGoldGems", "" + gold, "" + units + " x 10 = " + (units * 10), "" + gem);
 
 			Player.Victory(Player.GetDifficulty () == Player.GetDifficultyWithoutOverwrite ());
-			Player.AddGems (gem);
 			Player.AddGold (gold);
 			Player.AddGold(units * 10);
+			Player.AddGems (gem);
 		}
 	}
 	
@@ -118,9 +118,9 @@ public class UI_Victory : MonoBehaviour
 		textVictory.text += "\n\n" + Trl.GetFormat ("tRewardGoldGems", "" + gold, "" + units + " x 10 = " + (units * 10), "" + gem);
 		
 		Player.Victory(true);
-		Player.AddGems (gem);
 		Player.AddGold (gold);
 		Player.AddGold(units * 10);
+		Player.AddGems (gem);
 		
 	}
 

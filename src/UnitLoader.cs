@@ -25,7 +25,7 @@ public class UnitLoader
 
 	/// <summary>
 	/// The player's army units that can be brought into a battle: one unit at its upgraded level
-	/// per unit upgrade the player has soldiers of; null when there are none. With
+	/// per unit upgrade of the race played that the player has soldiers of; null when there are none. With
 	/// multiParamsParent (multiplayer) each is an inactive copy under it, with the multiplayer
 	/// parameter overrides applied, so the prefabs stay untouched.
 	/// </summary>
@@ -37,7 +37,7 @@ public class UnitLoader
 		List<Unit> army = new List<Unit>();
 		foreach (UParam up in ups)
 		{
-			if (!up || !up.unit || up.GetUnitsCount() < 1)
+			if (!up || !up.unit || up.GetUnitsCount() < 1 || !up.id.ToString().StartsWith(Player.GetCurrentRacePrefix() + "_"))
 				continue;
 			Unit u = FindUnitByUpgrade(up.id, Player.GetUpgrade(up.id));
 			if (!u)

@@ -13,6 +13,7 @@ public class MapObjectTests
 	/// squad in front of the enemy's gate captures it for the player, and it opens; the teleport
 	/// brings a militia squad of the army into the battle for its cost in gold; the wounded hero
 	/// regenerates when the turn ends.
+	/// The teleport offers only the army of the race played (the new profile has units of each race).
 	/// </summary>
 	[Fact]
 	public void ChestLiftGateAndTeleport()
@@ -39,6 +40,8 @@ public class MapObjectTests
 
 		int gold = Mission.gold;
 		Do("hex 2 1");
+		foreach (UI_UnitSlot slot in Object.FindObjectsOfType(typeof(UI_UnitSlot)))
+			Assert.Equal("Militia", slot.uName.text);
 		Do("click UnitSlot(Clone)#1");
 		Do("click TeleportYes");
 		EngineHost.Wait(1);

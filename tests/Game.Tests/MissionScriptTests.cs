@@ -12,7 +12,7 @@ public class MissionScriptTests
 	/// <summary>
 	/// Turn 2 shows the hint message; a player unit at the friend's waypoint makes the friend join the
 	/// player, one at the last waypoint calls goblins out of the forest; with no enemy left the closing dialogue
-	/// leads to the victory window with the reward, the mission's first star kept in the profile.
+	/// leads to the victory window with the reward, the mission's first star and the gold kept in the profile.
 	/// </summary>
 	[Fact]
 	public void ScriptTriggersMessagesPartyChangeSpawnAndVictory()
@@ -43,6 +43,7 @@ public class MissionScriptTests
 		Player.ClearAllMembers();
 		Player.LoadFromDisk();
 		Assert.Equal(1, MissionManager.GetStars(id));
+		Assert.Equal(100 + 7 * 10, Player.GetGold());
 	}
 
 	/// <summary>The hero falls: the next turn starts with the defeat window and no star.</summary>
