@@ -52,6 +52,20 @@ public static partial class Scenes
 		return c;
 	}
 
+	/// <summary>
+	/// A campfire, a decoration of the base and the battle map: hidden on low quality
+	/// (HideOnLowQuality), its crackle an ambient effect sound (AmbientSound on its AudioSource).
+	/// </summary>
+	static void Campfire(Vector3 position)
+	{
+		GameObject fire = new GameObject("Campfire");
+		fire.transform.position = position;
+		fire.AddComponent(typeof(MeshRenderer));
+		fire.AddComponent(typeof(HideOnLowQuality));
+		((AudioSource)fire.AddComponent(typeof(AudioSource))).loop = true;
+		((AmbientSound)fire.AddComponent(typeof(AmbientSound))).onlyWhenEffects = true;
+	}
+
 	static void EmptyScene()
 	{
 		var cam = new GameObject("Main Camera");

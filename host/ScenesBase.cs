@@ -4,6 +4,7 @@ using UnityEngine;
 /// A race's base (LoadingLevel.levelBasePrefix + race): two houses of the race's units on the
 /// ground (BaseHouse: a click opens UI_House to build, upgrade or recruit; the recruited units
 /// stand beside it; ConstructHouseButton marks one not built yet; a flag in the team colours),
+/// their name labels (ShowBaseLabels), a campfire (HideOnLowQuality, AmbientSound),
 /// the in-game buttons (UI_Ingame: the windows of UI_Base by ClickOpenBaseUIWindow, skirmish,
 /// multiplayer, map, menu, settings, rewarded videos), the army's icons (UI_UnitsWindow), the unit
 /// window (ClickUnitInBase), and the windows: upgrades (UI_Upgrades), jeweller (UI_Jeveler),
@@ -98,11 +99,19 @@ public static partial class Scenes
 		MenuKit.Button("MessageFold", msg, "tFold", msg, "Clicked");
 		MenuKit.MessageBox(ui);
 
+		Campfire(new Vector3(6, 0, -6));
+		GameObject labels = new GameObject("BuildingLabels");
+		labels.AddComponent(typeof(ShowBaseLabels));
 		eUpgrade[] houses = BaseHouses(race);
 		for (int i = 0; i < houses.Length; i++)
 		{
 			GameObject h = new GameObject("House_" + houses[i]);
 			h.transform.position = new Vector3(i * 12, 2, 0);
+			GameObject label = new GameObject("Label_" + houses[i]);
+			label.transform.parent = labels.transform;
+			label.transform.position = h.transform.position + new Vector3(0, 4, 0);
+			label.AddComponent(typeof(MeshRenderer));
+			((TextMesh)label.AddComponent(typeof(TextMesh))).text = Trl.Get("tUpgrade_" + (int)houses[i] + "_H");
 			((BoxCollider)h.AddComponent(typeof(BoxCollider))).size = new Vector3(6, 4, 6);
 			BaseHouse bh = (BaseHouse)h.AddComponent(typeof(BaseHouse));
 			bh.upgrade = houses[i];

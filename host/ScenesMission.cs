@@ -387,9 +387,10 @@ public static partial class Scenes
 	}
 
 	/// <summary>
-	/// What every battle needs: the map (terrain, forest), UnitManager, the Mission (with no script
-	/// nodes), FightManager with its markers, arrows and windows, ScrollManager, SaveLoadManager, the
-	/// world camera with CameraMove and the UI camera with MUI_Input, and the UI (ScenesMissionUI.cs).
+	/// What every battle needs: the map (terrain, forest), a campfire, UnitManager, the Mission (with
+	/// no script nodes), FightManager with its markers, arrows and windows, ScrollManager,
+	/// SaveLoadManager, the world camera with CameraMove and the UI camera with MUI_Input, and the UI
+	/// (ScenesMissionUI.cs).
 	/// </summary>
 	public static Battle BuildBattle(string id, string[] ground)
 	{
@@ -405,6 +406,7 @@ public static partial class Scenes
 		b.map.terrain = terrain;
 		b.map.forestBuilder = forest;
 		b.map.water = true;
+		Campfire(HexPos(0, 0));
 
 		new GameObject("UnitManager").AddComponent(typeof(UnitManager));
 		b.mission = (Mission)new GameObject("Mission").AddComponent(typeof(Mission));

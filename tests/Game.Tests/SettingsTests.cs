@@ -3,8 +3,9 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Job 14, the settings of the host's base: options and sliders, the team colours and flag of the
-/// player's race, a keyboard shortcut rebound.
+/// Job 14, the settings of the host's base: options and sliders (the building labels, the campfire
+/// and its sound follow them), the team colours and flag of the player's race, a keyboard shortcut
+/// rebound.
 /// </summary>
 public class SettingsTests
 {
@@ -12,13 +13,19 @@ public class SettingsTests
 	public void OptionsSlidersColoursAndShortcutsAreKept()
 	{
 		Start("Base_human");
+		Assert.NotNull(Find("Label_human_Militia"));
 		Click("Settings");
 		Click("Check_lowQuality");
 		Click("Check_labels");
+		Click("Check_isEffects");
 		Click("Slider_Sound");
 		Assert.True(MUI_data.Get(eCheck.lowQuality));
 		Assert.False(MUI_data.Get(eCheck.labels));
 		Assert.Equal(0.5f, MUI_data.GetFloat(eSlider.Sound));
+		Do("wait 3");
+		Assert.Null(Find("Label_human_Militia"));
+		Assert.False(Find("Campfire").renderer.enabled);
+		Assert.Equal(0f, ((AudioSource)Find("Campfire").GetComponent(typeof(AudioSource))).volume);
 
 		Click("TeamColorsOpen");
 		Click("Color_slider1");
