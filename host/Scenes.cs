@@ -66,6 +66,13 @@ public static partial class Scenes
 		((AmbientSound)fire.AddComponent(typeof(AmbientSound))).onlyWhenEffects = true;
 	}
 
+	/// <summary>Gives a button the keyboard shortcut (KeyboardShortcuts) whose key clicks it.</summary>
+	internal static GameObject Key(GameObject button, KbdShortcut shortcut)
+	{
+		((MUI_Button)button.GetComponent(typeof(MUI_Button))).shortcut = shortcut;
+		return button;
+	}
+
 	static void EmptyScene()
 	{
 		var cam = new GameObject("Main Camera");

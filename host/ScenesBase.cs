@@ -72,10 +72,12 @@ public static partial class Scenes
 		{
 			GameObject b = MenuKit.Button("Open" + w.type, ingame, "t" + w.type, null, "Click");
 			((ClickOpenBaseUIWindow)b.AddComponent(typeof(ClickOpenBaseUIWindow))).windowType = w.type;
+			if (w.type == eBaseUIWindow.ShopScrolls || w.type == eBaseUIWindow.ShopPotions)
+				Key(b, w.type == eBaseUIWindow.ShopScrolls ? KbdShortcut.MagesGuild : KbdShortcut.AlchemistsGuild);
 		}
-		MenuKit.Button("Skirmish", ingame, "tSkirmish", uiBase, "OnEnterSkirmish");
+		Key(MenuKit.Button("Skirmish", ingame, "tSkirmish", uiBase, "OnEnterSkirmish"), KbdShortcut.SkirmishMap);
 		MenuKit.Button("Multiplayer", ingame, "tMultiplayer", uiBase, "OnEnterMultiplayer");
-		MenuKit.LoadButton("Map", ingame, "tMap", "").gameObject.AddComponent(typeof(SetupMapScene));
+		Key(MenuKit.LoadButton("Map", ingame, "tMap", "").gameObject, KbdShortcut.MissionsMap).AddComponent(typeof(SetupMapScene));
 		MenuKit.LoadButton("MainMenu", ingame, "tMainMenu", LoadingLevel.levelMainMenu);
 		MenuKit.Button("Settings", ingame, "tSettings", null, null, ingame, MenuKit.Settings(ui, ingame, ingame));
 		Video(ingame, eVideoRewardType.gold, 100, eScroll.none);
@@ -146,7 +148,7 @@ public static partial class Scenes
 	{
 		GameObject win = MenuKit.Node(name, ui, -1);
 		win.SetActive(false);
-		MenuKit.Button("Close" + name, win, "tClose", null, null, win, ingame);
+		Key(MenuKit.Button("Close" + name, win, "tClose", null, null, win, ingame), KbdShortcut.Back);
 		return win;
 	}
 
@@ -166,7 +168,7 @@ public static partial class Scenes
 			MenuKit.Text("Text", b, "");
 			MenuKit.Node("Purchased", b, 0);
 		}
-		MenuKit.Button("CloseUpgrades", u.buttons, "tClose", null, null, win, ingame);
+		Key(MenuKit.Button("CloseUpgrades", u.buttons, "tClose", null, null, win, ingame), KbdShortcut.Back);
 		GameObject d = u.descriptionWindow = MenuKit.Node("Description", win, 0);
 		u.icon = (Renderer)MenuKit.Node("Icon", d, 0).AddComponent(typeof(MeshRenderer));
 		u.descriptionTitle = MenuKit.Text("Title", d, "");
@@ -181,7 +183,7 @@ public static partial class Scenes
 		u.buyButton = MenuKit.Button("BuyPremium", d, "", null, "Click");
 		u.buyButton.AddComponent(typeof(IAP_click_Purchase));
 		u.getGemButton = MenuKit.Button("GetGems", d, "tGetGems", null, null, win, jeweler);
-		MenuKit.Button("BackToUpgrades", d, "tBack", null, null, d, u.buttons);
+		Key(MenuKit.Button("BackToUpgrades", d, "tBack", null, null, d, u.buttons), KbdShortcut.Back);
 		u.restorePurchasesButton = MenuKit.Button("RestorePurchases", win, "tRestorePurchases", win, "OnClickRestorePurchases");
 		return win;
 	}
@@ -252,7 +254,7 @@ public static partial class Scenes
 		h.buildButton = MenuKit.Button("BuildHouse", win, "tBuild", win, "Upgrade");
 		h.recruitButton = MenuKit.Button("Recruit", h.soldierBox, "tRecruit", win, "Recruit");
 		h.progressMat = new Material[0];
-		MenuKit.Button("CloseHouse", win, "tClose", null, null, win, ingame);
+		Key(MenuKit.Button("CloseHouse", win, "tClose", null, null, win, ingame), KbdShortcut.Back);
 	}
 
 	static void UnitWindowObject(GameObject ui)

@@ -153,6 +153,7 @@ static partial class Scenes
 	static void MapClose(GameObject win, GameObject buttons)
 	{
 		MUI_Button b = (MUI_Button)MapButton("Close", win, 7, 4, null, "").GetComponent(typeof(MUI_Button));
+		b.shortcut = KbdShortcut.Back;
 		b.objectToHide = win;
 		b.objectToShow = buttons;
 	}
@@ -166,6 +167,6 @@ static partial class Scenes
 		go.AddComponent(typeof(BoxCollider));
 		go.AddComponent(typeof(MUI_click_LoadScene_Fade));
 		((MUI_Button)go.AddComponent(typeof(MUI_Button))).function = "Click";
-		return go;
+		return Key(go, KbdShortcut.Back);
 	}
 }

@@ -41,7 +41,7 @@ public static partial class Scenes
 		um.exitConfirmWindow = exit;
 		MenuKit.Text("Question", exit, "tExitQuestion");
 		MenuKit.Button("ExitYes", exit, "tYes", null, "Click").AddComponent(typeof(MUI_click_Quit));
-		MenuKit.Button("ExitNo", exit, "tNo", null, null, exit, menu);
+		Key(MenuKit.Button("ExitNo", exit, "tNo", null, null, exit, menu), KbdShortcut.Back);
 		MenuKit.Button("Exit", menu, "tExit", menu, "OnExit");
 		MenuKit.Button("Settings", menu, "tSettings", null, null, menu, MenuKit.Settings(ui, menu, null));
 		MenuKit.Button("SignIn", menu, "tSignIn", null, null, null, signIn);
@@ -166,7 +166,7 @@ public static class MenuKit
 			cc.mailInput = Input("Mail", win);
 			cc.passwordInput = Input("Password", win);
 			Button("Login", win, "tSignIn", cloud, "OnLogin", win);
-			Button("CloseSignIn", win, "tClose", null, null, win);
+			Scenes.Key(Button("CloseSignIn", win, "tClose", null, null, win), KbdShortcut.Back);
 		}
 		if (!IAPManager.Instance())
 		{
@@ -232,7 +232,7 @@ public static class MenuKit
 		foreach (eSlider v in new eSlider[] { eSlider.soundVolume, eSlider.SFX, eSlider.Sound })
 			Slider("Slider_" + v, win, v);
 		Button("DeleteSave", win, "tDeleteSave", win, "OnDeleteSave");
-		Button("CloseSettings", win, "tClose", null, null, win, back);
+		Scenes.Key(Button("CloseSettings", win, "tClose", null, null, win, back), KbdShortcut.Back);
 
 		GameObject colors = Node("TeamColors", ui, -1);
 		colors.SetActive(false);
@@ -253,8 +253,8 @@ public static class MenuKit
 		Window_KeyboardCustomization k = (Window_KeyboardCustomization)kbd.AddComponent(typeof(Window_KeyboardCustomization));
 		k.firstLine = KeyLine("Shortcut", kbd, 5.2f);
 		k.nextLine = KeyLine("NextShortcut", kbd, 4.35f);
-		k.buttonCloseToSettings = Button("CloseToSettings", kbd, "tClose", null, null, kbd, win);
-		k.buttonCloseToIngame = Button("CloseToIngame", kbd, "tClose", null, null, kbd, ingame);
+		k.buttonCloseToSettings = Scenes.Key(Button("CloseToSettings", kbd, "tClose", null, null, kbd, win), KbdShortcut.Back);
+		k.buttonCloseToIngame = Scenes.Key(Button("CloseToIngame", kbd, "tClose", null, null, kbd, ingame), KbdShortcut.Back);
 		Button("ResetShortcuts", kbd, "tReset", kbd, "OnClickReset");
 		Button("KeyboardOpen", win, "tKeyboard", null, null, win, kbd);
 		return win;

@@ -35,13 +35,13 @@ public static partial class Scenes
 		GameObject ingame = b.ingame = Node("Ingame", ui, 0, 0, 0);
 		ingame.AddComponent(typeof(UI_Ingame));
 		fm.ingameUI = ingame;
-		fm.endTurnButton = Button("EndTurn", ingame, 8.5f, -5, "tKbdShortcut_EndTurn", fmo, "EndTurn");
-		fm.undoMoveButton = Button("UndoMove", ingame, 5.5f, -5, "tKbdShortcut_UndoMove", fmo, "UndoMove");
+		fm.endTurnButton = Key(Button("EndTurn", ingame, 8.5f, -5, "tKbdShortcut_EndTurn", fmo, "EndTurn"), KbdShortcut.EndTurn);
+		fm.undoMoveButton = Key(Button("UndoMove", ingame, 5.5f, -5, "tKbdShortcut_UndoMove", fmo, "UndoMove"), KbdShortcut.UndoMove);
 		Button("CenterNext", ingame, 2.5f, -5, "Next unit", fmo, "CenterOnNext");
-		GameObject restart = Button("RestartTurn", ingame, 8.5f, 5, "tKbdShortcut_RestartTurn", saveLoad, "LoadGame");
+		GameObject restart = Key(Button("RestartTurn", ingame, 8.5f, 5, "tKbdShortcut_RestartTurn", saveLoad, "LoadGame"), KbdShortcut.RestartTurn);
 		((RestartTurnButton)ingame.AddComponent(typeof(RestartTurnButton))).button = restart;
 		move.compass = Node("Compass", ingame, -9.5f, -5, 0).transform;
-		Button("RotateView", ingame, -7.5f, -5, "tKbdShortcut_RotateCompass", move.gameObject, "RotateCamera");
+		Key(Button("RotateView", ingame, -7.5f, -5, "tKbdShortcut_RotateCompass", move.gameObject, "RotateCamera"), KbdShortcut.RotateCompass);
 
 		GameObject enemies = Button("EnemyInfo", ingame, -8.5f, 5, null, null, "Click");
 		EnemyInfoWindow eiw = (EnemyInfoWindow)enemies.AddComponent(typeof(EnemyInfoWindow));
@@ -52,7 +52,7 @@ public static partial class Scenes
 		UI_ExitMissionConfirm exit = (UI_ExitMissionConfirm)exitWindow.AddComponent(typeof(UI_ExitMissionConfirm));
 		exit.text = Text("Text", exitWindow, 0, 1, "", 40);
 		LoadSceneButton("ExitYes", exitWindow, -2, -1, "tYes");
-		Button("ExitNo", exitWindow, 2, -1, "tNo", null, "", exitWindow);
+		Key(Button("ExitNo", exitWindow, 2, -1, "tNo", null, "", exitWindow), KbdShortcut.Back);
 		exitWindow.SetActive(false);
 		Button("Exit", ingame, 10, 5, "Exit", null, "", null, exitWindow);
 
@@ -76,7 +76,7 @@ public static partial class Scenes
 		pages.maxLines = 5;
 		pages.buttonNext = Button("HelpNext", help, 2, -3, "Next", help, "Next");
 		pages.buttonPrev = Button("HelpPrev", help, -2, -3, "Back", help, "Prev");
-		pages.buttonClose = Button("HelpClose", help, 5, -3, "OK", null, "", help);
+		pages.buttonClose = Key(Button("HelpClose", help, 5, -3, "OK", null, "", help), KbdShortcut.Back);
 		help.SetActive(false);
 
 		// unit, info and message windows
@@ -121,10 +121,10 @@ public static partial class Scenes
 
 		// scrolls and potions of the selected hero
 		UI_ScrollsWindow sw = (UI_ScrollsWindow)Node("Scrolls", ui, 0, 0, 0).AddComponent(typeof(UI_ScrollsWindow));
-		sw.button = Button("ScrollsOpen", ingame, -0.5f, -5, "tKbdShortcut_ScrollsAndPotions", sw.gameObject, "OpenWindow");
+		sw.button = Key(Button("ScrollsOpen", ingame, -0.5f, -5, "tKbdShortcut_ScrollsAndPotions", sw.gameObject, "OpenWindow"), KbdShortcut.ScrollsAndPotions);
 		sw.window = Window("ScrollsWindow", sw.transform, -1);
 		sw.window.transform.localPosition = new Vector3(-3, -1, -1);
-		sw.buttonClose = Button("ScrollsClose", sw.gameObject, 2.5f, -4, "OK", sw.gameObject, "CloseWindow");
+		sw.buttonClose = Key(Button("ScrollsClose", sw.gameObject, 2.5f, -4, "OK", sw.gameObject, "CloseWindow"), KbdShortcut.Back);
 		sw.buttonClose.transform.localPosition = new Vector3(2.5f, -4, -1);
 		sw.text = Text("NoScrolls", sw.window, 0, 0, "-", 0).gameObject;
 		GameObject icon = sw.iconPrefab = Button("ScrollIcon", sw.window, -3, 2, null, null, "Click");
@@ -160,8 +160,8 @@ public static partial class Scenes
 			ch.text[i] = Text("Text" + i, ch.icon[i].gameObject, 0, -1, "", 0);
 		}
 		ch.goldMaterial = Resources.Load("UI/Gold", typeof(Material)) as Material;
-		ch.closeSingle = Button("ChestClose", ch.window, 0, -2, "OK", null, "", ch.window, ingame);
-		ch.closeMulti = Button("ChestCloseMulti", ch.window, 0, -2, "OK", null, "", ch.window, ingame);
+		ch.closeSingle = Key(Button("ChestClose", ch.window, 0, -2, "OK", null, "", ch.window, ingame), KbdShortcut.Back);
+		ch.closeMulti = Key(Button("ChestCloseMulti", ch.window, 0, -2, "OK", null, "", ch.window, ingame), KbdShortcut.Back);
 		ch.infoMulti = Text("InfoMulti", ch.window, 0, -3, "", 0).gameObject;
 	}
 
@@ -192,7 +192,7 @@ public static partial class Scenes
 		((TeleportConfirmWindow)confirm.AddComponent(typeof(TeleportConfirmWindow))).text = Text("Text", confirm, 0, 0, "", 40);
 		Button("TeleportYes", confirm, -1.5f, -1, "tYes", confirm, "TeleportNow", tw, ingame);
 		Button("TeleportNo", confirm, 1.5f, -1, "tNo", null, "", confirm);
-		Button("TeleportClose", tw, 6, 3, "OK", null, "", tw, ingame);
+		Key(Button("TeleportClose", tw, 6, 3, "OK", null, "", tw, ingame), KbdShortcut.Back);
 	}
 
 	static void BuildVictoryWindows(Transform ui, GameObject ingame)

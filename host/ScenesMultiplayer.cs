@@ -111,7 +111,7 @@ static partial class Scenes
 		Button("CloseChat", kbo, 7, -2, "X", kbo, "CancelKeyboard");
 		kbo.SetActive(false);
 		ui.chatKeyboard = kb;
-		Button("Chat", b.ingame, -3.5f, -5, "tKbdShortcut_ShowMultiplayerChat", null, "", null, kbo);
+		Key(Button("Chat", b.ingame, -3.5f, -5, "tKbdShortcut_ShowMultiplayerChat", null, "", null, kbo), KbdShortcut.ShowMultiplayerChat);
 		// leaving the match goes through the multiplayer exit (score, the other players)
 		MUI_Button exitYes = (MUI_Button)b.ui.Find("ExitConfirm/ExitYes").GetComponent(typeof(MUI_Button));
 		exitYes.target = exitYes.transform.parent.gameObject;
@@ -472,6 +472,9 @@ static partial class Scenes
 	{
 		GameObject go = MpNode(name, parent, x, y, 0);
 		MpClickable(go, target, function, param);
+		// each screen's Back and the session chat's button answer their keys too
+		if (name == "Back" || name == "Chat")
+			Key(go, name == "Back" ? KbdShortcut.Back : KbdShortcut.ShowMultiplayerChat);
 		return go;
 	}
 

@@ -4,7 +4,7 @@ using UnityEngine;
 /// The keyboard shortcuts the player can rebind (Window_KeyboardCustomization), each with its
 /// default key. The bindings are kept in PlayerPrefs ("KbdShortcut_" and the shortcut's name).
 /// The Back shortcut's key (Escape by default) is held back while a binding is being edited, so
-/// that key can be picked as a binding too.
+/// that key can be picked as a binding too. A MUI_Button with a shortcut is clicked by its key.
 /// </summary>
 public class KeyboardShortcuts
 {
@@ -31,6 +31,10 @@ public class KeyboardShortcuts
 	// the key that works as Back now; None while it is held back
 	[System.NonSerialized]
 	public static KeyCode backKey = KeyCode.Escape;
+
+	// the frame whose key press was taken (TakeKeyDown, SetCustomShortcutKey)
+	[System.NonSerialized]
+	static int takenFrame = -1;
 
 	public static CustomShortcutKey[] GetCustomShortcutKeys()
 	{
@@ -70,6 +74,7 @@ public class KeyboardShortcuts
 		CustomShortcutKey c = Find(shortcut);
 		if (c != null)
 			c.key = key;
+		takenFrame = Time.frameCount;
 	}
 
 	public static string GetKeyName(KbdShortcut shortcut)
@@ -94,6 +99,19 @@ public class KeyboardShortcuts
 	public static void UpdateBackShortcut()
 	{
 		backKey = Find(KbdShortcut.Back).key;
+	}
+
+	// Answers whether the key of shortcut went down this frame, and takes that press: a press does
+	// one thing (one button, or the binding it was picked as). None while a text input takes the
+	// typing; Back through backKey; End turn only with the enableHotkeyEndturn option on.
+	public static bool TakeKeyDown(KbdShortcut shortcut)
+	{
+		if (takenFrame == Time.frameCount || MUI_InputText.IsTyping() || (shortcut == KbdShortcut.EndTurn && !MUI_data.Get(eCheck.enableHotkeyEndturn)))
+			return false;
+		if (!Input.GetKeyDown(shortcut == KbdShortcut.Back ? backKey : Find(shortcut).key))
+			return false;
+		takenFrame = Time.frameCount;
+		return true;
 	}
 
 	public static void BlockBackShortcut()

@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// A button of the interface. A click through MUI_Input (press and release on its collider) calls
 /// its function on its target by SendMessage, with its parameter when it has one, then closes
-/// objectToHide and opens objectToShow. A disabled button takes no clicks.
+/// objectToHide and opens objectToShow. The key of its shortcut (KeyboardShortcuts) clicks it the
+/// same way. A disabled button takes no clicks.
 /// </summary>
 [System.Serializable]
 public class MUI_Button : MonoBehaviour
@@ -15,6 +16,13 @@ public class MUI_Button : MonoBehaviour
 	public GameObject objectToHide;				// closed on a click, e.g. the window of a close button
 	public GameObject objectToShow;				// opened on a click
 	public bool isEnabled = true;
+	public KbdShortcut shortcut = KbdShortcut.None;	// the keyboard shortcut that clicks it; none when None
+
+	public virtual void Update()
+	{
+		if (shortcut != KbdShortcut.None && KeyboardShortcuts.TakeKeyDown(shortcut))
+			SendMessage("MUI_Click", SendMessageOptions.DontRequireReceiver);
+	}
 
 	public virtual void MUI_Click()
 	{

@@ -46,6 +46,12 @@ public class MUI_InputText : MonoBehaviour
 		allowInputInScreenKeyboard = true;
 	}
 
+	// Answers whether an input takes the typed keys now.
+	public static bool IsTyping()
+	{
+		return activeInput;
+	}
+
 	public virtual void SetKeyboardInputActive(bool active)
 	{
 		if (active && activeInput && activeInput != this)

@@ -82,7 +82,7 @@ public enum eCheck
 	simpleSoldiers,
 	magic_debug,
 	ShowHiddenEnemies,
-	enableHotkeyEndturn,	// ending the turn asks to confirm
+	enableHotkeyEndturn,	// the End turn key works, and ending the turn asks to confirm
 	cameraZoomOn,
 	cameraZoom,				// set by CameraMove from the zoom
 	cameraZoomOff			// set by CameraMove from the zoom

@@ -5,7 +5,7 @@ using static TestKit;
 /// <summary>
 /// Job 14, the settings of the host's base: options and sliders (the building labels, the campfire
 /// and its sound follow them), the team colours and flag of the player's race, a keyboard shortcut
-/// rebound.
+/// rebound and its new key closing the keyboard window.
 /// </summary>
 public class SettingsTests
 {
@@ -45,7 +45,11 @@ public class SettingsTests
 		EngineHost.PressKey(KeyCode.F5);
 		EngineHost.Frame();
 		Assert.StartsWith("F5", Text("Shortcut(Clone)"));
-		Click("CloseToSettings");
+		Do("key Escape");
+		Assert.NotNull(Find("Keyboard"));
+		Do("key F5");
+		Assert.Null(Find("Keyboard"));
+		Assert.NotNull(Find("CloseSettings"));
 		Assert.Equal((int)KeyCode.F5, PlayerPrefs.GetInt("KbdShortcut_Back"));
 		Assert.Equal(KeyCode.F5, KeyboardShortcuts.backKey);
 		KeyboardShortcuts.ResetCustomShortcuts();
