@@ -3,13 +3,14 @@ using System.Globalization;
 using UnityEngine;
 
 /// <summary>
-/// The start: plays the Unity player's part on the engine stand-in. Sets the screen and the PlayerPrefs
-/// folder (--data DIR), registers the scenes (Scenes.cs), loads the main menu, then runs typed commands,
-/// one a line, until `quit` or the end of the input:
+/// The start: plays the Unity player's part on the engine stand-in. Sets the screen, the PlayerPrefs
+/// folder (--data DIR) and a speed hack (--speed-hack N: game time N times real time), registers the
+/// scenes (Scenes.cs), loads the main menu, then runs typed commands, one a line, until `quit` or the
+/// end of the input:
 ///   click NAME|NAME#N|PATH  key KEYCODE  type TEXT  wait SECONDS  frames N  load SCENE  show [NAME]  prefs  quit
 /// and in a battle: hex X Y (clicks the map's hex X;Y: its marker, unit or ground, as the player
-/// taps it, after the camera looks there if it is off the screen), units (each unit: name, party,
-/// hex, HP, men).
+/// taps it, after the camera looks there if it is off the screen or under a button), units (each
+/// unit: name, party, hex, HP, men).
 /// </summary>
 public static class Program
 {
@@ -18,6 +19,7 @@ public static class Program
 		Screen.SetResolution(1280, 720, false);
 		for (int i = 0; i + 1 < args.Length; i++)
 			if (args[i] == "--data") EngineHost.dataFolder = args[i + 1];
+			else if (args[i] == "--speed-hack") EngineHost.speedHack = float.Parse(args[i + 1], CultureInfo.InvariantCulture);
 		Scenes.Register();
 		Application.LoadLevel(Scenes.First);
 		EngineHost.Frames(3);
@@ -123,7 +125,7 @@ public static class Program
 
 	// Presses and releases the mouse over a hex of the battle map, where its marker or unit lies
 	// (1.1 above the ground), through the world camera; the camera looks at it first if it is off
-	// the screen.
+	// the screen or under a button (an object on the UI camera's layer).
 	static void Hex(string arg)
 	{
 		string[] xy = arg.Split(' ');
@@ -131,7 +133,8 @@ public static class Program
 		Vector3 p = Map.Cube2World(new Vector3(int.Parse(xy[0]), int.Parse(xy[1]), 0)) + Vector3.up * 1.1f;
 		Camera cam = MUI_Input.GetCamera();
 		Vector3 s = cam.WorldToScreenPoint(p);
-		if (s.x < 0 || s.y < 0 || s.x > Screen.width || s.y > Screen.height)
+		if (s.x < 0 || s.y < 0 || s.x > Screen.width || s.y > Screen.height
+			|| Physics.Raycast(MUI_Input.GetUICamera().ScreenPointToRay(s), Mathf.Infinity, 1 << Scenes.MuiLayer))
 		{
 			CameraMove.LookAt(p);
 			EngineHost.Wait(2);

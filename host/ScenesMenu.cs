@@ -242,6 +242,9 @@ public static class MenuKit
 		for (int i = 0; i < 8; i++)
 			cc.colorTexture.SetPixel(i, 0, palette[i]);
 		cc.textureButton = Button("Flag", colors, "", colors, "ChooseTexture");
+		// CreateButtons lays the flags 1 apart in rows of 8 from here: below the sliders, each 0.9 wide
+		cc.textureButton.transform.position = new Vector3(origin.x - 4, -4, colors.transform.position.z);
+		((BoxCollider)cc.textureButton.GetComponent(typeof(BoxCollider))).size = new Vector3(0.9f, 0.8f, 0.2f);
 		cc.flag = (Renderer)Node("FlagPreview", colors, 0).AddComponent(typeof(MeshRenderer));
 		foreach (eSlider v in new eSlider[] { eSlider.slider1, eSlider.slider2, eSlider.slider3 })
 			Slider("Color_" + v, colors, v);

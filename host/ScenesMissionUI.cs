@@ -62,7 +62,11 @@ public static partial class Scenes
 		TextMesh hint = Text("Hint", newTurn, 0, 0.5f, "", 50);
 		hint.gameObject.AddComponent(typeof(Hint));
 		Node("HintBkg", hint.gameObject, 0, 0, 0.1f).AddComponent(typeof(MeshRenderer));
-		Button("StartTurn", newTurn, 0, -1.5f, "OK", fmo, "StartNewTurn", newTurn, ingame);
+		// the in-game buttons open before a second MUI_Button calls StartNewTurn, so a defeat it runs hides them
+		MUI_Button startTurn = (MUI_Button)Button("StartTurn", newTurn, 0, -1.5f, "OK", null, "", null, ingame).AddComponent(typeof(MUI_Button));
+		startTurn.target = fmo;
+		startTurn.function = "StartNewTurn";
+		startTurn.objectToHide = newTurn;
 		newTurn.SetActive(false);
 		fm.enemyTurnText = Text("EnemyTurn", ui.gameObject, 0, 3, "", 0);
 		fm.endTurnConfirmMsg = Window("EndTurnConfirm", ui, -1);

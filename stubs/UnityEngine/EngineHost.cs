@@ -9,7 +9,8 @@
 //   Shutdown()             sends OnApplicationQuit to every script and saves PlayerPrefs (host exit).
 //   PrefsEntries()         the PlayerPrefs keys and values (the host's `prefs` command).
 //   speedHack              game time per unit of real time (1): above 1, Time.time runs ahead of
-//                          Time.realtimeSinceStartup as under a speed-hack tool (tests); Reset sets 1.
+//                          Time.realtimeSinceStartup as under a speed-hack tool (tests, the host's
+//                          --speed-hack N); Reset sets 1.
 //
 // One frame: Time advances by frameTime; the input set since the last frame takes effect; Start for
 // scripts not yet started; Update; due Invokes; coroutines (yield null, WaitForSeconds, WWW, finished

@@ -88,6 +88,11 @@ public class BattleTests
 		Start(eRace.human);
 		Unit knights = U(6), healer = U(7), militiaA = U(3), militiaB = U(4), goblins = U(10);
 
+		// the camera moved so that the End turn button covers the knights: the tap still selects them
+		Vector3 p = Map.Cube2World(Hex(7, 2)) + Vector3.up * 1.1f;
+		Ray r = MUI_Input.GetCamera().ScreenPointToRay(MUI_Input.GetUICamera().WorldToScreenPoint(Find("EndTurn").transform.position));
+		CameraMove.LookAt(CameraMove.tp.position + p - r.GetPoint((p.y - r.origin.y) / r.direction.y));
+		EngineHost.Wait(2);
 		Do("hex 7 2");
 		Assert.Equal(knights, FightManager.selected);
 		Assert.Equal("Knights", Text("UI/UnitWindow/Name"));

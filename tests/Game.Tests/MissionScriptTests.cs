@@ -55,6 +55,7 @@ public class MissionScriptTests
 		BattleTests.EndTurn();
 		Do("click StartTurn");
 		Assert.True(Find("DefeatWindow"));
+		Assert.False(Find("Ingame"));
 		Assert.Equal(Trl.Get("tDefeatMsg"), Text("UI/VictoryUI/DefeatWindow/Text"));
 		Assert.Equal(0, MissionManager.GetStars(id));
 	}

@@ -29,11 +29,11 @@ public class SettingsTests
 
 		Click("TeamColorsOpen");
 		Click("Color_slider1");
-		Click("Flag(Clone)");
+		Click("Flag(Clone)#3");
 		Click("AcceptColors");
 		FlagSetup colors = TeamColorManager.GetColors((int)eRace.human);
 		Assert.Equal(Color.blue, colors.color1);
-		Assert.Equal(0, colors.textureNum);
+		Assert.Equal(2, colors.textureNum);
 		Assert.Equal(Color.blue, GameObject.Find("House_human_Militia/Flag").renderer.material.GetColor("_Color1"));
 		Player.ClearAllMembers();
 		Player.LoadFromDisk();
