@@ -6,7 +6,7 @@ using UnityEngine;
 /// checkInterval of real time, more than speedTolerance and half a second faster) and for an
 /// encoded value changed from outside (EncodedInt); each is reported to MultiplayerGame, which
 /// tells the other players: a speed hack once a game, a changed value once for each change seen
-/// (one seen before the game when the game starts).
+/// (either seen before the game, in the lobby, when the game starts).
 /// </summary>
 [System.Serializable]
 public class AntiCheat : MonoBehaviour
@@ -63,7 +63,7 @@ public class AntiCheat : MonoBehaviour
 
 	public virtual void Update()
 	{
-		if (!checking || !MultiplayerGame.instance)
+		if (!checking || !MultiplayerGame.instance || !MultiplayerGame.instance.IsGameStarted())
 			return;
 
 		float realTime = Time.realtimeSinceStartup - startRealTime;

@@ -67,7 +67,7 @@ public class CoreTests
 	}
 
 	/// <summary>
-	/// In a multiplayer game, game time in step with real time is not taken for a speed hack;
+	/// In a started multiplayer game, game time in step with real time is not taken for a speed hack;
 	/// gold changed in memory behind its encoding is reported.
 	/// </summary>
 	[Fact]
@@ -79,7 +79,8 @@ public class CoreTests
 		EngineHost.log = log.Add;
 		try
 		{
-			new GameObject("MultiplayerGame").AddComponent(typeof(MultiplayerGame));
+			Component game = new GameObject("MultiplayerGame").AddComponent(typeof(MultiplayerGame));
+			typeof(MultiplayerGame).GetField("gameStarted", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, true);
 			AntiCheat.OnStartMultiplayer();
 
 			EngineHost.Wait(20);

@@ -371,18 +371,20 @@ public class MultiplayerTests
 	}
 
 	/// <summary>
-	/// Job 25: a speed hack in Alice's game and gold changed in memory in Bobby's game are each
-	/// reported to the other player, whose game marks the cheater and says so.
+	/// Job 25: a speed hack in Alice's game, while she waits alone in her session, and gold changed
+	/// in memory in Bobby's game are each reported to the other player of the match, whose game
+	/// marks the cheater and says so.
 	/// </summary>
 	[Fact]
 	public void CheatsAreReportedToTheOtherPlayer()
 	{
 		using (Two two = new Two())
 		{
-			two.Match();
+			two.A("click CreateSession", "click Start");
 			EngineHost.speedHack = 3;
 			two.A("wait 6");
 			EngineHost.speedHack = 1;
+			two.Match(true);
 			two.Wait(() => (string)two.InB("Cheating") == "Alice");
 			Assert.Equal("Alice", (string)two.InB("Cheating"));
 			Assert.Equal(Trl.GetFormat("tMultiOtherPlayerIsCheating", "Alice"), ((string)two.InB("Text", "MessageBox/Text")).Replace("\n", " "));
@@ -411,12 +413,13 @@ public class MultiplayerTests
 		}
 
 		/// <summary>
-		/// Alice creates a session (capture the flag), Bobby joins it, both are ready and the match
-		/// starts: Alice's turn.
+		/// Alice creates a session (capture the flag), unless she has, Bobby joins it, both are ready
+		/// and the match starts: Alice's turn.
 		/// </summary>
-		public void Match()
+		public void Match(bool created = false)
 		{
-			A("click CreateSession", "click Start");
+			if (!created)
+				A("click CreateSession", "click Start");
 			Wait(() => Side.Registered());
 			B("click JoinSession");
 			Wait(() => (bool)InB("Active", "Session(Clone)"));
