@@ -152,8 +152,7 @@ static partial class Scenes
 	// Closes the description window and shows the pins again.
 	static void MapClose(GameObject win, GameObject buttons)
 	{
-		MUI_Button b = (MUI_Button)MapButton("Close", win, 7, 4, null, "").GetComponent(typeof(MUI_Button));
-		b.shortcut = KbdShortcut.Back;
+		MUI_Button b = (MUI_Button)Key(MapButton("Close", win, 7, 4, null, ""), KbdShortcut.Back).GetComponent(typeof(MUI_Button));
 		b.objectToHide = win;
 		b.objectToShow = buttons;
 	}
