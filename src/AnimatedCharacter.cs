@@ -467,7 +467,7 @@ public class AnimatedCharacter : generic_char
 	  } else {
 
 	   for (int i = 0; i < defenderArray.Length; i++)
-     defenderArray[i].Hit(damageArray[i], a, a, remote);
+     if (defenderArray[i]) defenderArray[i].Hit(damageArray[i], a, a, remote);
 	  }
 
   }

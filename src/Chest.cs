@@ -30,7 +30,7 @@ public class Chest : MonoBehaviour
 	{
 		// Clears the cached chest list so a new scene searches again.
 		chests=null;
-		// Removed positions are kept in a fixed ring of 16 entries.
+		// Removed positions are kept in a list of 16 entries, grown by Remove.
 		if(removed == null) removed = new int[16];
 		removedNum = 0;
 	}
@@ -239,9 +239,10 @@ public class Chest : MonoBehaviour
 			removedNum = 0;
 		}
 		
+		// The list doubles when full, so every removal is kept for the save.
+		if(removedNum == removed.Length) System.Array.Resize(ref removed, removed.Length*2);
 		removed[ removedNum ] = ReducePos(c.transform.position);
-		// Wraps after 16 entries, overwriting the oldest removal.
-		removedNum = (removedNum+1) % removed.Length;
+		removedNum++;
 		
 		ChestDisabled m = c.gameObject.GetComponent<ChestDisabled>();
 		if( !m ) m = c.gameObject.GetComponentInChildren<ChestDisabled>();

@@ -135,7 +135,8 @@ public class Map : MonoBehaviour {
 				}
 				// The texture colour picks the terrain. Strong green clears blue, and any
 				// remaining blue clears green, so a pixel maps to exactly one class. Low red is
-				// read as water only when water is true.
+				// read as water only when water is true. Without a texture the hex stays empty.
+				if(!tex) continue;
 				Color c= tex.GetPixel(x,y);
 				if(c.g>0.8f) c.b=0;
 				if(c.b>0 && c.g>0) c.g=0;

@@ -98,7 +98,8 @@ public class Missile : MonoBehaviour
 
         Vector3 oldPos = this.transform.position;
 
-		if (zigzag)
+		// A zigzag missile whose target is gone flies on straight.
+		if (zigzag && target)
 			ZigZag();
 		else
 			this.transform.position += vspeed * Time.deltaTime;
@@ -233,8 +234,8 @@ public class Missile : MonoBehaviour
 			yield return new WaitForSeconds(hitDelay);
 		}
 		
-		// Assumes the target still exists after any hitDelay wait.
-		target.Hit(damage, attacker, shooter, remote);
+		// A target destroyed during the flight or the hitDelay wait takes no hit.
+		if (target) target.Hit(damage, attacker, shooter, remote);
 		if (attacker && hideCaster)
 			attacker.ShowSoldiers();
         Destroy(this.gameObject);

@@ -61,4 +61,27 @@ public class MapTests
 		}
 		Assert.Equal(6, path.Length);
 	}
+
+	/// <summary>
+	/// A map with no texture stands on the scene's own ground: Map still fills its grid, the hexes
+	/// inside the border ring empty at the ground's height, the ring round them no-move.
+	/// </summary>
+	[Fact]
+	public void MapWithoutTextureFillsItsGrid()
+	{
+		TestKit.Fresh();
+		GameObject ground = new GameObject("Ground");
+		ground.layer = LayerMask.NameToLayer("ground");
+		ground.transform.position = new Vector3(100, 1, 100);
+		ground.transform.localScale = new Vector3(400, 4, 400);
+		ground.AddComponent(typeof(BoxCollider));
+		Map map = (Map)new GameObject("Map").AddComponent(typeof(Map));
+		map.terrain = new GameObject("Terrain");
+		EngineHost.Frames(4);
+
+		Assert.Equal(eMapObject.empty, Map.Get(3, 3));
+		Assert.Equal(3f, Map.GetHCube(new Vector3(3, 3, -6)), 3);
+		Assert.Equal(eMapObject.noMove, Map.Get(Map.sizeX - 1, 3));
+		Assert.Equal(eMapObject.noMove, Map.Get(3, Map.sizeY - 1));
+	}
 }

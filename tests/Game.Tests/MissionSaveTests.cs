@@ -104,4 +104,33 @@ public class MissionSaveTests
 		Assert.Equal(1, BattleTests.U(1).GetScroll(eScroll.shield_50).GetTurns());
 		Assert.Equal(eParty.friend, BattleTests.U(20).party);
 	}
+
+	/// <summary>
+	/// Every chest opened in a mission is kept by the save, beyond sixteen: the chest on the rock,
+	/// opened first of seventeen, stays opened when the player continues.
+	/// </summary>
+	[Fact]
+	public void SaveKeepsEveryOpenedChest()
+	{
+		BattleTests.Start(eRace.human);
+		Chest rock = (Chest)Object.FindObjectOfType(typeof(Chest));
+		Chest[] more = new Chest[16];
+		for (int i = 0; i < more.Length; i++)
+			more[i] = (Chest)Object.Instantiate(rock, rock.transform.position + Vector3.right * 10 * (i + 1), Quaternion.identity);
+		BattleTests.U(1).TeleportTo(BattleTests.Hex(8, 2));
+		Do("hex 8 2");
+		BattleTests.Twice(11, 3);
+		Do("click ChestClose");
+		foreach (Chest c in more)
+		{
+			Chest.Check(c.transform.position, true);
+			Do("click ChestClose");
+			EngineHost.Frames(2);
+		}
+		BattleTests.EndTurn();
+		BattleTests.NewTurn();
+
+		LeaveAndContinue();
+		Assert.Null(Object.FindObjectOfType(typeof(Chest)));
+	}
 }
