@@ -850,7 +850,7 @@ public class FightManager : MonoBehaviour
         selected.SetPos(posBackup);
 
         if (aNUnit < 1) return;
-        for (int i = 0; i < aNUnit; i++)
+        for (int i = 0; i < aNUnit && i < hexesH.Length; i++)
         {
             hexesH[i].transform.position = Map.Cube2World(aUnit[i].GetPos());
             float newH = Map.GetH(hexesH[i].transform.position) + 1.1f;
@@ -924,7 +924,7 @@ public class FightManager : MonoBehaviour
         selected.SetPos(posBackup);
 
         if (aNUnit < 1) return;
-        for(int i=0; i<aNUnit; i++)
+        for(int i=0; i<aNUnit && i<hexesAM.Length; i++)
         {
             hexesAM[i].transform.position = Map.Cube2World(aUnit[i].GetPos());
             float newH = Map.GetH(hexesAM[i].transform.position)+1.1f;

@@ -188,7 +188,7 @@ public class @ForestBuilder : MonoBehaviour
 		{
 			num2 = num3;
 		}
-		num3 = Map.GetH(t.position - new Vector3(num, 0, num));
+		num3 = Map.GetH(t.position - new Vector3(0, 0, num));
 		if (num3 < num2)
 		{
 			num2 = num3;

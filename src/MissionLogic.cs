@@ -342,11 +342,8 @@ public class MissionLogic : MonoBehaviour
                     if (a.action == Action.eAction.deactivateNode)
                         Gizmos.color = Color.blue;
 
-                    // A target overrides the blue set just above, so every linked line comes out
-                    // grey.
                     if (a.go)
                     {
-                        Gizmos.color = Color.grey;
                         Gizmos.DrawLine(this.transform.position, a.go.transform.position);
                     }
 

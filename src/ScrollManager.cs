@@ -276,8 +276,7 @@ public class ScrollManager : MonoBehaviour {
 				hPos = Map.HexesEmpty(cPos, castRange, canIgnoreFriend);
 			}
 
-			// From here on hPos is never null for empty ground, so BuildHexes returns true even
-			// when there are zero hexes.
+			// From here on hPos is never null for empty ground; zero hexes still fail below.
 			if(hPos == null) hPos = new Vector3[0];
 			if (MissionRules.HasInstance() && MissionRules.ShouldFilterSummonHexes()){
 				// Rejected hexes are moved to (-100,-100,-100) instead of being removed. The array
@@ -300,9 +299,8 @@ public class ScrollManager : MonoBehaviour {
 			hPos = UnitManager.GetUnitsPos(Party.GetLocalPlayerParty(), true, cPos, castRange, false, false, false, (eScroll)scrollID);
 		}
 		
-		// Null only when castOn matches none of the cases. A valid empty array still counts as
-		// success.
-		if(hPos != null){
+		// Null or empty when castOn matches none of the cases or nothing lies within range.
+		if(hPos != null && hPos.Length > 0){
 			hexes = new GameObject[hPos.Length];
 			for(int i = 0; i < hPos.Length; i++){
 				hexes[i] = (GameObject)Instantiate(sParam.castHex, Map.Cube2World(hPos[i]), sParam.castHex.transform.rotation);

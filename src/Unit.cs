@@ -891,7 +891,7 @@ public class Unit : MonoBehaviour
 
 			//after moving through edge add another time
 			var duraFactor=0.0f;
-			if (IsFlying() && Map.Get(Map.World2Cube(vertex)) == eMapObject.noMove) duraFactor=0.25f;
+			if (IsFlying() && Map.Get(vertex) == eMapObject.noMove) duraFactor=0.25f;
 
 			if (MUI_data.Get(eCheck.simpleSoldiers) && visible)
 			{

@@ -10,6 +10,8 @@ public class WorldmapHex : MonoBehaviour
 
     public int index;
 
+    private Mesh ownMesh;
+
     [NonSerialized]
     private static bool updateIcons = false;
 
@@ -116,8 +118,8 @@ public class WorldmapHex : MonoBehaviour
         uvs[4] = new Vector2(x + r, y - r1 * 1.5f);
         uvs[5] = new Vector2(x, y - r1);
 
-        // A new mesh per hex, so changing one tile doesn't affect others.
-        filter.mesh = new Mesh();
+        // A new mesh per hex, so changing one tile doesn't affect others; made once and reused.
+        if (!ownMesh) filter.mesh = ownMesh = new Mesh();
         Mesh mesh = filter.sharedMesh;
         mesh.Clear();
         mesh.vertices = vs;
