@@ -20,6 +20,7 @@ public partial class MUI_multipage_text : MonoBehaviour
 	private string[] lines;					// all lines
 	
 	private int lineToShow;					// number of lines that are already showed	
+	private System.Collections.Generic.Stack<int> pageStarts = new System.Collections.Generic.Stack<int>();	// first line of each page shown, the current one on top
 	
 	private bool textPosOrgInitialized = false;
 	private Vector3 textPosOrg;				// original position
@@ -80,6 +81,11 @@ public partial class MUI_multipage_text : MonoBehaviour
 		// lineToShow 24 and maxLines 12, len is 30.
 		int len = Mathf.Min(lines.Length, lineToShow+this.maxLines);
 		bool pageBreak = false;
+		
+		// Pages may end early at a page break or the end of the text, so Prev returns to the kept starts.
+		if (lineToShow == 0)
+			pageStarts.Clear();
+		pageStarts.Push(lineToShow);
 		
 		int i;
 		for (i=lineToShow; i<len; i++)
@@ -144,11 +150,11 @@ public partial class MUI_multipage_text : MonoBehaviour
 		// Close appears only on the last page.
 		if (lineToShow < lines.Length)
 			buttonNext.SetActive(true);
-		else if (buttonClose)
-			buttonClose.SetActive(true);
+		if (buttonClose)
+			buttonClose.SetActive(lineToShow >= lines.Length);
 		
 		if (buttonPrev)
-			buttonPrev.SetActive(lineToShow > maxLines);
+			buttonPrev.SetActive(pageStarts.Count > 1);
 	}
 	
 	public virtual void Next()
@@ -162,9 +168,11 @@ public partial class MUI_multipage_text : MonoBehaviour
 	
 	public virtual void Prev()
 	{
-		// lineToShow already points past the current page, so step back two pages. With maxLines
-		// 12 and lineToShow 24, it returns to 0.
-		lineToShow = Mathf.Max(lineToShow-(2*maxLines), 0);
+		// lineToShow already points past the current page, so go back to the start of the page
+		// before it (the first page stays).
+		if (pageStarts.Count > 1)
+			pageStarts.Pop();
+		lineToShow = pageStarts.Pop();
 		ShowLines();
 	}
 	

@@ -28,6 +28,7 @@ public class Message : MonoBehaviour
 	{
         if (!inst) return;
 		inst.timeLeft = 0;
+		inst.savedText = "";
 		inst.bkg.SetActive(false);
 		(inst.text.gameObject as GameObject).SetActive(false);
 		inst.buttonUnfold.SetActive(false);

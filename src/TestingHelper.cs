@@ -250,6 +250,8 @@ public class TestingHelper : MonoBehaviour
 			yield return null;
 			MUI_setup_Scaler.currTestResolutionsIndex++;
 		}
+		// The last resolution stays in use.
+		MUI_setup_Scaler.currTestResolutionsIndex = MUI_setup_Scaler.testResolutions.Length - 1;
 	}
 
 	public IEnumerator LoadAllMissions()

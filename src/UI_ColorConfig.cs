@@ -87,8 +87,8 @@ public class UI_ColorConfig : MonoBehaviour
     virtual public Color GetColorFromTexture(float val)
     {
         // val is 0 to 1 across the middle row; 0.5 on a 256-wide texture reads pixel 128. A val of
-        // 1 reads x = width, outside the row.
-        return colorTexture.GetPixel((Int32)(val * colorTexture.width), colorTexture.height / 2);
+        // 1 reads the last pixel of the row.
+        return colorTexture.GetPixel(Mathf.Min((Int32)(val * colorTexture.width), colorTexture.width - 1), colorTexture.height / 2);
 	}
 
     /// <summary>

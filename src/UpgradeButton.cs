@@ -46,7 +46,7 @@ public class UpgradeButton : MonoBehaviour
 
 		UParam uPar = Upgrades.GetParam((int)id);
 		Transform purchased = transform.Find("Purchased");
-		if (purchased)
+		if (uPar && purchased)
 			purchased.gameObject.SetActive((uPar.premium && level > 0));
 
 		renderer.enabled = true;
@@ -60,8 +60,7 @@ public class UpgradeButton : MonoBehaviour
 		int level = Player.GetUpgrade(id);
 		UParam uPar = Upgrades.GetParam((int)id);
 		Transform purchased = transform.Find("Purchased");
-		// Unlike Prepare, this checks the parameter for null, so an id with no registered UParam
-		// leaves the marker unchanged.
+		// As in Prepare, an id with no registered UParam leaves the marker unchanged.
 		if (uPar && purchased)
 			purchased.gameObject.SetActive((uPar.premium && level > 0));
 	}

@@ -122,7 +122,7 @@ public class Window_KeyboardCustomization : MonoBehaviour
 			KeyboardShortcuts.UpdateBackShortcut();
 			UpdateLineText(lastSelectedIndex);
 		}
-		else if (firstClickIndex < 0 || (Time.time - firstClickTime > 0.5f))
+		else if (firstClickIndex != idx || (Time.time - firstClickTime > 0.5f))
 		{
 			firstClickIndex = idx;
 			firstClickTime = Time.time;

@@ -59,6 +59,36 @@ public class TutorialTests
 	}
 
 	/// <summary>
+	/// Help pages cut short by page breaks and a short last page: Back returns to the start of each
+	/// page before, with its own Back. A message with a delay, shown again after it timed out, hides
+	/// again after its delay.
+	/// </summary>
+	[Fact]
+	public void HelpPagesGoBackToTheirStartsAndARepeatedMessageHidesAgain()
+	{
+		NewProfile();
+		Player.SetCurrentMission("");
+		Application.LoadLevel(LoadingLevel.levelTutorial);
+		EngineHost.Frames(5);
+		((MUI_multipage_text)Find("Help").GetComponent(typeof(MUI_multipage_text))).PrepareText("A\n<page_break>\nB\nC\n<page_break>\nD\nE\nF\nG\nH\nI");
+		Do("click HelpNext", "click HelpNext", "click HelpNext");
+		Assert.Equal("I", Text("UI/Help/Text"));
+		Do("click HelpPrev");
+		Assert.Equal("D\nE\nF\nG\nH", Text("UI/Help/Text"));
+		Do("click HelpPrev");
+		Assert.Equal("B\nC", Text("UI/Help/Text"));
+		Do("click HelpPrev");
+		Assert.Equal("A", Text("UI/Help/Text"));
+
+		Message.Show("tGateCaptured", 10f);
+		EngineHost.Wait(11);
+		Assert.False(Message.IsVisible());
+		Message.Show("tGateCaptured", 10f);
+		EngineHost.Wait(11);
+		Assert.False(Message.IsVisible());
+	}
+
+	/// <summary>
 	/// In a mission: the intro dialogue's pages go forward and back; the fourth turn's window shows a
 	/// hint; a squad with no hero at the chest gets the message box; a yes/no box calls back with the
 	/// answer and closes.
