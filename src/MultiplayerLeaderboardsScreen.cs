@@ -303,9 +303,10 @@ public class MultiplayerLeaderboardsScreen : MonoBehaviour {
 	}
 
 	public virtual void CallbackGetScoreLeaderboardError(MultiplayerWWWErrorCode e) {
-		// After an error the request is cleared so the user can navigate again; the rows stay
-		// blank.
+		// After an error the request is cleared so the user can navigate again; the rows and
+		// their ids are blanked, as for an empty board.
 		request = null;
 		Debug.Log("CallbackGetScoreLeaderboardError: " + e);
+		CallbackGetScoreLeaderboard(currLeaderboardType, null, currPastPeriodMin, currPastPeriodMax);
 	}
 }

@@ -377,7 +377,7 @@ public class MultiplayerManualLaunchSessionScreen : MonoBehaviour {
 			if (show) {
 				blinkChatButtonCount -= 1;
 				if (blinkChatButtonCount == 0)
-					blinkChatButtonCount = 0;
+					blinkChatButtonTime = 0;
 			}
 		}
 	}

@@ -232,7 +232,7 @@ public class MultiplayerManualSessionsListScreen : MonoBehaviour {
 			
 		if (newIndex != firstHostIndex)
 			FillHosts(newIndex);
-		else if (firstHostIndex + lines.Count == hosts.Count && MultiplayerSession.instance.HaveMoreHostsFromMaster() && !MultiplayerSession.instance.IsGettingHostsFromMaster()) {
+		else if (count > 0 && firstHostIndex + lines.Count == hosts.Count && MultiplayerSession.instance.HaveMoreHostsFromMaster() && !MultiplayerSession.instance.IsGettingHostsFromMaster()) {
 			MultiplayerSession.instance.RequestMoreManualHostsFromMaster();
 			scrollDownOnNewHost = true;
 			UpdateScrollsAndInfo();

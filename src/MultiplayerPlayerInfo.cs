@@ -98,10 +98,9 @@ public class PlayerGameplayInfo
         for (i = 0; i < upg.Length; i++)
         {
             j = upg[i].IndexOf("="[0]);
-            // An empty upgrade list splits to one empty item with no '=', so this return skips the
-            // color section as well.
+            // An empty upgrade list splits to one empty item with no '='; it is skipped.
             if (j < 0)
-                return;
+                continue;
             if (int.TryParse(upg[i].Substring(0, j), out upgradeID) && int.TryParse(upg[i].Substring(j + 1), out upgradeVal))
             {
                 upgrades[upgradeID] = upgradeVal;

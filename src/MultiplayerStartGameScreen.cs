@@ -357,6 +357,18 @@ public class MultiplayerStartGameScreen : MonoBehaviour
         }
         // The map resets to 0 because the map list depends on the game type.
         gameConfig.map = 0;
+        // Clan-only follows the new type by the rule of OnEnable.
+        if (MultiplayerConfig.IsPlayerAgaintsAIGameType(gameConfig.gameType))
+        {
+            clanOnlyPrev.SendMessage("Disable");
+            clanOnlyNext.SendMessage("Disable");
+            gameConfig.clansOnlyGame = false;
+        }
+        else if (session.IsCurrQuickStartGameMode() == false && CloudSave_UserSession.logged_clan_id != 0)
+        {
+            clanOnlyPrev.SendMessage("Enable");
+            clanOnlyNext.SendMessage("Enable");
+        }
         UpdateItemsFromGameConfig();
     }
 

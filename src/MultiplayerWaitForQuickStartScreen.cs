@@ -193,6 +193,13 @@ public class MultiplayerWaitForQuickStartScreen : MonoBehaviour
 						continue;
 					}
 					sessionConfig = MultiplayerSession.GetSessionConfigFromCustomParams(session.GetListHostsFromMaster()[i].customParams[1]);
+					// A host whose settings differ from the own ones makes the offer not matching.
+					if (sessionConfig.gameType != session.GetGameConfig().gameType || sessionConfig.map != session.GetGameConfig().map || sessionConfig.playersCount != session.GetGameConfig().playersCount
+						|| sessionConfig.timeLimitType != session.GetGameConfig().timeLimitType || sessionConfig.reservedGame != session.GetGameConfig().reservedGame || sessionConfig.clansOnlyGame != session.GetGameConfig().clansOnlyGame
+						|| sessionConfig.hiddenStart != session.GetGameConfig().hiddenStart || sessionConfig.useScrollsAndPotions != session.GetGameConfig().useScrollsAndPotions || sessionConfig.armySize2x != session.GetGameConfig().armySize2x)
+					{
+						otherSessionsMatching = false;
+					}
 					sessionsButtonsTexts[buttonIndex].gameObject.transform.parent.gameObject.SetActive(true);
 					sessionsButtonsTexts[buttonIndex].text = MultiplayerStartGameScreen.GetSessionInfoLine(-1, sessionConfig, session.GetListHostsFromMaster()[i].playersCount);
 					sessionsButtonsTexts[buttonIndex].gameObject.SendMessage("TextChanged");
@@ -294,7 +301,7 @@ public class MultiplayerWaitForQuickStartScreen : MonoBehaviour
 				blinkChatButtonCount -= 1;
 				if (blinkChatButtonCount == 0)
 				{
-					blinkChatButtonCount = 0;
+					blinkChatButtonTime = 0;
 				}
 			}
 		}

@@ -77,9 +77,8 @@ public class UI_Multiplayer_Players : MonoBehaviour {
 		if(!MultiplayerGame.instance) return;
 
 		int	idxLine=0;
-		// playersNetworkNums holds only the visible rows, filled from line 0, yet this loop starts
-		// at firstVisibleIndex, so after scrolling the first entries are not refreshed.
-		for(int i=firstVisibleIndex; i<playersNetworkNums.Count; i++) {
+		// playersNetworkNums holds only the visible rows, filled from line 0.
+		for(int i=0; i<playersNetworkNums.Count; i++) {
 			UpdatePlayerPing(playersNetworkNums[i], idxLine++);
 			if(idxLine>=playersNames.Length) break;		//user visible limit reached
 		}
@@ -95,11 +94,11 @@ public class UI_Multiplayer_Players : MonoBehaviour {
 			MultiplayerPlayer[] multiplayerPlayers = MultiplayerGame.instance.GetAllPlayersOnStart();
 
 			if(multiplayerPlayers != null) {
-				// The loop starts at firstVisibleIndex in the raw array, local and zero-UID
-				// entries included, while allPlayersCnt counts only the listed players, so one
-				// scroll step can skip a different number of listed players.
-				for(int i=firstVisibleIndex; i<multiplayerPlayers.Length; i++) {
+				// firstVisibleIndex counts listed players, as allPlayersCnt does: that many are skipped.
+				int skip=firstVisibleIndex;
+				for(int i=0; i<multiplayerPlayers.Length; i++) {
 					if(multiplayerPlayers[i].networkNum!=MultiplayerGame.instance.LocalPlayerNum() && multiplayerPlayers[i].accountUID!=0) {		//do not display local player
+						if(skip-->0) continue;
 						playersNames[idxLine].gameObject.SetActive(true);
 						playersNames[idxLine].text=MultiplayerGame.GetNameWithClan(multiplayerPlayers[i]);
 						if(Player.IsNetBannedPlayerID(multiplayerPlayers[i].accountUID)) {

@@ -14,7 +14,8 @@ public class MultiplayerTests
 	/// <summary>
 	/// Job 19: the rules screen shows the config's rules; Alice creates a session on the map she
 	/// picked; Bobby finds it in the list and joins; both list the two players in two teams; the
-	/// start waits for every player to be ready; then both games load the same map with the same seed.
+	/// start waits for every player to be ready; then both games load the same map with the same seed
+	/// and show Alice's flag in her colours.
 	/// </summary>
 	[Fact]
 	public void LobbyCreateListJoinReadyAndStart()
@@ -45,6 +46,7 @@ public class MultiplayerTests
 			Assert.Equal("N_Hayton2", Application.loadedLevelName);
 			Assert.Equal("N_Hayton2", (string)two.InB("Level"));
 			Assert.Equal(Side.Rand(), (int)two.InB("Rand"));
+			Assert.Equal(Side.Flag((int)eParty.netPlayer1), (string)two.InB("Flag", (int)eParty.netPlayer1));
 		}
 	}
 
@@ -201,6 +203,24 @@ public class MultiplayerTests
 			two.Wait(() => Side.Started() && (bool)two.InB("Started"));
 			Assert.Equal("Alice:TeamA,Bobby:TeamB", (string)two.InB("Players"));
 			Assert.Equal("N_EnaloneCastle", (string)two.InB("Level"));
+		}
+	}
+
+	/// <summary>
+	/// Job 19, quick play: Bobby's quick play finds no session like his, as Alice's is on another
+	/// map; his wait screen offers hers as one with other settings.
+	/// </summary>
+	[Fact]
+	public void QuickPlayOffersASessionWithOtherSettingsAsNotMatching()
+	{
+		using (Two two = new Two())
+		{
+			two.A("click CreateSession", "click MapNext", "click Start");
+			two.Wait(() => Side.Registered());
+			two.B("click QuickPlay", "click Start");
+			two.Wait(() => ((string)two.InB("Text", "WaitForQuickStartScreen/Session")).Contains("\n\n"));
+			Assert.Equal("Capture the flag * Hayton * 1 vs 1", (string)two.InB("Text", "WaitForQuickStartScreen/OtherSession0/Text"));
+			Assert.EndsWith(Trl.Get("tNetInfoOtherSessionOnMasterNotMatching"), (string)two.InB("Text", "WaitForQuickStartScreen/Session"));
 		}
 	}
 
@@ -547,6 +567,15 @@ public class MultiplayerTests
 		public static bool HasScroll(int x, int y, int scroll) { return UnitManager.GetUnitAt(new Vector3(x, y, 0)).HasScroll((eScroll)scroll); }
 		public static float HP(int x, int y) { return UnitManager.GetUnitAt(new Vector3(x, y, 0)).HP; }
 		public static string Name() { return CloudSave_UserSession.logged_player_name; }
+
+		/// <summary>
+		/// The flag of a party as the game colours it: its team, three colours and texture.
+		/// </summary>
+		public static string Flag(int party)
+		{
+			FlagSetup f = TeamColorManager.GetSetup(eTeam.humanPlayer, (eParty)party);
+			return f.team + " " + TeamColorManager.Color2String(f.color1) + " " + TeamColorManager.Color2String(f.color2) + " " + TeamColorManager.Color2String(f.color3) + " " + f.textureNum;
+		}
 
 		/// <summary>
 		/// The players this game marked as cheating, e.g. "Alice".
