@@ -558,11 +558,7 @@ public class MultiplayerSession : MonoBehaviour
 			NetSessionInfo info = hostsFromMaster[i];
 			if (info.customParams.Length < 4 || info.playersCount >= info.maxPlayersCount || IsSessionBannedFromJoin(info))
 				continue;
-			MultiplayerGameConfig config = GetSessionConfigFromCustomParams(info.customParams[(int)eCustomParamsAssignment.GameConfig]);
-			if (config.gameType == gameConfig.gameType && config.map == gameConfig.map && config.playersCount == gameConfig.playersCount
-				&& config.timeLimitType == gameConfig.timeLimitType && config.hiddenStart == gameConfig.hiddenStart
-				&& config.useScrollsAndPotions == gameConfig.useScrollsAndPotions && config.armySize2x == gameConfig.armySize2x
-				&& !config.reservedGame && !config.clansOnlyGame && !config.onlyLANSession)
+			if (IsMatchingSessionConfig(GetSessionConfigFromCustomParams(info.customParams[(int)eCustomParamsAssignment.GameConfig])))
 			{
 				hostsFromMaster.RemoveAt(i);	// a failed join tries the next one
 				JoinSessionInfo(info);
@@ -570,6 +566,17 @@ public class MultiplayerSession : MonoBehaviour
 			}
 		}
 		CreateSessionAndGame();
+	}
+
+	/// <summary>
+	/// A listed session that quick start joins: the own settings, open to anyone.
+	/// </summary>
+	public virtual bool IsMatchingSessionConfig(MultiplayerGameConfig config)
+	{
+		return config.gameType == gameConfig.gameType && config.map == gameConfig.map && config.playersCount == gameConfig.playersCount
+			&& config.timeLimitType == gameConfig.timeLimitType && config.hiddenStart == gameConfig.hiddenStart
+			&& config.useScrollsAndPotions == gameConfig.useScrollsAndPotions && config.armySize2x == gameConfig.armySize2x
+			&& !config.reservedGame && !config.clansOnlyGame && !config.onlyLANSession;
 	}
 
 	public virtual bool IsSessionBannedFromJoin(NetSessionInfo info)

@@ -357,19 +357,8 @@ public class MultiplayerStartGameScreen : MonoBehaviour
         }
         // The map resets to 0 because the map list depends on the game type.
         gameConfig.map = 0;
-        // Clan-only follows the new type by the rule of OnEnable.
-        if (MultiplayerConfig.IsPlayerAgaintsAIGameType(gameConfig.gameType))
-        {
-            clanOnlyPrev.SendMessage("Disable");
-            clanOnlyNext.SendMessage("Disable");
-            gameConfig.clansOnlyGame = false;
-        }
-        else if (session.IsCurrQuickStartGameMode() == false && CloudSave_UserSession.logged_clan_id != 0)
-        {
-            clanOnlyPrev.SendMessage("Enable");
-            clanOnlyNext.SendMessage("Enable");
-        }
-        UpdateItemsFromGameConfig();
+        // OnEnable's rules follow the new type (clan-only is off against the AI), then the items update.
+        OnEnable();
     }
 
     public virtual void OnScrollMap(int dir)

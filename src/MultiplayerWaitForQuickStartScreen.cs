@@ -193,10 +193,8 @@ public class MultiplayerWaitForQuickStartScreen : MonoBehaviour
 						continue;
 					}
 					sessionConfig = MultiplayerSession.GetSessionConfigFromCustomParams(session.GetListHostsFromMaster()[i].customParams[1]);
-					// A host whose settings differ from the own ones makes the offer not matching.
-					if (sessionConfig.gameType != session.GetGameConfig().gameType || sessionConfig.map != session.GetGameConfig().map || sessionConfig.playersCount != session.GetGameConfig().playersCount
-						|| sessionConfig.timeLimitType != session.GetGameConfig().timeLimitType || sessionConfig.reservedGame != session.GetGameConfig().reservedGame || sessionConfig.clansOnlyGame != session.GetGameConfig().clansOnlyGame
-						|| sessionConfig.hiddenStart != session.GetGameConfig().hiddenStart || sessionConfig.useScrollsAndPotions != session.GetGameConfig().useScrollsAndPotions || sessionConfig.armySize2x != session.GetGameConfig().armySize2x)
+					// A host whose settings quick start would not join makes the offer not matching.
+					if (!session.IsMatchingSessionConfig(sessionConfig))
 					{
 						otherSessionsMatching = false;
 					}
