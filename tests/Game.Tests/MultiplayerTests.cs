@@ -243,6 +243,9 @@ public class MultiplayerTests
 			two.A("click Kick1", "click Ban", "click Confirm");
 			two.Wait(() => (bool)two.InB("Active", "InfoScreen") && Side.Players() == "Alice:TeamA");
 			Assert.Equal(Trl.Get("tNetRemovedFromSessionByHost"), (string)two.InB("Text", "InfoScreen/Info"));
+			// The ban reaches the master on Alice's own link, not the one that told Bobby: he asks
+			// for the list after half a second, as a player would, not in the same millisecond.
+			Thread.Sleep(500);
 			two.B("click Back", "click JoinSession");
 			two.Wait(() => (bool)two.InB("Active", "NoSession"));
 			Assert.False((bool)two.InB("Active", "Session(Clone)"));
