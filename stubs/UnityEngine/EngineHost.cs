@@ -1,6 +1,6 @@
 // Engine stand-in (not Unity): the host's side of the player loop. Not a Unity class.
 //
-// Fixed API (see notes/TEAM.md):
+// Fixed API:
 //   frameTime, dataFolder, RegisterScene(name, build), Frame(), Frames(n), Wait(seconds), Reset(), log,
 //   SetMousePosition(pos), SetMouseButton(button, down), PressKey(key), TypeText(text), AllObjects().
 // Added for the host:

@@ -6,7 +6,7 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Job 17, the ads of the host's menu and base: a rewarded video asked for, watched and rewarded
+/// The ads of the host's menu and base: a rewarded video asked for, watched and rewarded
 /// (none offered when no video can be had), the full-screen ad when the base's menu button
 /// changes the scene, the banner of the menu.
 /// </summary>

@@ -3,7 +3,7 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Job 1, the host's main menu: race choice (tutorial first, then the race's map, then its base),
+/// The host's main menu: race choice (tutorial first, then the race's map, then its base),
 /// unlocking a race for its price, exit confirm.
 /// </summary>
 public class MenuTests

@@ -3,7 +3,7 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Job 13 (and issue 3): the player's profile written by Player's own save code through JSONObject
+/// The player's profile written by Player's own save code through JSONObject
 /// and read back, and the save deleted from the settings.
 /// </summary>
 public class ProfileTests

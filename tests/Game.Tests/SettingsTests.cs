@@ -3,7 +3,7 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Job 14, the settings of the host's base: options and sliders (the building labels, the campfire
+/// The settings of the host's base: options and sliders (the building labels, the campfire
 /// and its sound follow them), the team colours and flag of the player's race, a keyboard shortcut
 /// rebound and its new key closing the keyboard window.
 /// </summary>

@@ -3,7 +3,7 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Job 15: the tutorial's steps with their helpers, the help pages, dialogue pages, a cutscene, the
+/// The tutorial's steps with their helpers, the help pages, dialogue pages, a cutscene, the
 /// hints of the new turn window, and message boxes answering yes or no.
 /// </summary>
 public class TutorialTests
