@@ -218,11 +218,11 @@ namespace JSON
 			char c = p < s.Length ? s[p] : '\0';
 			if (c == '{' || c == '[')
 			{
-				bool obj = c == '{';
-				char end = obj ? '}' : ']';
-				type = obj ? Type.OBJECT : Type.ARRAY;
+				bool isObject = c == '{';
+				char end = isObject ? '}' : ']';
+				type = isObject ? Type.OBJECT : Type.ARRAY;
 				list = new List<JSONObject>();
-				keys = obj ? new List<string>() : null;
+				keys = isObject ? new List<string>() : null;
 				p++;
 				SkipSpace(s, ref p);
 				if (p < s.Length && s[p] == end)
@@ -232,7 +232,7 @@ namespace JSON
 				}
 				while (true)
 				{
-					if (obj)
+					if (isObject)
 					{
 						SkipSpace(s, ref p);
 						keys.Add(ParseString(s, ref p));
@@ -267,12 +267,12 @@ namespace JSON
 				int start = p;
 				while (p < s.Length && "+-0123456789.eE".IndexOf(s[p]) >= 0)
 					p++;
-				string num = s.Substring(start, p - start);
+				string numberText = s.Substring(start, p - start);
 				type = Type.NUMBER;
-				isInteger = long.TryParse(num, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out i);
+				isInteger = long.TryParse(numberText, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out i);
 				if (isInteger)
 					n = i;
-				else if (double.TryParse(num, NumberStyles.Float, CultureInfo.InvariantCulture, out n))
+				else if (double.TryParse(numberText, NumberStyles.Float, CultureInfo.InvariantCulture, out n))
 					i = (long)n;
 				else
 					throw new FormatException("JSON: no value at " + start);
