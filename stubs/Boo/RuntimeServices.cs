@@ -1,5 +1,5 @@
 // Stand-in for the Boo runtime's Boo.Lang.Runtime.RuntimeServices: the operator helpers that the
-// decompiled scripts call (string concatenation and Boo's == on two objects).
+// game's scripts call (string concatenation and Boo's == on two objects).
 using System;
 
 namespace Boo.Lang.Runtime

@@ -1,5 +1,5 @@
 // Stand-in for UnityScript's UnityScript.Lang.UnityBuiltins: the global functions of UnityScript
-// that the decompiled scripts call (parseInt).
+// that the game's scripts call (parseInt).
 namespace UnityScript.Lang
 {
 	public static class UnityBuiltins
