@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [System.Serializable]
-public class @BorderGenerator : MonoBehaviour
+public class BorderGenerator : MonoBehaviour
 {
 	public BorderGenerator()
 	{
@@ -9,7 +9,7 @@ public class @BorderGenerator : MonoBehaviour
 }
 
 [System.Serializable]
-public class @Tangent : MonoBehaviour
+public class Tangent : MonoBehaviour
 {
 	public Tangent()
 	{
@@ -21,66 +21,65 @@ public class @Tangent : MonoBehaviour
 	/// </summary>
 	public virtual void CreateTangent(Mesh theMesh)
 	{
-		int num = theMesh.vertexCount;
+		int vertexCount = theMesh.vertexCount;
 		Vector3[] vertices = theMesh.vertices;
 		Vector3[] normals = theMesh.normals;
 		Vector2[] uv = theMesh.uv;
 		int[] triangles = theMesh.triangles;
-		int num2 = triangles.Length / 3;
-		Vector4[] array = new Vector4[num];
-		Vector3[] array2 = new Vector3[num];
-		Vector3[] array3 = new Vector3[num];
-		int num3 = 0;
-		for (int i = 0; i <= num2 - 1; i++)
+		int triangleCount = triangles.Length / 3;
+		Vector4[] tangents = new Vector4[vertexCount];
+		Vector3[] tangentSums = new Vector3[vertexCount];
+		Vector3[] bitangentSums = new Vector3[vertexCount];
+		int triangleStart = 0;
+		for (int i = 0; i <= triangleCount - 1; i++)
 		{
-			int num4 = triangles[num3];
-			int num5 = triangles[num3 + 1];
-			int num6 = triangles[num3 + 2];
-			Vector3 vector = vertices[num4];
-			Vector3 vector2 = vertices[num5];
-			Vector3 vector3 = vertices[num6];
-			Vector2 vector4 = uv[num4];
-			Vector2 vector5 = uv[num5];
-			Vector2 vector6 = uv[num6];
-			float num7 = vector2.x - vector.x;
-			float num8 = vector3.x - vector.x;
-			float num9 = vector2.y - vector.y;
-			float num10 = vector3.y - vector.y;
-			float num11 = vector2.z - vector.z;
-			float num12 = vector3.z - vector.z;
-			float num13 = vector5.x - vector4.x;
-			float num14 = vector6.x - vector4.x;
-			float num15 = vector5.y - vector4.y;
-			float num16 = vector6.y - vector4.y;
+			int index1 = triangles[triangleStart];
+			int index2 = triangles[triangleStart + 1];
+			int index3 = triangles[triangleStart + 2];
+			Vector3 v1 = vertices[index1];
+			Vector3 v2 = vertices[index2];
+			Vector3 v3 = vertices[index3];
+			Vector2 w1 = uv[index1];
+			Vector2 w2 = uv[index2];
+			Vector2 w3 = uv[index3];
+			float x1 = v2.x - v1.x;
+			float x2 = v3.x - v1.x;
+			float y1 = v2.y - v1.y;
+			float y2 = v3.y - v1.y;
+			float z1 = v2.z - v1.z;
+			float z2 = v3.z - v1.z;
+			float s1 = w2.x - w1.x;
+			float s2 = w3.x - w1.x;
+			float t1 = w2.y - w1.y;
+			float t2 = w3.y - w1.y;
 			// A triangle whose UVs are degenerate gives a zero determinant, and this division then
 			// yields infinity or NaN.
-			float num17 = 1f / (num13 * num16 - num14 * num15);
-			Vector3 vector7 = new Vector3((num16 * num7 - num15 * num8) * num17, (num16 * num9 - num15 * num10) * num17, (num16 * num11 - num15 * num12) * num17);
-			Vector3 vector8 = new Vector3((num13 * num8 - num14 * num7) * num17, (num13 * num10 - num14 * num9) * num17, (num13 * num12 - num14 * num11) * num17);
+			float inverseDeterminant = 1f / (s1 * t2 - s2 * t1);
+			Vector3 tangentDir = new Vector3((t2 * x1 - t1 * x2) * inverseDeterminant, (t2 * y1 - t1 * y2) * inverseDeterminant, (t2 * z1 - t1 * z2) * inverseDeterminant);
+			Vector3 bitangentDir = new Vector3((s1 * x2 - s2 * x1) * inverseDeterminant, (s1 * y2 - s2 * y1) * inverseDeterminant, (s1 * z2 - s2 * z1) * inverseDeterminant);
 			// Contributions are summed over shared triangles; they are normalised later against
 			// the normal.
-			array2[num4] = array2[num4] + vector7;
-			array2[num5] = array2[num5] + vector7;
-			array2[num6] = array2[num6] + vector7;
-			array3[num4] = array3[num4] + vector8;
-			array3[num5] = array3[num5] + vector8;
-			array3[num6] = array3[num6] + vector8;
-			num3 += 3;
+			tangentSums[index1] = tangentSums[index1] + tangentDir;
+			tangentSums[index2] = tangentSums[index2] + tangentDir;
+			tangentSums[index3] = tangentSums[index3] + tangentDir;
+			bitangentSums[index1] = bitangentSums[index1] + bitangentDir;
+			bitangentSums[index2] = bitangentSums[index2] + bitangentDir;
+			bitangentSums[index3] = bitangentSums[index3] + bitangentDir;
+			triangleStart += 3;
 		}
-		for (int j = 0; j <= num - 1; j++)
+		for (int j = 0; j <= vertexCount - 1; j++)
 		{
-			Vector3 vector10 = normals[j];
-			Vector3 vector11 = array2[j];
+			Vector3 normal = normals[j];
+			Vector3 tangent = tangentSums[j];
 			// Gram-Schmidt makes the tangent perpendicular to the normal.
-			Vector3.OrthoNormalize(ref vector10, ref vector11);
-			array[j].x = vector11.x;
-			array[j].y = vector11.y;
-			array[j].z = vector11.z;
+			Vector3.OrthoNormalize(ref normal, ref tangent);
+			tangents[j].x = tangent.x;
+			tangents[j].y = tangent.y;
+			tangents[j].z = tangent.z;
 			// w stores handedness, -1 where UVs are mirrored, so shaders can rebuild the
 			// bitangent.
-			int num18 = ((!(Vector3.Dot(Vector3.Cross(vector10, vector11), array3[j]) >= 0f)) ? (-1) : 1);
-			array[j].w = num18;
+			tangents[j].w = ((!(Vector3.Dot(Vector3.Cross(normal, tangent), bitangentSums[j]) >= 0f)) ? (-1) : 1);
 		}
-		theMesh.tangents = array;
+		theMesh.tangents = tangents;
 	}
 }
