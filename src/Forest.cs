@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 
 [System.Serializable]
-public class @Forest : MonoBehaviour
+public class Forest : MonoBehaviour
 {
 	public Forest()
 	{

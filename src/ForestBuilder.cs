@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 
 [System.Serializable]
-public class @ForestBuilder : MonoBehaviour
+public class ForestBuilder : MonoBehaviour
 {
 	public eWeather weather;
 
@@ -43,18 +43,16 @@ public class @ForestBuilder : MonoBehaviour
 		parents = new Transform[Map.sizeX * Map.sizeY / (parentSize * parentSize)];
 		parentX = Map.sizeX / parentSize;
 		int i = 0;
-		while (i < ((System.Array)parents).Length)
+		while (i < parents.Length)
 		{
 			GameObject gameObject = new GameObject();
 			gameObject.AddComponent(typeof(MeshFilter));
 			gameObject.AddComponent(typeof(MeshRenderer));
 			gameObject.AddComponent(typeof(MergeMesh));
 			gameObject.name = "Chunk";
-			Transform transform = gameObject.transform;
-			parents[i] = transform;
+			parents[i] = gameObject.transform;
 			parents[i].parent = base.transform;
-			int num = i;
-			i = num + 1;
+			i++;
 		}
 		for (int j = 0; j < Map.sizeX; j++)
 		{
@@ -74,55 +72,52 @@ public class @ForestBuilder : MonoBehaviour
 		yield return null;
 		yield return null;
 		i = 0;
-		while (i < ((System.Array)parents).Length)
+		while (i < parents.Length)
 		{
 			// After merging, the source children are destroyed; one chunk per frame spreads the
 			// cost.
 			parents[i].gameObject.SendMessage("MergeMeshNow");
-			foreach (Transform transform2 in parents[i])
+			foreach (Transform child in parents[i])
 			{
-				UnityEngine.Object.Destroy(transform2.gameObject);
+				UnityEngine.Object.Destroy(child.gameObject);
 			}
 			yield return null;
-			int num2 = i;
-			i = num2 + 1;
+			i++;
 		}
 	}
 
 	public virtual void SpawnForest(int x, int y)
 	{
 		// Picks a variant deterministically from the cell so the same map always looks the same.
-		GameObject original = forest[((x + 2 * y) % ((System.Array)forest).Length)];
-		if (manuallyPlacedForest != null && ((System.Array)manuallyPlacedForest).Length > 0)
+		GameObject original = forest[((x + 2 * y) % forest.Length)];
+		if (manuallyPlacedForest != null && manuallyPlacedForest.Length > 0)
 		{
-			if (manuallyPlacedPos != null && ((System.Array)manuallyPlacedPos).Length > 0)
+			if (manuallyPlacedPos != null && manuallyPlacedPos.Length > 0)
 			{
-				for (int i = 0; i < ((System.Array)manuallyPlacedPos).Length; i++)
+				for (int i = 0; i < manuallyPlacedPos.Length; i++)
 				{
 					// A cell listed in manuallyPlacedPos or inside a zone radius (half its x
 					// scale) uses the manual forest set instead.
-					if ((float)x == manuallyPlacedPos[i].x && (float)y == manuallyPlacedPos[i].y)
+					if (x == manuallyPlacedPos[i].x && y == manuallyPlacedPos[i].y)
 					{
-						original = manuallyPlacedForest[((x + 2 * y) % ((System.Array)manuallyPlacedForest).Length)];
+						original = manuallyPlacedForest[((x + 2 * y) % manuallyPlacedForest.Length)];
 						break;
 					}
 				}
 			}
-			if (manuallyPlacedZones != null && ((System.Array)manuallyPlacedZones).Length > 0)
+			if (manuallyPlacedZones != null && manuallyPlacedZones.Length > 0)
 			{
 				int j = 0;
-				GameObject[] array = manuallyPlacedZones;
-				int length = array.Length;
+				int length = manuallyPlacedZones.Length;
 				while (j < length)
 				{
-					Vector3 vector = Map.Cube2World(new Vector3(x, y, 0));
-					if (!((vector - array[j].transform.position).magnitude >= array[j].transform.localScale.x / 2f))
+					Vector3 cellPos = Map.Cube2World(new Vector3(x, y, 0));
+					if (!((cellPos - manuallyPlacedZones[j].transform.position).magnitude >= manuallyPlacedZones[j].transform.localScale.x / 2f))
 					{
-						original = manuallyPlacedForest[((x + 2 * y) % ((System.Array)manuallyPlacedForest).Length)];
+						original = manuallyPlacedForest[((x + 2 * y) % manuallyPlacedForest.Length)];
 						break;
 					}
-					int num = j;
-					j = num + 1;
+					j++;
 				}
 			}
 		}
@@ -139,7 +134,7 @@ public class @ForestBuilder : MonoBehaviour
 		{
 			LoadRocks();
 		}
-		GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(rock[((y + 2 * x) % ((System.Array)rock).Length)], Map.Cube2World(new Vector3(x, y, -x - y)), Quaternion.identity);
+		GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(rock[((y + 2 * x) % rock.Length)], Map.Cube2World(new Vector3(x, y, -x - y)), Quaternion.identity);
 		FixH(gameObject.transform);
 		// mat is indexed by the weather enum value, so it needs at most four values.
 		gameObject.renderer.material = mat[(int)weather];
@@ -176,26 +171,25 @@ public class @ForestBuilder : MonoBehaviour
 	/// </summary>
 	public virtual void FixH(Transform t)
 	{
-		float num = 2.5f;
-		float num2 = Map.GetH(t.position + new Vector3(num, 0, 0));
-		float num3 = Map.GetH(t.position - new Vector3(num, 0, 0));
-		if (num3 < num2)
+		float distance = 2.5f;
+		float lowest = Map.GetH(t.position + new Vector3(distance, 0, 0));
+		float h = Map.GetH(t.position - new Vector3(distance, 0, 0));
+		if (h < lowest)
 		{
-			num2 = num3;
+			lowest = h;
 		}
-		num3 = Map.GetH(t.position + new Vector3(0, 0, num));
-		if (num3 < num2)
+		h = Map.GetH(t.position + new Vector3(0, 0, distance));
+		if (h < lowest)
 		{
-			num2 = num3;
+			lowest = h;
 		}
-		num3 = Map.GetH(t.position - new Vector3(0, 0, num));
-		if (num3 < num2)
+		h = Map.GetH(t.position - new Vector3(0, 0, distance));
+		if (h < lowest)
 		{
-			num2 = num3;
+			lowest = h;
 		}
-		float num4 = num2;
-		Vector3 vector = t.position;
-		float num5 = (vector.y = num4);
-		Vector3 vector2 = (t.position = vector);
+		Vector3 position = t.position;
+		position.y = lowest;
+		t.position = position;
 	}
 }
