@@ -55,7 +55,7 @@ public class Upgrades : MonoBehaviour
 		// The array is sized by a full count first, so AddUParams can fill it by index without
 		// resizing.
 		up = new UParam[cnt];
-		int nextIdx = AddUParams(transform, 0);
+		AddUParams(transform, 0);
 	}
 
 	private int CountUParams(Transform tran)
@@ -77,20 +77,20 @@ public class Upgrades : MonoBehaviour
 	/// </summary>
 	private int AddUParams(Transform tran, int index)
 	{
-		UParam uv;
+		UParam param;
 		foreach (Transform childTran in tran)
 		{
-			uv = ((UParam)childTran.GetComponent(typeof(UParam)));
-			if (uv)
+			param = ((UParam)childTran.GetComponent(typeof(UParam)));
+			if (param)
 			{
 				if (childTran.parent)
 				{
-					UParam pv = ((UParam)childTran.parent.GetComponent(typeof(UParam)));
-					if (pv)
-						uv.previous = pv.id;
+					UParam parentParam = ((UParam)childTran.parent.GetComponent(typeof(UParam)));
+					if (parentParam)
+						param.previous = parentParam.id;
 				}
 
-				up[index++] = uv;
+				up[index++] = param;
 			}
 		}
 
@@ -113,14 +113,14 @@ public class Upgrades : MonoBehaviour
 		if (!instance)
 			Init();
 
-		UParam uv;
+		UParam param;
 		int i = 0;
 		UParam[] all = up;
 		for (int count = all.Length; i < count; i++)
 		{
-			uv = all[i];
-			if ((int)uv.id == id)
-				return uv.startVal;
+			param = all[i];
+			if ((int)param.id == id)
+				return param.startVal;
 		}
 
 		// An unknown id gives a start value of 0.
@@ -132,14 +132,14 @@ public class Upgrades : MonoBehaviour
 		if (!instance)
 			Init();
 
-		UParam uv;
+		UParam param;
 		int i = 0;
 		UParam[] all = up;
 		for (int count = all.Length; i < count; i++)
 		{
-			uv = all[i];
-			if ((int)uv.id == id)
-				return uv;
+			param = all[i];
+			if ((int)param.id == id)
+				return param;
 		}
 
 		return null;
@@ -151,14 +151,14 @@ public class Upgrades : MonoBehaviour
 
 	public static void ClearAll()
 	{
-		UParam uv;
+		UParam param;
 		int i = 0;
 		UParam[] all = up;
 		for (int count = all.Length; i < count; i++)
 		{
-			uv = all[i];
-			if ((bool)uv)
-				uv.Reset();
+			param = all[i];
+			if (param)
+				param.Reset();
 		}
 	}
 
@@ -183,27 +183,27 @@ public class Upgrades : MonoBehaviour
 
 		JSONObject upgradesPart = new JSONObject(JSONObject.Type.OBJECT);
 		JSONObject list = new JSONObject(JSONObject.Type.ARRAY);
-		UParam uv;
+		UParam param;
 		eUpgrade id;
-		int sw, sc;
-		JSONObject save;
+		int level, unitsCount;
+		JSONObject entry;
 		int i = 0;
 		UParam[] all = up;
 		for (int count = all.Length; i < count; i++)
 		{
-			uv = all[i];
-			id = uv.id;
-			sw = uv.GetVal();
-			sc = uv.GetUnitsCount();
+			param = all[i];
+			id = param.id;
+			level = param.GetVal();
+			unitsCount = param.GetUnitsCount();
 			// Only upgrades with a positive value are written, so a load never resets entries that
 			// are absent from the save.
-			if (sw > 0)
+			if (level > 0)
 			{
-				save = new JSONObject(JSONObject.Type.OBJECT);
-				save.AddField("e", id.ToString());
-				save.AddField("v", sw);
-				save.AddField("c", sc);
-				list.Add(save);
+				entry = new JSONObject(JSONObject.Type.OBJECT);
+				entry.AddField("e", id.ToString());
+				entry.AddField("v", level);
+				entry.AddField("c", unitsCount);
+				list.Add(entry);
 			}
 		}
 
@@ -222,34 +222,32 @@ public class Upgrades : MonoBehaviour
 		JSONObject upgradesPart = jsonSave.GetField("u");
 		if (upgradesPart && upgradesPart.type == JSONObject.Type.ARRAY)
 		{
-			JSONObject save;
-			string str;
-			int sw, sc;
+			string name;
+			int level, unitsCount;
 			eUpgrade id;
-			UParam uv;
-			foreach (JSONObject save_ in upgradesPart.list)
+			UParam param;
+			foreach (JSONObject entry in upgradesPart.list)
 			{
-				save = save_;
-				str = null;
-				sw = default(int);
-				sc = default(int);
+				name = null;
+				level = default(int);
+				unitsCount = default(int);
 
-				save.GetField(ref str, "e");
-				save.GetField(ref sw, "v");
-				save.GetField(ref sc, "c");
+				entry.GetField(ref name, "e");
+				entry.GetField(ref level, "v");
+				entry.GetField(ref unitsCount, "c");
 				// Unknown or renamed enum names in the save are skipped silently.
-				if (Enum.IsDefined(typeof(eUpgrade), str))
+				if (Enum.IsDefined(typeof(eUpgrade), name))
 				{
-					id = (eUpgrade)Enum.Parse(typeof(eUpgrade), str);
-					uv = GetParam((int)id);
-					if ((bool)uv)
+					id = (eUpgrade)Enum.Parse(typeof(eUpgrade), name);
+					param = GetParam((int)id);
+					if (param)
 					{
 						// A saved elf_Sword with a unit count of 0 is loaded as 1.
-						if (id == eUpgrade.elf_Sword && sc == 0)
-							sc = 1;
+						if (id == eUpgrade.elf_Sword && unitsCount == 0)
+							unitsCount = 1;
 
-						uv.SetVal(sw, true);
-						uv.SetUnitsCount(sc, true);
+						param.SetVal(level, true);
+						param.SetUnitsCount(unitsCount, true);
 					}
 				}
 			}
@@ -268,24 +266,22 @@ public class Upgrades : MonoBehaviour
 		JSONObject upgradesPart = jsonSave.GetField("u");
 		if (upgradesPart && upgradesPart.type == JSONObject.Type.ARRAY)
 		{
-			JSONObject save;
-			string str;
-			int sw;
+			string name;
+			int level;
 			object id;
-			foreach (JSONObject save_ in upgradesPart.list)
+			foreach (JSONObject entry in upgradesPart.list)
 			{
-				save = save_;
-				str = null;
-				sw = default(int);
+				name = null;
+				level = default(int);
 
-				save.GetField(ref str, "e");
-				save.GetField(ref sw, "v");
-				if (Enum.IsDefined(typeof(eUpgrade), str))
+				entry.GetField(ref name, "e");
+				entry.GetField(ref level, "v");
+				if (Enum.IsDefined(typeof(eUpgrade), name))
 				{
-					id = Enum.Parse(typeof(eUpgrade), str);
+					id = Enum.Parse(typeof(eUpgrade), name);
 					// Counts only levels above the start value, floored at zero; v=5 with start 2
 					// adds 3, v=1 with start 2 adds 0.
-					cnt += Mathf.Max(sw - GetStartVal((int)(eUpgrade)id), 0);
+					cnt += Mathf.Max(level - GetStartVal((int)(eUpgrade)id), 0);
 				}
 			}
 		}
