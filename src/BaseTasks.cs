@@ -23,14 +23,14 @@ public class BaseTasks : MonoBehaviour
         // The previous hint is hidden before a new one is chosen; when no branch matches, none is
         // shown.
         InfoWindow.Hide();
-        if (Player.currentRace == 0)
+        if (Player.currentRace == (int)eRace.human)
         {
             // Branches are checked in order and only the first match is shown.
             if (!Player.HasUpgrade(eUpgrade.human_ArmySize) && Player.GetGems() > 0)
             {
                 Message.Show(Trl.Get("tBaseTask1"));
             }
-            else if (Upgrades.GetParam(5).GetUnitsCount() < 2 && Player.GetGold() > 29)
+            else if (Upgrades.GetParam((int)eUpgrade.human_Militia).GetUnitsCount() < 2 && Player.GetGold() > 29)
             {
                 Message.Show(Trl.Get("tBaseTask2"));
             }

@@ -22,32 +22,32 @@ public class DisableIfArmySmaller : MonoBehaviour
         // each race.
         eUpgrade first = default(eUpgrade);
         eUpgrade last = default(eUpgrade);
-        if (Player.currentRace == 0)
+        if (Player.currentRace == (int)eRace.human)
         {
             first = eUpgrade.human_ShieldBearer;
             last = eUpgrade.human_BallistaP;
         }
         else
-            if (Player.currentRace == 2)
+            if (Player.currentRace == (int)eRace.elf)
         {
             first = eUpgrade.elf_Ballista;
             last = eUpgrade.elf_Bear;
         }
         else
-            if (Player.currentRace == 1)
+            if (Player.currentRace == (int)eRace.greenskin)
         {
             first = eUpgrade.greenskin_Mage;
             last = eUpgrade.greenskin_WyvernNew;
         }
         else
-            if (Player.currentRace == 3)
+            if (Player.currentRace == (int)eRace.dwarf)
         {
             first = eUpgrade.dwarf_Hero1;
             last = eUpgrade.dwarf_BoarP;
         }
         else
             Debug.LogError("Wrong race " + Player.currentRace);
-        for (eUpgrade i = first; (int)i <= (int)last; i = (eUpgrade)((int)i + 1))
+        for (eUpgrade i = first; i <= last; i++)
         {
             UParam p = Upgrades.GetParam((int)i);
             if (p && p.unit && p.GetVal() > 0)
