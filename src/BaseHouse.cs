@@ -22,13 +22,13 @@ public class BaseHouse : MonoBehaviour
         // array bound.
         units = new GameObject[uParam.maxVal + 16];
         this.gameObject.layer = LayerMask.NameToLayer("house");
-        // Slot 0 of posU stays at the spawn point; child offsets overwrite slots from 1 upward.
+        // Slot 0 of unitOffsets stays at the spawn point; child offsets overwrite slots from 1 upward.
         int index = 1;
         if (spawnUnitPos)
         {
             foreach (Transform child in spawnUnitPos)
             {
-                posU[index++] = child.position - spawnUnitPos.position;
+                unitOffsets[index++] = child.position - spawnUnitPos.position;
             }
         }
     }
@@ -60,7 +60,7 @@ public class BaseHouse : MonoBehaviour
                 AddNextUnit();
         }
     }
-    Vector3[] posU = new Vector3[]{
+    Vector3[] unitOffsets = new Vector3[]{
     new Vector3(0, 0, 0),
     new Vector3(-5, 0, 0),
     new Vector3(-2.5f, 0, -5),
@@ -72,8 +72,8 @@ public class BaseHouse : MonoBehaviour
     {
         if (!spawnUnitPos)
             return;
-        // posU has 6 slots, so uCount must stay below 6 unless spawnUnitPos has more children.
-        units[uCount] = (GameObject)Instantiate(unitPrefab, spawnUnitPos.position + posU[uCount], Quaternion.identity);
+        // unitOffsets has 6 slots, so uCount must stay below 6 unless spawnUnitPos has more children.
+        units[uCount] = (GameObject)Instantiate(unitPrefab, spawnUnitPos.position + unitOffsets[uCount], Quaternion.identity);
         units[uCount].transform.Rotate(0, 150, 0);
         if (units[uCount].GetComponent(typeof(Team)))
             ((Team)units[uCount].GetComponent(typeof(Team))).team = (eTeam)((int)((Team)units[uCount].GetComponent(typeof(Team))).team + 1);
