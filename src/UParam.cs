@@ -51,11 +51,11 @@ public class UParam : MonoBehaviour
 		return c;
 	}
 
-	virtual public void SetUnitsCount (int a) {SetUnitsCount (a, false);}
-	virtual public void SetUnitsCount (int a, bool fromSave)
+	virtual public void SetUnitsCount (int count) {SetUnitsCount (count, false);}
+	virtual public void SetUnitsCount (int count, bool fromSave)
 	{
 		// Stored count is clamped to 0..6; loading from save does not raise the changes counter.
-		unitsCount = Mathf.Clamp (a, 0, 6);
+		unitsCount = Mathf.Clamp (count, 0, 6);
 		if (!fromSave)
 			Player.RaiseChangesCounter();
 	}
@@ -63,18 +63,18 @@ public class UParam : MonoBehaviour
 
 	virtual public int GetVal () {return currentVal.getValue();}
 
-	virtual public void SetVal (int a) {SetVal (a, false);}
-	virtual public void SetVal (int a, bool fromSave) 
+	virtual public void SetVal (int value) {SetVal (value, false);}
+	virtual public void SetVal (int value, bool fromSave) 
 	{
 		// Value is held within startVal..maxVal.
-		currentVal.setValue(Mathf.Clamp (a, startVal, maxVal));
+		currentVal.setValue(Mathf.Clamp (value, startVal, maxVal));
 		if (!fromSave)
 			Player.RaiseChangesCounter();
 	}
 
-	virtual public void AddVal (int a) 
+	virtual public void AddVal (int amount) 
 	{
-		currentVal.setValue(Mathf.Clamp (currentVal.getValue() + a, startVal, maxVal));
+		currentVal.setValue(Mathf.Clamp (currentVal.getValue() + amount, startVal, maxVal));
 		Player.RaiseChangesCounter();
 	}
 
