@@ -22,10 +22,10 @@ public class WorldmapWindows : MonoBehaviour
 			wnd = 1;
 		// Empty slots in windows are skipped here, so the array may contain unassigned entries
 		// among the action windows.
-		foreach (GameObject d in instance.windows)
+		foreach (GameObject window in instance.windows)
 		{
-			if (d)
-				d.SetActive(false);
+			if (window)
+				window.SetActive(false);
 		}
 		// Activation comes before SendMessage, so the prompt's Init handler runs on an active
 		// object and the text is set before the window shows on the next frame.
