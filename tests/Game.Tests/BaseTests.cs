@@ -3,7 +3,7 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Jobs 9, 10 and 11, the host's human base: upgrades for gems, houses and the army, the
+/// The host's human base: upgrades for gems, houses and the army, the
 /// jeweller and the scroll shop; each refused when gems or gold are short.
 /// </summary>
 public class BaseTests

@@ -3,7 +3,7 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Job 2, the campaign map (Map_human of the host): pins unlocked by the mission before, stars,
+/// The campaign map (Map_human of the host): pins unlocked by the mission before, stars,
 /// description with goal, difficulty and reward, start, continue and restart.
 /// </summary>
 public class CampaignTests

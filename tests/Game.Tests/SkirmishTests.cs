@@ -3,7 +3,7 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Job 12, the skirmish map (the host's "Skirmish" scene): race and difficulty, reward by
+/// The skirmish map (the host's "Skirmish" scene): race and difficulty, reward by
 /// difficulty, start with a new seed or continue, refused with too small an army.
 /// </summary>
 public class SkirmishTests
