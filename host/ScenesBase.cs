@@ -16,10 +16,7 @@ public static partial class Scenes
 	static void RegisterBase()
 	{
 		foreach (eRace race in new eRace[] { eRace.human, eRace.greenskin, eRace.elf, eRace.dwarf })
-		{
-			eRace r = race;
-			EngineHost.RegisterScene(LoadingLevel.levelBasePrefix + r, () => BuildBase(r));
-		}
+			EngineHost.RegisterScene(LoadingLevel.levelBasePrefix + race, () => BuildBase(race));
 	}
 
 	// the houses (first built at the start) and the upgrades window's entries of each race
