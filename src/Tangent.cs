@@ -39,19 +39,19 @@ public class Tangent : MonoBehaviour
 			Vector3 v1 = vertices[index1];
 			Vector3 v2 = vertices[index2];
 			Vector3 v3 = vertices[index3];
-			Vector2 w1 = uv[index1];
-			Vector2 w2 = uv[index2];
-			Vector2 w3 = uv[index3];
+			Vector2 uv1 = uv[index1];
+			Vector2 uv2 = uv[index2];
+			Vector2 uv3 = uv[index3];
 			float x1 = v2.x - v1.x;
 			float x2 = v3.x - v1.x;
 			float y1 = v2.y - v1.y;
 			float y2 = v3.y - v1.y;
 			float z1 = v2.z - v1.z;
 			float z2 = v3.z - v1.z;
-			float s1 = w2.x - w1.x;
-			float s2 = w3.x - w1.x;
-			float t1 = w2.y - w1.y;
-			float t2 = w3.y - w1.y;
+			float s1 = uv2.x - uv1.x;
+			float s2 = uv3.x - uv1.x;
+			float t1 = uv2.y - uv1.y;
+			float t2 = uv3.y - uv1.y;
 			// A triangle whose UVs are degenerate gives a zero determinant, and this division then
 			// yields infinity or NaN.
 			float inverseDeterminant = 1f / (s1 * t2 - s2 * t1);
