@@ -55,23 +55,18 @@ public class PlayerGameplayInfo
     /// </summary>
     public virtual String Store()
     {
-        String tmp = String.Empty;
-        KeyValuePair<int, int> current;
-        IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(upgrades);
-        while (enumerator.MoveNext())
+        String upgradeList = String.Empty;
+        foreach (KeyValuePair<int, int> current in upgrades)
         {
-            current = ((KeyValuePair<int, int>)enumerator.Current);
             if (current.Value > Upgrades.GetStartVal(current.Key))
             {
-                if (tmp.Length > 0)
-                    tmp += "|";
-                tmp = ((tmp + current.Key) + "=" + current.Value);
-                UnityRuntimeServices.Update(enumerator, current);
+                if (upgradeList.Length > 0)
+                    upgradeList += "|";
+                upgradeList = ((upgradeList + current.Key) + "=" + current.Value);
             }
         }
-        String colors = String.Empty;
-        colors = ((((((((UnityScript.Lang.UnityBuiltins.parseInt((int)teamColors.team) + "|") + TeamColorManager.Color2String(teamColors.color1)) + "|") + TeamColorManager.Color2String(teamColors.color2)) + "|") + TeamColorManager.Color2String(teamColors.color3)) + "|") + teamColors.textureNum);
-        return (((((UnityScript.Lang.UnityBuiltins.parseInt((int)race) + ";") + tmp) + ";") + colors));
+        String colors = (((((((((int)teamColors.team + "|") + TeamColorManager.Color2String(teamColors.color1)) + "|") + TeamColorManager.Color2String(teamColors.color2)) + "|") + TeamColorManager.Color2String(teamColors.color3)) + "|") + teamColors.textureNum);
+        return ((((((int)race + ";") + upgradeList) + ";") + colors));
     }
 
 
@@ -82,41 +77,41 @@ public class PlayerGameplayInfo
     public virtual void Load(String save)
     {
         InitFromParams(true);
-        String[] buf = save.Split(";"[0]);
+        String[] sections = save.Split(";"[0]);
         // Fewer than three sections leaves everything at the start values, including the current
         // race.
-        if (buf.Length < 3)
+        if (sections.Length < 3)
             return;
-        int tmp2 = default(int);
-        int tmp3;
-        if (int.TryParse(buf[0], out tmp2))
-            race = (eRace)tmp2;
-        String[] upg = buf[1].Split("|"[0]);
-        int i, j;
+        int raceNum = default(int);
+        int fieldValue;
+        if (int.TryParse(sections[0], out raceNum))
+            race = (eRace)raceNum;
+        String[] upg = sections[1].Split("|"[0]);
+        int i, separator;
         int upgradeID;
         int upgradeVal;
         for (i = 0; i < upg.Length; i++)
         {
-            j = upg[i].IndexOf("="[0]);
+            separator = upg[i].IndexOf("="[0]);
             // An empty upgrade list splits to one empty item with no '='; it is skipped.
-            if (j < 0)
+            if (separator < 0)
                 continue;
-            if (int.TryParse(upg[i].Substring(0, j), out upgradeID) && int.TryParse(upg[i].Substring(j + 1), out upgradeVal))
+            if (int.TryParse(upg[i].Substring(0, separator), out upgradeID) && int.TryParse(upg[i].Substring(separator + 1), out upgradeVal))
             {
                 upgrades[upgradeID] = upgradeVal;
             }
         }
-        String[] col = buf[2].Split("|"[0]);
+        String[] col = sections[2].Split("|"[0]);
         // Colors are applied only when all five fields are present.
         if (col.Length == 5)
         {
-            if (int.TryParse(col[0], out tmp3))
-                teamColors.team = (eTeam)tmp3;
+            if (int.TryParse(col[0], out fieldValue))
+                teamColors.team = (eTeam)fieldValue;
             teamColors.color1 = TeamColorManager.String2Color(col[1]);
             teamColors.color2 = TeamColorManager.String2Color(col[2]);
             teamColors.color3 = TeamColorManager.String2Color(col[3]);
-            if (int.TryParse(col[4], out tmp3))
-                teamColors.textureNum = tmp3;
+            if (int.TryParse(col[4], out fieldValue))
+                teamColors.textureNum = fieldValue;
         }
     }
 
@@ -133,7 +128,7 @@ public class PlayerGameplayInfo
     {
         if (!upgrades.ContainsKey((int)u))
             return 0;
-        return (int)upgrades[(int)u];
+        return upgrades[(int)u];
     }
 
     public virtual FlagSetup GetTeamColors()
