@@ -244,7 +244,7 @@ public class MultiplayerConfig : MonoBehaviour
     /// <summary>
     /// Must run only once, because Dictionary.Add throws on a duplicate key.
     /// </summary>
-    public static void StartupIninitialize()
+    public static void StartupInitialize()
     {
         NetConfig.Initialize();
         NetConfig.debugLevel = DebugLevel.OFF;
@@ -332,7 +332,7 @@ public class MultiplayerConfig : MonoBehaviour
         return false;
     }
 
-    public static bool IsPlayerAgaintsAIGameType(eMultiGameType gameType)
+    public static bool IsPlayerAgainstAIGameType(eMultiGameType gameType)
     {
         return false;
     }

@@ -456,7 +456,7 @@ public class MultiplayerGame : MonoBehaviour
 	}
 
 	public bool ArePartiesEnemies(eParty party1, eParty party2) { // This function is used in the multiplayer game.
-		if (!MultiplayerConfig.IsPlayerAgaintsAIGameType(GetGameConfig().gameType))
+		if (!MultiplayerConfig.IsPlayerAgainstAIGameType(GetGameConfig().gameType))
 			return ArePartiesEnemiesPlayerVsPlayer(party1, party2);
 		else
 			return ArePartiesEnemiesPlayerVsAI(party1, party2);
@@ -1540,7 +1540,7 @@ public class MultiplayerGame : MonoBehaviour
 			&& !gameConfig.onlyLANSession
 			&& !playerDisconnectedBeforeGameStarted && !disconnectedFromServer
 			&& CountNonCheatingOtherPlayersCount() > 0 && CountCheatingOtherPlayersCount() <= 0
-			&& !MultiplayerConfig.IsPlayerAgaintsAIGameType(gameConfig.gameType)
+			&& !MultiplayerConfig.IsPlayerAgainstAIGameType(gameConfig.gameType)
 			&& !IsLocalPlayerObserver())
 		{
 			return false;
@@ -1580,7 +1580,7 @@ public class MultiplayerGame : MonoBehaviour
 	public bool HaveScorePointsToSend(bool checkWasSend) {
 		if (gameConfig.onlyLANSession)
 			return false;
-		if (MultiplayerConfig.IsPlayerAgaintsAIGameType(gameConfig.gameType))
+		if (MultiplayerConfig.IsPlayerAgainstAIGameType(gameConfig.gameType))
 			return false;
 		if (masterServerSessionID == 0)
 			return false;

@@ -35,7 +35,7 @@ public class MultiplayerSession : MonoBehaviour
 	public float quickStartRefreshHostsTime = 5;	// seconds between master lists while waiting alone
 
 	[System.NonSerialized]
-	private static bool startupInitialized = false;		// MultiplayerConfig.StartupIninitialize runs once
+	private static bool startupInitialized = false;		// MultiplayerConfig.StartupInitialize runs once
 	[System.NonSerialized]
 	private static List<uint> playersTempRemovedFromSession = new List<uint>();
 
@@ -69,7 +69,7 @@ public class MultiplayerSession : MonoBehaviour
 		if (!startupInitialized)
 		{
 			startupInitialized = true;
-			MultiplayerConfig.StartupIninitialize();
+			MultiplayerConfig.StartupInitialize();
 		}
 		Player.StepMultiplayerFairnessRating();
 		MultiplayerConfig.SetupHomeNetConfig();

@@ -63,7 +63,7 @@ public class MultiplayerStartGameScreen : MonoBehaviour
             clanOnlyPrev.SendMessage("Enable");
             clanOnlyNext.SendMessage("Enable");
             gameConfig.onlyLANSession = false;
-            if (MultiplayerConfig.IsPlayerAgaintsAIGameType(gameConfig.gameType) == false && CloudSave_UserSession.logged_clan_id != 0)
+            if (MultiplayerConfig.IsPlayerAgainstAIGameType(gameConfig.gameType) == false && CloudSave_UserSession.logged_clan_id != 0)
             {
                 clanOnlyPrev.SendMessage("Enable");
                 clanOnlyNext.SendMessage("Enable");
@@ -216,7 +216,7 @@ public class MultiplayerStartGameScreen : MonoBehaviour
     {
         // In modes against the AI the plain count is shown. Otherwise it is split into two halves,
         // so 6 shows as 3 and 3. An odd count rounds down.
-        if (MultiplayerConfig.IsPlayerAgaintsAIGameType(gameConfig.gameType))
+        if (MultiplayerConfig.IsPlayerAgainstAIGameType(gameConfig.gameType))
             playersCntValue.text = gameConfig.playersCount.ToString();
         else
             playersCntValue.text = Trl.GetFormat("tNetPlayerCountFormat", (gameConfig.playersCount / 2).ToString(), (gameConfig.playersCount / 2).ToString());
@@ -254,7 +254,7 @@ public class MultiplayerStartGameScreen : MonoBehaviour
     {
         string typeLn = Trl.Get("tNetGameType_" + System.Enum.GetName(typeof(eMultiGameType), config.gameType));
         string playersLn = null;
-        if (MultiplayerConfig.IsPlayerAgaintsAIGameType(config.gameType))
+        if (MultiplayerConfig.IsPlayerAgainstAIGameType(config.gameType))
             playersLn = config.playersCount.ToString() as string;
         else
             playersLn = Trl.GetFormat("tNetPlayerCountFormat", (config.playersCount / 2).ToString(), (config.playersCount / 2).ToString());
