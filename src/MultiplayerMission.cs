@@ -550,7 +550,7 @@ public class MultiplayerMission : MonoBehaviour
 		return usedScrollsCount >= GetScrollsCountLimit();
 	}
 
-	public static void IncreseUsedScrollsCount()
+	public static void IncreaseUsedScrollsCount()
 	{
 		usedScrollsCount++;
 	}

@@ -421,7 +421,7 @@ public class ScrollManager : MonoBehaviour {
 			// The new cast count, the seed and the summoned unit's id are sent, so peers can copy
 			// the count and rebuild the same unit. 0 means no unit was summoned.
 			if (MultiplayerGame.instance){
-				MultiplayerMission.IncreseUsedScrollsCount();
+				MultiplayerMission.IncreaseUsedScrollsCount();
 				MultiplayerGame.instance.SendCastScroll(
 					casterUnit, casterUnit.castCount, Party.GetLocalPlayerParty(), scrollID, u, selectedHexPos, oldSeed,
 					summonedUnit != null ? summonedUnit.GetMultiUID() : 0
