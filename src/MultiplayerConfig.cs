@@ -301,20 +301,20 @@ public class MultiplayerConfig : MonoBehaviour
                 NetAddress.GetIPPortFromString(multiplayerServers[0], ref NetConfig.masterIPReplyHost, ref NetConfig.masterIPReplyPort);
                 NetAddress.GetIPPortFromString(multiplayerServers[1], ref NetConfig.masterSessionsHost, ref NetConfig.masterSessionsPort);
                 NetAddress.GetIPPortFromString(multiplayerServers[2], ref NetConfig.masterForwardingHost, ref NetConfig.masterForwardingPort);
-                String[] chatStr = multiplayerServers[3].Split((":")[0]);
-                if (chatStr.Length == 2)
+                String[] chatParts = multiplayerServers[3].Split((":")[0]);
+                if (chatParts.Length == 2)
                 {
-                    NetConfig.chatHost = chatStr[0];
-                    String[] roomStr = chatStr[1].Split((",")[0]);
+                    NetConfig.chatHost = chatParts[0];
+                    String[] roomParts = chatParts[1].Split((",")[0]);
                     // Port and name pairs; a trailing unpaired item is dropped, so "1,a,2" gives
                     // one room.
-                    NetConfig.chatRoomPorts = new int[roomStr.Length / 2];
-                    NetConfig.chatRoomNames = new String[roomStr.Length / 2];
-                    for (int i = 0; i + 1 < roomStr.Length; i+=2)
+                    NetConfig.chatRoomPorts = new int[roomParts.Length / 2];
+                    NetConfig.chatRoomNames = new String[roomParts.Length / 2];
+                    for (int i = 0; i + 1 < roomParts.Length; i+=2)
                     {
                         // A port that fails to parse is left as 0.
-                        int.TryParse(roomStr[i], out NetConfig.chatRoomPorts[i / 2]);
-                        NetConfig.chatRoomNames[i / 2] = roomStr[i + 1];
+                        int.TryParse(roomParts[i], out NetConfig.chatRoomPorts[i / 2]);
+                        NetConfig.chatRoomNames[i / 2] = roomParts[i + 1];
                     }
                 }
             }
@@ -360,17 +360,17 @@ public class MultiplayerConfig : MonoBehaviour
         if (!MultiplayerConfig.addedTestLevel && MultiplayerConfig.IsTestLevelCloudAccount())
         {
             MultiplayerConfig.addedTestLevel = true;
-            String[] tmp = MultiplayerConfig.maps_CTF;
-            MultiplayerConfig.maps_CTF = new String[tmp.Length + 1];
+            String[] oldMaps = MultiplayerConfig.maps_CTF;
+            MultiplayerConfig.maps_CTF = new String[oldMaps.Length + 1];
             int i;
-            for (i = 0; i < tmp.Length; ++i)
-                MultiplayerConfig.maps_CTF[i] = tmp[i];
+            for (i = 0; i < oldMaps.Length; ++i)
+                MultiplayerConfig.maps_CTF[i] = oldMaps[i];
             MultiplayerConfig.maps_CTF[i] = "N_Test";
 
-            tmp = MultiplayerConfig.maps_Battle;
-            MultiplayerConfig.maps_Battle = new String[tmp.Length + 1];
-            for (i = 0; i < tmp.Length; ++i)
-                MultiplayerConfig.maps_Battle[i] = tmp[i];
+            oldMaps = MultiplayerConfig.maps_Battle;
+            MultiplayerConfig.maps_Battle = new String[oldMaps.Length + 1];
+            for (i = 0; i < oldMaps.Length; ++i)
+                MultiplayerConfig.maps_Battle[i] = oldMaps[i];
             MultiplayerConfig.maps_Battle[i] = "N_Test";
         }
         if (gameType == eMultiGameType.CTF)
@@ -408,15 +408,15 @@ public class MultiplayerConfig : MonoBehaviour
     /// </summary>
     public static String GetMapName(String map)
     {
-        String tmp;
+        String mapName;
         if (MultiplayerConfig.mapsNames.ContainsKey(map))
-            tmp = Trl.Get(MultiplayerConfig.mapsNames[map]);
+            mapName = Trl.Get(MultiplayerConfig.mapsNames[map]);
         else
         {
             UnityEngine.Debug.LogError((("map name " + map) + " not found"));
-            tmp = map;
+            mapName = map;
         }
-        return tmp;
+        return mapName;
     }
 
 }
