@@ -78,7 +78,7 @@ public class MultiplayerGame : MonoBehaviour
 
 	protected uint holdRand;										/// Set by servers value on LoadLevel, the number for rand functions
 
-	protected bool applicationIsQuiting;						/// Set true if received OnApplicationQuit
+	protected bool applicationIsQuitting;						/// Set true if received OnApplicationQuit
 
 	protected float totalDealtDamage;							/// Total dealt damage in mission, counted by droping HP of other unit by command HitHP
 	protected float totalReceivedDamage;							/// Total received damage in mission, counted by droping HP of the local player unit by command HitHP
@@ -133,7 +133,7 @@ public class MultiplayerGame : MonoBehaviour
 		startingLastPacketTime = 0;
 		showingWaitForOtherPlayersInfo = false;
 		holdRand = 0;
-		applicationIsQuiting = false;
+		applicationIsQuitting = false;
 
 		totalDealtDamage = 0;
 		totalReceivedDamage = 0;
@@ -234,7 +234,7 @@ public class MultiplayerGame : MonoBehaviour
 
 	/// Unity callback.
 	public void OnApplicationQuit() {
-		applicationIsQuiting = true;
+		applicationIsQuitting = true;
 	}
 
 	/// Unity callback is called on iPhoneX when popup notification windows are displayed
@@ -293,7 +293,7 @@ public class MultiplayerGame : MonoBehaviour
 	public static void ShutdownNetwork() {
 		if (!Networking.Instance) return;
 
-		if (instance && instance.applicationIsQuiting) {
+		if (instance && instance.applicationIsQuitting) {
 			Networking.Instance.Destroy();			// Because of Application Quit, must call Destroy() immediately, otherwise it'll freeze.
 		} else if (instance) {
 			GameObject go = instance.gameObject;
@@ -1149,19 +1149,19 @@ public class MultiplayerGame : MonoBehaviour
 				startingLastPacketTime = Time.time;
 
 				// See if all players started loading
-				var anySomePlayerWasntLoadLevelStarted = 2;
+				var startingLevel = 2;
 				for (int i = 0; i < players.Count; i++) {
 					var player = players[i];
 					if (player.networkNum != LocalPlayerNum() && player.startingLevel < 1) {
-						anySomePlayerWasntLoadLevelStarted = 1;
+						startingLevel = 1;
 						break;
 					}
 				}
 
-				sendStream.ClearWrite(LocalPlayerNum(), anySomePlayerWasntLoadLevelStarted);
+				sendStream.ClearWrite(LocalPlayerNum(), startingLevel);
 				if (session != null) session.SendR(SendTarget.Others, PacketType.SetPlayerStartingLevel, sendStream);
 
-				if (anySomePlayerWasntLoadLevelStarted == 2) {
+				if (startingLevel == 2) {
 					Log("Set gameStarted");
 					gameStarted = true;
 
@@ -1839,9 +1839,9 @@ public class MultiplayerGame : MonoBehaviour
 	public void Receive_CheckCheatingValues(short fromPlayerID, NetByteStream stream) {
 		var playerNum = stream.Read<int>();
 		var ID = stream.Read<int>();
-		var value = stream.Read<int[]>();
+		var values = stream.Read<int[]>();
 
-		CheckCheatingValues(playerNum, ID, value);
+		CheckCheatingValues(playerNum, ID, values);
 	}
 
 	public void CheckCheatingValues(int playerNum, int ID, int[] values) {
@@ -2053,14 +2053,14 @@ public class MultiplayerGame : MonoBehaviour
 	public void Receive_Game_TeleportCreateUnit(NetByteStream stream) {
 		var party = (eParty)stream.Read<short>();
 		var uid = stream.Read<int>();
-		var posTmp = new Vector3();
-		posTmp.x = stream.Read<short>();
-		posTmp.y = stream.Read<short>();
-		posTmp.z = stream.Read<short>();
+		var pos = new Vector3();
+		pos.x = stream.Read<short>();
+		pos.y = stream.Read<short>();
+		pos.z = stream.Read<short>();
 		var upgrade = (eUpgrade)stream.Read<short>();
 		int upgradeLevel = stream.Read<short>();
 
-		Teleport.OnRemoteTeleportCreateUnit(party, uid, posTmp, upgrade, upgradeLevel);
+		Teleport.OnRemoteTeleportCreateUnit(party, uid, pos, upgrade, upgradeLevel);
 	}
 
 	public void SendCommandMove(Unit u, Vector3[] path) {
