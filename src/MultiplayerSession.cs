@@ -661,7 +661,7 @@ public class MultiplayerSession : MonoBehaviour
 		config.localPlayerName = CloudSave_UserSession.logged_player_name;
 		config.localPlayerClanId = CloudSave_UserSession.logged_clan_id;
 		config.localPlayerClanTag = CloudSave_UserSession.logged_clan_tag;
-		config.localPlayerRace = (eRace)(int)Player.currentRace;
+		config.localPlayerRace = (eRace)Player.currentRace;
 		gameConfig = config;
 		CreateGame(config);
 		SetUIState(quickStartMode ? UIState.waitForQuickStartScreen : UIState.manualLaunchSessionScreen);
@@ -805,26 +805,26 @@ public class MultiplayerSession : MonoBehaviour
 		config.playersCount = MultiplayerConfig.defaultPlayersCount;
 		config.gameType = MultiplayerConfig.defaultGameType;
 		config.timeLimitType = MultiplayerConfig.defaultTimeLimit;
-		string[] v = (customParams ?? string.Empty).Split(',');
-		int[] n = new int[12];
-		if (v.Length < 13)
+		string[] parts = (customParams ?? string.Empty).Split(',');
+		int[] numbers = new int[12];
+		if (parts.Length < 13)
 			return config;
-		for (int i = 0; i < n.Length; i++)
-			if (!int.TryParse(v[i], out n[i]))
+		for (int i = 0; i < numbers.Length; i++)
+			if (!int.TryParse(parts[i], out numbers[i]))
 				return config;
-		config.map = n[0];
-		config.playersCount = n[1];
-		config.gameType = (eMultiGameType)n[2];
-		config.onlyLANSession = n[3] != 0;
-		config.reservedGame = n[4] != 0;
-		config.timeLimitType = (eMultiTimeLimitType)n[5];
-		config.clansOnlyGame = n[6] != 0;
-		config.hiddenStart = n[7] != 0;
-		config.useScrollsAndPotions = (eMultiUseScrolls)n[8];
-		config.armySize2x = n[9] != 0;
-		config.localPlayerRace = (eRace)n[10];
-		config.localPlayerClanId = (uint)n[11];
-		config.localPlayerClanTag = v[12];
+		config.map = numbers[0];
+		config.playersCount = numbers[1];
+		config.gameType = (eMultiGameType)numbers[2];
+		config.onlyLANSession = numbers[3] != 0;
+		config.reservedGame = numbers[4] != 0;
+		config.timeLimitType = (eMultiTimeLimitType)numbers[5];
+		config.clansOnlyGame = numbers[6] != 0;
+		config.hiddenStart = numbers[7] != 0;
+		config.useScrollsAndPotions = (eMultiUseScrolls)numbers[8];
+		config.armySize2x = numbers[9] != 0;
+		config.localPlayerRace = (eRace)numbers[10];
+		config.localPlayerClanId = (uint)numbers[11];
+		config.localPlayerClanTag = parts[12];
 		return config;
 	}
 
