@@ -209,11 +209,11 @@ public class MultiplayerMission : MonoBehaviour
 		MultiplayerGameConfig config = Config();
 		if (config == null)
 			return 0;
-		int t = Mathf.Clamp((int)config.timeLimitType, 0, MultiplayerConfig.timeLimitRoundTime.Length - 1);
+		int timeLimitIndex = Mathf.Clamp((int)config.timeLimitType, 0, MultiplayerConfig.timeLimitRoundTime.Length - 1);
 		if (Mission.turn <= 1)
-			return config.armySize2x ? MultiplayerConfig.timeLimitFirstRoundTime_armySize2x[t] : MultiplayerConfig.timeLimitFirstRoundTime[t];
-		return (config.armySize2x ? MultiplayerConfig.timeLimitRoundTime_armySize2x[t] : MultiplayerConfig.timeLimitRoundTime[t])
-			+ MultiplayerConfig.timeLimitRoundTimePerUnit[t] * UnitManager.CountUnits(currentParty);
+			return config.armySize2x ? MultiplayerConfig.timeLimitFirstRoundTime_armySize2x[timeLimitIndex] : MultiplayerConfig.timeLimitFirstRoundTime[timeLimitIndex];
+		return (config.armySize2x ? MultiplayerConfig.timeLimitRoundTime_armySize2x[timeLimitIndex] : MultiplayerConfig.timeLimitRoundTime[timeLimitIndex])
+			+ MultiplayerConfig.timeLimitRoundTimePerUnit[timeLimitIndex] * UnitManager.CountUnits(currentParty);
 	}
 
 	public static float GetRemainingTurnTime()
