@@ -1,6 +1,6 @@
 // Stand-in for the HomeNet networking library: its settings, enums and address helper. Games connect
 // to each other directly over TCP on this machine; the master and chat servers are the ones of
-// stubs/Servers, reached at the hosts and ports set here (see /work/notes/SERVERS_API.md).
+// stubs/Servers, reached at the hosts and ports set here.
 using System;
 
 namespace HomeNet

@@ -1,6 +1,5 @@
 // Stand-in for the game's web backend: sign-in and cloud save, player name, scores, leaderboards,
-// tournaments and clans over HTTP POST with form fields, JSON replies, kept in one data file
-// (see /work/notes/SERVERS_API.md).
+// tournaments and clans over HTTP POST with form fields, JSON replies, kept in one data file.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

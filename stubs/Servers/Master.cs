@@ -1,5 +1,5 @@
 // Stand-in for the master server and the chat rooms the HomeNet library talks to: one text line per
-// message, TAB-separated percent-encoded fields (see /work/notes/SERVERS_API.md).
+// message, TAB-separated percent-encoded fields.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,6 @@
 // Stand-in for the game's servers: the master server (session list, chat rooms) and the game
 // backend (scores, leaderboards, tournaments, clans, player name) with the cloud save and its
-// sign-in, all on 127.0.0.1. Protocols: /work/notes/SERVERS_API.md.
+// sign-in, all on 127.0.0.1.
 using System;
 using System.IO;
 using System.Net;
