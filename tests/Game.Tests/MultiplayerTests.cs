@@ -6,13 +6,13 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 19-25: two players' games (this one and a second copy of the game in this process) with the
+/// Two players' games (this one and a second copy of the game in this process) with the
 /// servers' stand-in on free ports, each driven by the host's typed commands.
 /// </summary>
 public class MultiplayerTests
 {
 	/// <summary>
-	/// Job 19: the rules screen shows the config's rules; Alice creates a session on the map she
+	/// The rules screen shows the config's rules; Alice creates a session on the map she
 	/// picked; Bobby finds it in the list and joins; both list the two players in two teams; the
 	/// start waits for every player to be ready; then both games load the same map with the same seed
 	/// and show Alice's flag in her colours.
@@ -51,7 +51,7 @@ public class MultiplayerTests
 	}
 
 	/// <summary>
-	/// Job 20: in a capture-the-flag match Alice's crossbowmen shoot, her hero takes Bobby's flag and
+	/// In a capture-the-flag match Alice's crossbowmen shoot, her hero takes Bobby's flag and
 	/// she writes to Bobby; he sees it all in his game, answers and ends his turn with the flag still
 	/// held, a whole round: Alice wins and Bobby loses in both games, each reads the other's chat;
 	/// her list of the match's players shows him; both ask for revenge and the match starts again
@@ -95,7 +95,7 @@ public class MultiplayerTests
 	}
 
 	/// <summary>
-	/// Job 20, what one game does reaches the other: a shield scroll on the hero, the chest opened
+	/// What one game does reaches the other: a shield scroll on the hero, the chest opened
 	/// by him, a squad brought in through the teleport, the gate taken by a squad standing in front
 	/// of it; and in the other turn a heal of the healers.
 	/// </summary>
@@ -129,7 +129,7 @@ public class MultiplayerTests
 	}
 
 	/// <summary>
-	/// Job 20: the turn passes to the other player when its time runs out; a player who leaves the
+	/// The turn passes to the other player when its time runs out; a player who leaves the
 	/// match loses it, a point off his score, and the other wins it.
 	/// </summary>
 	[Fact]
@@ -188,7 +188,7 @@ public class MultiplayerTests
 	}
 
 	/// <summary>
-	/// Job 19, quick play: with no session on the master Alice's quick play creates one; Bobby's
+	/// Quick play: with no session on the master Alice's quick play creates one; Bobby's
 	/// quick play with the same settings finds and joins it, and the full session starts by itself.
 	/// </summary>
 	[Fact]
@@ -207,7 +207,7 @@ public class MultiplayerTests
 	}
 
 	/// <summary>
-	/// Job 19, quick play: Bobby's quick play finds no session like his, as Alice's is on another
+	/// Quick play: Bobby's quick play finds no session like his, as Alice's is on another
 	/// map; his wait screen offers hers as one with other settings.
 	/// </summary>
 	[Fact]
@@ -225,7 +225,7 @@ public class MultiplayerTests
 	}
 
 	/// <summary>
-	/// Job 19, kick and ban, and job 24, reset banned players: in a reserved game Alice removes
+	/// Kick and ban, and reset banned players: in a reserved game Alice removes
 	/// Bobby and bans him; he is told, and her session is no longer offered to him. Her settings
 	/// then offer to reset the banned players, which empties the list.
 	/// </summary>
@@ -259,7 +259,7 @@ public class MultiplayerTests
 	}
 
 	/// <summary>
-	/// Job 21: both players open the global chat; each sees the two of them in the room and the
+	/// Both players open the global chat; each sees the two of them in the room and the
 	/// lines both wrote, in order.
 	/// </summary>
 	[Fact]
@@ -283,7 +283,7 @@ public class MultiplayerTests
 	}
 
 	/// <summary>
-	/// Job 22: after Alice won a match against Bobby, her score screen counts the game and its
+	/// After Alice won a match against Bobby, her score screen counts the game and its
 	/// point, the all-time leaderboard puts her first, and the tournament of the month lists her.
 	/// </summary>
 	[Fact]
@@ -309,7 +309,7 @@ public class MultiplayerTests
 	}
 
 	/// <summary>
-	/// Job 23: Alice founds a clan for its price in gold; her name carries its tag in the session
+	/// Alice founds a clan for its price in gold; her name carries its tag in the session
 	/// Bobby lists; she changes the clan's name from its main screen.
 	/// </summary>
 	[Fact]
@@ -338,7 +338,7 @@ public class MultiplayerTests
 	}
 
 	/// <summary>
-	/// Job 23: Alice invites Bobby to her clan by his name; he accepts the invitation and both see
+	/// Alice invites Bobby to her clan by his name; he accepts the invitation and both see
 	/// the two of them as its members; he leaves it and she is its only member again.
 	/// </summary>
 	[Fact]
@@ -371,7 +371,7 @@ public class MultiplayerTests
 	}
 
 	/// <summary>
-	/// Job 24: Bobby can't take the name Alice has; he keeps his own. The score screen shows the
+	/// Bobby can't take the name Alice has; he keeps his own. The score screen shows the
 	/// fair play rating, which a started match lowers.
 	/// </summary>
 	[Fact]
@@ -394,7 +394,7 @@ public class MultiplayerTests
 	}
 
 	/// <summary>
-	/// Job 25: a speed hack in Alice's game, while she waits alone in her session, and gold changed
+	/// A speed hack in Alice's game, while she waits alone in her session, and gold changed
 	/// in memory in Bobby's game are each reported to the other player of the match, whose game
 	/// marks the cheater and says so.
 	/// </summary>
