@@ -91,13 +91,13 @@ public class ChatScreenKeyboard : MUI_ScreenKeyboard
         // Preserve the old widget text.
         string tempOldText = textLB.text;
 
-        int p2 = chatLines.Count - 1;
-        for ( ; p2 >= 0 && wrappedLines.Count < maxLines; p2--)
+        int msgIndex = chatLines.Count - 1;
+        for ( ; msgIndex >= 0 && wrappedLines.Count < maxLines; msgIndex--)
         {
 
             // Preserve the new string in a property of a widget, so that the wrapping logic can evaluate this
             // in a textwrap algorithm.
-            textLB.text = chatLines[p2];
+            textLB.text = chatLines[msgIndex];
             // The widget rewraps the text when it gets this message, which is why a real widget is
             // borrowed and its text put back afterwards.
             textLB.gameObject.SendMessage("TextChanged");
@@ -109,12 +109,12 @@ public class ChatScreenKeyboard : MUI_ScreenKeyboard
                 if (i > 0)
                 {
                     wrappedLines.Insert(0, " " + linesSplit[i]);
-                    wrappedLinesForTeamOnly.Insert(0, chatLinesForTeamOnly[p2]);
+                    wrappedLinesForTeamOnly.Insert(0, chatLinesForTeamOnly[msgIndex]);
                 }
                 else
                 {
                     wrappedLines.Insert(0, linesSplit[i]);
-                    wrappedLinesForTeamOnly.Insert(0, chatLinesForTeamOnly[p2]);
+                    wrappedLinesForTeamOnly.Insert(0, chatLinesForTeamOnly[msgIndex]);
                 }
             }
         }
