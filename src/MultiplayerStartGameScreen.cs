@@ -89,7 +89,7 @@ public class MultiplayerStartGameScreen : MonoBehaviour
     public virtual void InitGameConfig()
     {
         int gtIdx = 0;
-        int mapsCntIdx = 0;
+        int playersCntIdx = 0;
         int timeLmtIdx = 0;
         if (gameConfig != null)
         {
@@ -110,7 +110,7 @@ public class MultiplayerStartGameScreen : MonoBehaviour
                 gameConfig.localPlayerName = Trl.Get("tNetDefaultPlayerName");
             gameConfig.localPlayerClanId = CloudSave_UserSession.logged_clan_id;
             gameConfig.localPlayerClanTag = CloudSave_UserSession.logged_clan_tag;
-            gameConfig.localPlayerRace = (eRace)(int)Player.currentRace;
+            gameConfig.localPlayerRace = (eRace)Player.currentRace;
             if (PlayerPrefs.HasKey("NetConfig_GameType"))
             {
                 // A stored value is accepted only if it appears in the allowed list. An unknown
@@ -140,13 +140,13 @@ public class MultiplayerStartGameScreen : MonoBehaviour
             if (PlayerPrefs.HasKey("NetConfig_PlayersCount"))
             {
                 gameConfig.playersCount = PlayerPrefs.GetInt("NetConfig_PlayersCount");
-                mapsCntIdx = 0;
-                for (mapsCntIdx = 0; mapsCntIdx < MultiplayerConfig.GetPlayersCount(gameConfig.gameType).Length; ++mapsCntIdx)
+                playersCntIdx = 0;
+                for (playersCntIdx = 0; playersCntIdx < MultiplayerConfig.GetPlayersCount(gameConfig.gameType).Length; ++playersCntIdx)
                 {
-                    if (gameConfig.playersCount == MultiplayerConfig.GetPlayersCount(gameConfig.gameType)[mapsCntIdx])
+                    if (gameConfig.playersCount == MultiplayerConfig.GetPlayersCount(gameConfig.gameType)[playersCntIdx])
                         break;
                 }
-                if (mapsCntIdx >= MultiplayerConfig.GetPlayersCount(gameConfig.gameType).Length)
+                if (playersCntIdx >= MultiplayerConfig.GetPlayersCount(gameConfig.gameType).Length)
                     gameConfig.playersCount = 2;
             }
             else
@@ -255,18 +255,17 @@ public class MultiplayerStartGameScreen : MonoBehaviour
         string typeLn = Trl.Get("tNetGameType_" + System.Enum.GetName(typeof(eMultiGameType), config.gameType));
         string playersLn = null;
         if (MultiplayerConfig.IsPlayerAgaintsAIGameType(config.gameType))
-            playersLn = config.playersCount.ToString() as string;
+            playersLn = config.playersCount.ToString();
         else
             playersLn = Trl.GetFormat("tNetPlayerCountFormat", (config.playersCount / 2).ToString(), (config.playersCount / 2).ToString());
         string mapLn = MultiplayerConfig.GetMapName(MultiplayerConfig.GetMaps(config.gameType)[Mathf.Clamp(config.map, 0, MultiplayerConfig.GetMaps(config.gameType).Length - 1)]);
         string currPlayersLn = null;
-        string clnOnly1 = null;
-        string resGame1 = null;
+        string clanOnlyLn = null;
+        string reservedGameLn = null;
         string timeLmtLn = null;
         string hidStartLn = null;
-        string usrScrollsLn = null;
+        string useScrollsLn = null;
         string armySize2xLn = null;
-        string ret = null;
         if (line == -1)
             return typeLn + " * " + mapLn + " * " + playersLn;
         if (line == 0)
@@ -278,29 +277,27 @@ public class MultiplayerStartGameScreen : MonoBehaviour
         {
             // For example, 3 joined of 4 shows as "3/4".
             currPlayersLn = Trl.Get("tNetSessionsLabelPlayers_lowercase") + " " + currPlayersCnt + "/" + config.playersCount;
-            clnOnly1 = Trl.Get("tNetClanOnlyGameLabelShort") + " " + ((!config.clansOnlyGame) ? (Trl.Get("tNo_lowercase")) : (Trl.Get("tYes_lowercase")));
-            resGame1 = Trl.Get("tNetReservedGameLabelShort") + " " + ((!config.reservedGame) ? (Trl.Get("tNo_lowercase")) : (Trl.Get("tYes_lowercase")));
-            ret = mapLn + " * " + playersLn + " * " + currPlayersLn + " * " + clnOnly1 + " * " + resGame1;
-            return ret;
+            clanOnlyLn = Trl.Get("tNetClanOnlyGameLabelShort") + " " + ((!config.clansOnlyGame) ? (Trl.Get("tNo_lowercase")) : (Trl.Get("tYes_lowercase")));
+            reservedGameLn = Trl.Get("tNetReservedGameLabelShort") + " " + ((!config.reservedGame) ? (Trl.Get("tNo_lowercase")) : (Trl.Get("tYes_lowercase")));
+            return mapLn + " * " + playersLn + " * " + currPlayersLn + " * " + clanOnlyLn + " * " + reservedGameLn;
         }
         timeLmtLn = Trl.Get("tNetTimeLimitLabelShort") + " " + Trl.Get("tNetTimeLimit_" + (config.timeLimitType).ToString() + "_lowercase");
         hidStartLn = Trl.Get("tNetHiddenStartLabelShort") + " " + ((!config.hiddenStart) ? (Trl.Get("tNo_lowercase")) : (Trl.Get("tYes_lowercase")));
-        usrScrollsLn = Trl.Get("tNetUseScrollsAndPotionsLabelShort") + " ";
+        useScrollsLn = Trl.Get("tNetUseScrollsAndPotionsLabelShort") + " ";
         switch (config.useScrollsAndPotions)
         {
             case eMultiUseScrolls.none:
-                usrScrollsLn += Trl.Get("tNetUseScrollsAndPotionsNone_lowercase");
+                useScrollsLn += Trl.Get("tNetUseScrollsAndPotionsNone_lowercase");
                 break;
             case eMultiUseScrolls.limited:
-                usrScrollsLn += Trl.Get("tNetUseScrollsAndPotionsLimited_lowercase");
+                useScrollsLn += Trl.Get("tNetUseScrollsAndPotionsLimited_lowercase");
                 break;
             case eMultiUseScrolls.unlimited:
-                usrScrollsLn += Trl.Get("tNetUseScrollsAndPotionsUnlimited_lowercase");
+                useScrollsLn += Trl.Get("tNetUseScrollsAndPotionsUnlimited_lowercase");
                 break;
         }
         armySize2xLn = Trl.Get("tNetArmySize2xLabelShort") + " " + ((!config.armySize2x) ? (Trl.Get("tNo_lowercase")) : (Trl.Get("tYes_lowercase")));
-        ret = armySize2xLn + " * " + timeLmtLn + " * " + hidStartLn + " * " + usrScrollsLn;
-        return ret;
+        return armySize2xLn + " * " + timeLmtLn + " * " + hidStartLn + " * " + useScrollsLn;
     }
 
     public virtual void OnScrollPlayersCount(int dir)
