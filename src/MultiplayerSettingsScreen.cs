@@ -90,7 +90,7 @@ public class MultiplayerSettingsScreen : MonoBehaviour
     {
         // Only one name-change request may be in flight at a time.
         if (request) return;
-        playerNameInput.text = (playerNameInput.text as string).Trim();
+        playerNameInput.text = playerNameInput.text.Trim();
         // Submitting the unchanged current name just leaves without a server call. An empty name
         // goes on to the checks and fails the minimum length.
         if (playerNameInput.text.Length > 0 && playerNameInput.text == CloudSave_UserSession.logged_player_name)
@@ -102,18 +102,18 @@ public class MultiplayerSettingsScreen : MonoBehaviour
             // The checks run in a fixed order (characters, minimum length, maximum length, bad
             // words), and only the first failure is reported. Each failure keeps the input in
             // nameBeforeInfo so OnEnable can restore it.
-            string ret = CheckValidNameLetters(playerNameInput.text);
-            if (ret.Length > 0)
+            string invalidLetters = CheckValidNameLetters(playerNameInput.text);
+            if (invalidLetters.Length > 0)
             {
                 nameBeforeInfo = playerNameInput.text;
-                ShowInfoPlayerNameMessage(Trl.Get("tNetInvalidCharacterInPlayerNameMessage") + " " + ret);
+                ShowInfoPlayerNameMessage(Trl.Get("tNetInvalidCharacterInPlayerNameMessage") + " " + invalidLetters);
             }
-            else if ((playerNameInput.text as string).Length < MultiplayerConfig.minNameLength)
+            else if (playerNameInput.text.Length < MultiplayerConfig.minNameLength)
             {
                 nameBeforeInfo = playerNameInput.text;
                 ShowInfoPlayerNameMessage(Trl.GetFormat("tNetTooShortPlayerNameMessageFormat", MultiplayerConfig.minNameLength.ToString()));
             }
-            else if ((playerNameInput.text as string).Length > MultiplayerConfig.maxNameLength)
+            else if (playerNameInput.text.Length > MultiplayerConfig.maxNameLength)
             {
                 nameBeforeInfo = playerNameInput.text;
                 ShowInfoPlayerNameMessage(Trl.GetFormat("tNetTooLongPlayerNameMessageFormat", MultiplayerConfig.maxNameLength.ToString()));
