@@ -122,7 +122,7 @@ public class MultiplayerWaitForQuickStartScreen : MonoBehaviour
 			{
 				for (int i = 0; i < MultiplayerGame.instance.GetPlayers().Count; i++)
 				{
-					if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator((object)MultiplayerGame.instance.GetPlayers()[i], (object)MultiplayerGame.instance.GetLocalPlayer()))
+					if (MultiplayerGame.instance.GetPlayers()[i] == MultiplayerGame.instance.GetLocalPlayer())
 					{
 						continue;
 					}
@@ -163,7 +163,7 @@ public class MultiplayerWaitForQuickStartScreen : MonoBehaviour
 			// Other sessions are offered only while nobody else has joined. Once
 			// otherSessionsWereNotDisplayed is set, this branch is skipped until OnEnable clears
 			// it.
-			if (!otherSessionsWereNotDisplayed && playersJoined <= 1 && (object)session.GetListHostsFromMaster() != null && session.GetListHostsFromMaster().Count > 0 && session.GetListHostsFromMaster()[0].customParams.Length >= 2 && session.GetGameConfig() != null)
+			if (!otherSessionsWereNotDisplayed && playersJoined <= 1 && session.GetListHostsFromMaster() != null && session.GetListHostsFromMaster().Count > 0 && session.GetListHostsFromMaster()[0].customParams.Length >= 2 && session.GetGameConfig() != null)
 			{
 				// Zero means the display timer has not started yet. After
 				// showOtherSessionsMaxTimeSec (30 s by default), this is the last refresh that
