@@ -167,10 +167,10 @@ public class MultiplayerTournamentsScreen : MultiplayerLeaderboardsScreen
 				{
 					info += "\n\n" + Trl.Get("tNetTournamentAdditionalInfo");
 
-					int tournamentRaceTimeMin = GameConfig.GetConfigValueAsInt("MultiplayerNoTournamentPointsForRecentPlayerTimeMin");
+					int recentPlayerTimeMin = GameConfig.GetConfigValueAsInt("MultiplayerNoTournamentPointsForRecentPlayerTimeMin");
 					// A value of zero or less from the config hides this line.
-					if (tournamentRaceTimeMin > 0)
-						info += "\n" + Trl.GetFormat("tNetTournamentAdditionalInfo2", tournamentRaceTimeMin.ToString());
+					if (recentPlayerTimeMin > 0)
+						info += "\n" + Trl.GetFormat("tNetTournamentAdditionalInfo2", recentPlayerTimeMin.ToString());
 				}
 			}
 		}
