@@ -85,7 +85,7 @@ public class MultiplayerManualSessionsListScreen : MonoBehaviour {
 		}
 		
 		firstLine.SendMessage("MUI_SetFunction", string.Empty);
-		Destroy((BoxCollider)firstLine.GetComponent(typeof(BoxCollider)));
+		Destroy(firstLine.GetComponent(typeof(BoxCollider)));
 		
 		firstLine.SetActive(false);
 		nextLine.SetActive(false);
@@ -172,10 +172,10 @@ public class MultiplayerManualSessionsListScreen : MonoBehaviour {
 		if (MUI_Input.drag)
 			scrollTop = MUI_Input.vDrag.y;
 		
-		BoolRef refValue = new BoolRef();
-		refValue.val = false;
-		buttonScrollUp.SendMessage("IsDown", refValue, SendMessageOptions.DontRequireReceiver);
-		if (refValue.val) {			
+		BoolRef buttonDown = new BoolRef();
+		buttonDown.val = false;
+		buttonScrollUp.SendMessage("IsDown", buttonDown, SendMessageOptions.DontRequireReceiver);
+		if (buttonDown.val) {			
 			if (scrollUpPressTime == 0)
 				scrollUpPressTime = Time.time;
 			if (Time.time - scrollUpPressTime > 0.2f)
@@ -183,9 +183,9 @@ public class MultiplayerManualSessionsListScreen : MonoBehaviour {
 		} else
 			scrollUpPressTime = 0;
 		
-		refValue.val = false;
-		buttonScrollDown.SendMessage("IsDown", refValue, SendMessageOptions.DontRequireReceiver);
-		if (refValue.val) {
+		buttonDown.val = false;
+		buttonScrollDown.SendMessage("IsDown", buttonDown, SendMessageOptions.DontRequireReceiver);
+		if (buttonDown.val) {
 			if (scrollDownPressTime == 0)
 				scrollDownPressTime = Time.time;
 			if (Time.time - scrollDownPressTime > 0.2f)
