@@ -170,7 +170,7 @@ public class MultiplayerLeaderboardsScreen : MonoBehaviour {
 		// An index outside the loaded rows is ignored, including before any data arrives.
 		if (currAccountsIds == null || idx < 0 || idx >= currAccountsIds.Length) return;
 
-		session.ShowClanMainScreen(currAccountsIds[idx], (ClanInfo)null, UIState.leaderboardsScreen);
+		session.ShowClanMainScreen(currAccountsIds[idx], null, UIState.leaderboardsScreen);
 	}
 
 	public virtual void UpdateLeaderboardType() {

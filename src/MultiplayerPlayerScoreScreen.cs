@@ -56,7 +56,7 @@ public class MultiplayerPlayerScoreScreen : MonoBehaviour
 	{
 		// Cancels a pending score request when the screen is hidden, so its callback cannot write
 		// into an inactive screen.
-		if ((bool)request)
+		if (request)
 		{
 			request.CancelRequest();
 			request = null;
