@@ -3,7 +3,7 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Job 7, the map objects of a battle: the chest on the high rock reached by the lift, the gate, the
+/// The map objects of a battle: the chest on the high rock reached by the lift, the gate, the
 /// teleport, the hero's regeneration and the goblin hero's spirit.
 /// </summary>
 public class MapObjectTests

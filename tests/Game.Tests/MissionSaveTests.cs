@@ -3,7 +3,7 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Job 8, the mission save: made when each turn starts, continued from the campaign map after
+/// The mission save: made when each turn starts, continued from the campaign map after
 /// leaving, the turn restarted from it, the earlier one put back when the turn starts in defeat;
 /// and what the save keeps.
 /// </summary>

@@ -3,7 +3,7 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Job 5, the mission script and the outcome: the conditions of the mission's MissionLogic nodes are
+/// The mission script and the outcome: the conditions of the mission's MissionLogic nodes are
 /// checked when a turn starts and trigger their actions; the victory window pays stars and gold and
 /// the star is saved; losing the hero shows the defeat.
 /// </summary>

@@ -3,7 +3,7 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Job 6, scrolls and potions in battle: the selected hero's window lists the player's stock, a
+/// Scrolls and potions in battle: the selected hero's window lists the player's stock, a
 /// scroll is picked, aimed at its marked hexes and cast; the stock goes down and the effects run per
 /// turn.
 /// </summary>
