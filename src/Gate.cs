@@ -39,17 +39,16 @@ public class Gate : MonoBehaviour
 			num = 0;
 		}
 		int i = 0;
-		Gate[] array = gates;
-		int length = array.Length;
+		Gate[] all = gates;
+		int length = all.Length;
 		while (i < length)
 		{
-			if (!(bool)array[i])
+			if (!all[i])
 			{
-				array[i] = g;
+				all[i] = g;
 				break;
 			}
-			int num2 = i;
-			i = num2 + 1;
+			i++;
 		}
 	}
 
@@ -60,16 +59,15 @@ public class Gate : MonoBehaviour
 			return;
 		}
 		int i = 0;
-		Gate[] array = gates;
-		int length = array.Length;
+		Gate[] all = gates;
+		int length = all.Length;
 		while (i < length)
 		{
-			if ((bool)array[i])
+			if (all[i])
 			{
-				array[i].StartTurnInternal(p);
+				all[i].StartTurnInternal(p);
 			}
-			int num = i;
-			i = num + 1;
+			i++;
 		}
 	}
 
@@ -78,27 +76,25 @@ public class Gate : MonoBehaviour
 	/// </summary>
 	public static string GetSaveString()
 	{
-		string text = string.Empty;
-		Gate[] array = Object.FindObjectsOfType(typeof(Gate)) as Gate[];
-		if (array != null)
+		string save = string.Empty;
+		Gate[] found = Object.FindObjectsOfType(typeof(Gate)) as Gate[];
+		if (found != null)
 		{
 			int i = 0;
-			Gate[] array2 = array;
-			int length = array2.Length;
+			int length = found.Length;
 			while (i < length)
 			{
-				if ((bool)array2[i])
+				if (found[i])
 				{
-					int value = (int)array2[i].unit.party;
-					text = text + value + "@";
-					value = (int)array2[i].unit.HP;
-					text = text + value + "@";
+					int value = (int)found[i].unit.party;
+					save = save + value + "@";
+					value = (int)found[i].unit.HP;
+					save = save + value + "@";
 				}
-				int num = i;
-				i = num + 1;
+				i++;
 			}
 		}
-		return text;
+		return save;
 	}
 
 	/// <summary>
@@ -111,23 +107,23 @@ public class Gate : MonoBehaviour
 		{
 			return;
 		}
-		string[] array = str.Split(new char[1] { "@"[0] });
-		Gate[] array2 = Object.FindObjectsOfType(typeof(Gate)) as Gate[];
-		if (array2 == null)
+		string[] fields = str.Split('@');
+		Gate[] found = Object.FindObjectsOfType(typeof(Gate)) as Gate[];
+		if (found == null)
 		{
 			return;
 		}
-		for (int i = 0; i < ((System.Array)array2).Length; i++)
+		for (int i = 0; i < found.Length; i++)
 		{
 			// The trailing '@' leaves an empty last element, so a pair is read only while both
 			// fields exist.
-			if (i * 2 >= array.Length - 1)
+			if (i * 2 >= fields.Length - 1)
 			{
 				break;
 			}
-			array2[i].ChangeParty((eParty)int.Parse(array[i * 2]), false);
-			array2[i].unit.HP = float.Parse(array[i * 2 + 1], NumberStyles.Any, CultureInfo.InvariantCulture);
-			Debug.Log("Loaded gate hp: " + array2[i].unit.HP + "  from: " + array[i * 2 + 1]);
+			found[i].ChangeParty((eParty)int.Parse(fields[i * 2]), false);
+			found[i].unit.HP = float.Parse(fields[i * 2 + 1], NumberStyles.Any, CultureInfo.InvariantCulture);
+			Debug.Log("Loaded gate hp: " + found[i].unit.HP + "  from: " + fields[i * 2 + 1]);
 		}
 	}
 
@@ -152,7 +148,7 @@ public class Gate : MonoBehaviour
 		{
 			return;
 		}
-		if ((bool)MultiplayerGame.instance)
+		if (MultiplayerGame.instance)
 		{
 			if (Party.IsLocalPlayerParty(p))
 			{
@@ -172,7 +168,7 @@ public class Gate : MonoBehaviour
 			Message.Show("tGateCaptured", 10f);
 		}
 		unit.SetParty(p);
-		if (!remote && (bool)MultiplayerGame.instance)
+		if (!remote && MultiplayerGame.instance)
 		{
 			// Only local changes are sent, so remote echoes don't loop.
 			MultiplayerGame.instance.SendGateChangedParty(Map.World2Cube(transform.position), p);
@@ -181,8 +177,7 @@ public class Gate : MonoBehaviour
 
 	public virtual void OnRemoteGateChangedParty(eParty party)
 	{
-		Gate gate = this;
-		gate.ChangeParty(party, true);
+		ChangeParty(party, true);
 	}
 
 	public static void OnRemoteGateChangedParty(Vector3 pos, eParty party)
@@ -193,18 +188,17 @@ public class Gate : MonoBehaviour
 			return;
 		}
 		int i = 0;
-		Gate[] array = gates;
-		int length = array.Length;
+		Gate[] all = gates;
+		int length = all.Length;
 		while (i < length)
 		{
 			// Matches by cube position with a squared tolerance of 0.5.
-			if (!((bool)array[i] && !(Vector3.SqrMagnitude(Map.World2Cube(array[i].transform.position) - pos) >= 0.5f)))
+			if (!(all[i] && !(Vector3.SqrMagnitude(Map.World2Cube(all[i].transform.position) - pos) >= 0.5f)))
 			{
-				int num = i;
-				i = num + 1;
+				i++;
 				continue;
 			}
-			array[i].OnRemoteGateChangedParty(party);
+			all[i].OnRemoteGateChangedParty(party);
 			return;
 		}
 		Debug.LogError("Gate not fount at " + pos.x.ToString() + "," + pos.y.ToString() + "," + pos.z.ToString());
@@ -212,69 +206,68 @@ public class Gate : MonoBehaviour
 
 	private void StartTurnInternal(eParty p)
 	{
-		Gate gate = this;
 		// A destroyed gate stays open permanently.
 		if (!unit.IsAlive())
 		{
-			gate.OpenGate();
+			OpenGate();
 			return;
 		}
 		for (int i = 0; i < pos.Length; i++)
 		{
 			Unit unitAt = UnitManager.GetUnitAt(pos[i]);
 			// The rage party never captures gates.
-			if ((bool)unitAt && unitAt != unit && unitAt.party != eParty.rage)
+			if (unitAt && unitAt != unit && unitAt.party != eParty.rage)
 			{
-				gate.ChangeParty(unitAt.party, false);
+				ChangeParty(unitAt.party, false);
 				break;
 			}
 		}
 		// In multiplayer the gate closes only for enemies of its owner; in single player it closes
 		// only when the enemy party is on one side.
-		if ((bool)MultiplayerGame.instance)
+		if (MultiplayerGame.instance)
 		{
 			if (p == unit.party)
 			{
-				gate.OpenGate();
+				OpenGate();
 			}
 			else
 			{
 				if (unit.party == eParty.neutral)
 				{
-					gate.OpenGate();
+					OpenGate();
 				}
 				else
 				{
 					if (!Party.AreEnemies((int)p, (int)unit.party))
 					{
-						gate.OpenGate();
+						OpenGate();
 					}
 					else
 					{
-						gate.CloseGate();
+						CloseGate();
 					}
 				}
 			}
 		}
 		else if (p == unit.party)
 		{
-			gate.OpenGate();
+			OpenGate();
 		}
 		else
 		{
 			if (unit.party == eParty.neutral)
 			{
-				gate.OpenGate();
+				OpenGate();
 			}
 			else
 			{
 				if (unit.party != eParty.enemy && p != eParty.enemy)
 				{
-					gate.OpenGate();
+					OpenGate();
 				}
 				else
 				{
-					gate.CloseGate();
+					CloseGate();
 				}
 			}
 		}
@@ -292,14 +285,13 @@ public class Gate : MonoBehaviour
 
 	private void CloseGate()
 	{
-		Gate gate = this;
 		if (state != 3)
 		{
 			// Opens first, then closes only if the gate cell is free, so a unit standing in the
 			// gateway is never trapped under the bars.
-			gate.OpenGate();
+			OpenGate();
 			Unit unitAt = UnitManager.GetUnitAt(pos[0]);
-			if (!(bool)unitAt || unitAt == unit)
+			if (!unitAt || unitAt == unit)
 			{
 				state = 2;
 				unit.ShowGate();
@@ -311,7 +303,7 @@ public class Gate : MonoBehaviour
 	{
 		// The initial delay gives HP time to be restored by loading before polling starts.
 		yield return new WaitForSeconds(5f);
-		while ((bool)unit && unit.HP > 0)
+		while (unit && unit.HP > 0)
 		{
 			yield return new WaitForSeconds(1f);
 		}
@@ -329,10 +321,10 @@ public class Gate : MonoBehaviour
 			if (!(bars.transform.localPosition.y >= 2f))
 			{
 				// The bars move at one unit per second between y 0 and y 2.
-				float num = bars.transform.localPosition.y + Time.deltaTime;
+				float newY = bars.transform.localPosition.y + Time.deltaTime;
 				Vector3 localPosition = bars.transform.localPosition;
-				float num2 = (localPosition.y = num);
-				Vector3 vector = (bars.transform.localPosition = localPosition);
+				localPosition.y = newY;
+				bars.transform.localPosition = localPosition;
 			}
 			else
 			{
@@ -345,10 +337,10 @@ public class Gate : MonoBehaviour
 			{
 				if (!(bars.transform.localPosition.y <= 0f))
 				{
-					float num3 = bars.transform.localPosition.y - Time.deltaTime;
-					Vector3 localPosition2 = bars.transform.localPosition;
-					float num4 = (localPosition2.y = num3);
-					Vector3 vector2 = (bars.transform.localPosition = localPosition2);
+					float newY = bars.transform.localPosition.y - Time.deltaTime;
+					Vector3 localPosition = bars.transform.localPosition;
+					localPosition.y = newY;
+					bars.transform.localPosition = localPosition;
 				}
 				else
 				{
