@@ -28,7 +28,7 @@ public class Lift : MonoBehaviour
         for (; i < length; i++)
         {
             // Slots of destroyed lifts test as false and get reused.
-            if (!((bool)all[i]))
+            if (!all[i])
             {
                 all[i] = lift;
                 break;

@@ -63,7 +63,7 @@ public class Teleport : MonoBehaviour
             {
                 // In multiplayer, selection is allowed only in the local player's turn, outside a
                 // fade, and when this teleport belongs to the local player.
-                if (!(bool)MultiplayerGame.instance || (MultiplayerGame.instance.IsGameStarted() && !MUI_Fade.IsFading() && MultiplayerMission.IsCurrentTurnOfLocalPlayer() && IsMultiplayerTeleportActive())) // <-- castle disabled at the other turn
+                if (!MultiplayerGame.instance || (MultiplayerGame.instance.IsGameStarted() && !MUI_Fade.IsFading() && MultiplayerMission.IsCurrentTurnOfLocalPlayer() && IsMultiplayerTeleportActive())) // <-- castle disabled at the other turn
                     selected = true;
             }
             else
@@ -75,7 +75,7 @@ public class Teleport : MonoBehaviour
     {
         // Active with no multiplayer game; otherwise inactive for another net player's teleport,
         // or after turn 1 when hiddenStart is set.
-        return (!(bool)MultiplayerGame.instance ||
+        return (!MultiplayerGame.instance ||
             ((
               !(Party.IsNetPlayer(multiplayerParty) && multiplayerParty != MultiplayerGame.instance.GetLocalPlayer().party) &&// <-- guest player ta disable
               !(MultiplayerGame.instance.GetGameConfig().hiddenStart && (Mission.turn > 1))
@@ -88,21 +88,21 @@ public class Teleport : MonoBehaviour
     /// </summary>
     public static void CreateUnit(Unit unit)
     {
-        if (!(bool)currentTeleport || !(bool)unit) return;
+        if (!currentTeleport || !unit) return;
         GameObject go = (GameObject)GameObject.Instantiate(unit.gameObject, currentTeleport.transform.position, Quaternion.identity);
         go.SetActive(true);
         // Bumps the copy's team counter, as the remote spawn does too.
-        if ((bool)go.GetComponent(typeof(Team))) (go.GetComponent(typeof(Team)) as Team).team++;
+        if (go.GetComponent(typeof(Team))) (go.GetComponent(typeof(Team)) as Team).team++;
         Unit new_unit = go.GetComponent(typeof(Unit)) as Unit;
-        if ((bool)new_unit)
-        if ((bool)MultiplayerGame.instance)
+        if (new_unit)
+        if (MultiplayerGame.instance)
         {
             new_unit.party = Party.GetLocalPlayerParty();
             MultiplayerMission.InitUnitUID(new_unit);
         } else
             new_unit.party = Party.GetLocalPlayerParty();
 
-        if ((bool)new_unit) new_unit.SetCreatedBy(eUnitCreateType.teleport);
+        if (new_unit) new_unit.SetCreatedBy(eUnitCreateType.teleport);
         if (MultiplayerGame.instance)
         {
             MultiplayerMission.UpdateUnitHidden(new_unit);
@@ -131,14 +131,14 @@ public class Teleport : MonoBehaviour
     public static void OnRemoteTeleportCreateUnit(eParty party, int uid, Vector3 pos, eUpgrade upgrade, int upgradeLevel)
     {
         Unit unit = UnitLoader.FindUnitByUpgrade(upgrade, upgradeLevel);
-        if (!(bool)unit)
+        if (!unit)
         {
             Debug.LogError("Unit " + upgrade + " lvl " + upgradeLevel + " not found");
             return;
         }
         GameObject go = (GameObject)Instantiate(unit.gameObject, Map.Cube2World(pos), Quaternion.identity);
         go.SetActive(true);
-        if ((bool)go.GetComponent(typeof(Team))) (go.GetComponent(typeof(Team)) as Team).team++;
+        if (go.GetComponent(typeof(Team))) (go.GetComponent(typeof(Team)) as Team).team++;
         Unit new_unit = go.GetComponent(typeof(Unit)) as Unit;
         new_unit.party = party;
         new_unit.InitMultiUID(uid);
@@ -161,28 +161,28 @@ public class Teleport : MonoBehaviour
     /// </summary>
     public static int GetCapacity()
     {
-        int lvl = 0;
+        int turnBonus = 0;
         // Outside multiplayer, resetTeleport adds one slot every 5 turns, e.g. turn 12 gives 2.
-        if (!(bool)MultiplayerGame.instance && Player.GetUpgrade(eUpgrade.resetTeleport) > 0) lvl = Mission.turn / 5; // <-- умение нанимать доп отряд каждые 5 ходов
+        if (!MultiplayerGame.instance && Player.GetUpgrade(eUpgrade.resetTeleport) > 0) turnBonus = Mission.turn / 5; // <-- умение нанимать доп отряд каждые 5 ходов
         eUpgrade upgrade = new eUpgrade();
         switch (Player.currentRace)
         {
-            case 0 /*eRace.human*/: upgrade = eUpgrade.human_ArmySize; break;
-            case 2 /*eRace.elf*/: upgrade = eUpgrade.elf_ArmySize; break;
+            case (int)eRace.human: upgrade = eUpgrade.human_ArmySize; break;
+            case (int)eRace.elf: upgrade = eUpgrade.elf_ArmySize; break;
             default: upgrade = eUpgrade.human_ArmySize; break;
         }
         int maxUnitsCount = 7;
         int upgradeValue = Player.GetUpgrade(upgrade) + Player.GetUpgrade(eUpgrade.extraTeleportSlot);
         // In multiplayer one free slot is added when extraTeleportSlot is not owned.
-        if ((bool)MultiplayerGame.instance && (Player.GetUpgrade(eUpgrade.extraTeleportSlot) == 0)) upgradeValue++;
+        if (MultiplayerGame.instance && (Player.GetUpgrade(eUpgrade.extraTeleportSlot) == 0)) upgradeValue++;
         // armySize2x doubles both the cap and the allowance, e.g. cap 7 becomes 14.
-        if ((bool)MultiplayerGame.instance && MultiplayerGame.instance.GetGameConfig().armySize2x)
+        if (MultiplayerGame.instance && MultiplayerGame.instance.GetGameConfig().armySize2x)
         {
             maxUnitsCount *= 2;
             upgradeValue *= 2;
         }
         // Skirmish ignores upgrades and uses the cap itself as the allowance.
-        return Skirmish.skirmish ? Mathf.Min(maxUnitsCount, maxUnitsCount + lvl - GetAllTeleportedUnitsCount()) : Mathf.Min(maxUnitsCount, upgradeValue + lvl - GetAllTeleportedUnitsCount());
+        return Skirmish.skirmish ? Mathf.Min(maxUnitsCount, maxUnitsCount + turnBonus - GetAllTeleportedUnitsCount()) : Mathf.Min(maxUnitsCount, upgradeValue + turnBonus - GetAllTeleportedUnitsCount());
     }
     public static bool CanTeleport() { return GetCapacity() > 0; }
 
@@ -248,10 +248,10 @@ public class Teleport : MonoBehaviour
         // Creates the array if needed, for missions with no teleport Awake.
         if (teleportedUnits == null) teleportedUnits = new int[teleportedUnitsMaxCount];//<== для миссии без телепорта нет создания тп запаса
         for (int i = 0; i < teleportedUnits.Length; i++) teleportedUnits[i] = -1;
-        string[] s = str.Split("@"[0]);
-        int count = int.Parse(s[0]);
+        string[] fields = str.Split('@');
+        int count = int.Parse(fields[0]);
         if (count == 0) return;
-        for (int i = 0; i < count; i++) teleportedUnits[i] = int.Parse(s[i + 1]);
+        for (int i = 0; i < count; i++) teleportedUnits[i] = int.Parse(fields[i + 1]);
     }
 
     public virtual void Main()

@@ -20,16 +20,16 @@ public class TeleportEffects : MonoBehaviour
         time = Time.time + 1f;
 
         bool isMultiplayerTeleportActive = true;
-        if((bool)MultiplayerGame.instance && transform.parent != null)
+        if(MultiplayerGame.instance && transform.parent != null)
         {
             Teleport tp = transform.parent.gameObject.GetComponent(typeof(Teleport)) as Teleport;
-            if((bool)tp && !tp.IsMultiplayerTeleportActive()) isMultiplayerTeleportActive = false;
+            if(tp && !tp.IsMultiplayerTeleportActive()) isMultiplayerTeleportActive = false;
         }
 
         int teleCapacity = Teleport.GetCapacity();
         // Under armySize2x capacity was doubled, so it is halved back to light one effect per real
         // slot; a capacity of 1 is left as is.
-        if ((bool)MultiplayerGame.instance && MultiplayerGame.instance.GetGameConfig().armySize2x && teleCapacity > 1)
+        if (MultiplayerGame.instance && MultiplayerGame.instance.GetGameConfig().armySize2x && teleCapacity > 1)
             teleCapacity /= 2;
         for (int i = 0; i < effect.Length; i++)
             effect[i].SetActive(i < teleCapacity && isMultiplayerTeleportActive);
