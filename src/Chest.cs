@@ -67,12 +67,12 @@ public class Chest : MonoBehaviour
 		}
 		else	// multiplayer
 		{
-			int baseLenght = Random.Range(0,2);
+			int baseCount = Random.Range(0,2);
 			
 			scroll = (eScroll)Random.Range(1,Random.Range(0,2)!=0 ? 16 : 19);
-			scrollCount = Random.Range(baseLenght,Random.Range(2,5));
+			scrollCount = Random.Range(baseCount,Random.Range(2,5));
 			scroll2 = (eScroll)Random.Range((int)eScroll.healing_50,(int)eScroll.reg_20+1);
-			scroll2Count = Random.Range(baseLenght>0?0:1,Random.Range(2,5));
+			scroll2Count = Random.Range(baseCount>0?0:1,Random.Range(2,5));
 			
 			goldMin = 40 + Random.Range(20,100);
 			// A goldMax one above goldMin makes the later Random.Range always return goldMin.
@@ -210,12 +210,12 @@ public class Chest : MonoBehaviour
 		for(int i=0;i<chests.Length;i++)
 			if(chests[i])
 			{
-				int f = 24;
-				if(chests[i].allowNeighbourPickup) f = 30;
+				int maxSqrDistance = 24;
+				if(chests[i].allowNeighbourPickup) maxSqrDistance = 30;
 				
 				// Pickup radius is squared distance 24, about 4.9 units, or 30 with neighbour
 				// pickup; only the first match opens.
-				if(  Vector3.SqrMagnitude( chests[i].transform.position-pos ) < f )
+				if(  Vector3.SqrMagnitude( chests[i].transform.position-pos ) < maxSqrDistance )
 				{
 					chests[i].Get(hero);
 					break;
@@ -244,11 +244,11 @@ public class Chest : MonoBehaviour
 		removed[ removedNum ] = ReducePos(c.transform.position);
 		removedNum++;
 		
-		ChestDisabled m = c.gameObject.GetComponent<ChestDisabled>();
-		if( !m ) m = c.gameObject.GetComponentInChildren<ChestDisabled>();
-		if( !m && c.transform.parent ) m = c.transform.parent.gameObject.GetComponentInChildren<ChestDisabled>();
+		ChestDisabled disabled = c.gameObject.GetComponent<ChestDisabled>();
+		if( !disabled ) disabled = c.gameObject.GetComponentInChildren<ChestDisabled>();
+		if( !disabled && c.transform.parent ) disabled = c.transform.parent.gameObject.GetComponentInChildren<ChestDisabled>();
 		
-		if(m) m.Activate();
+		if(disabled) disabled.Activate();
 		
 		ToggleGameObjects(c);
 		
@@ -270,17 +270,17 @@ public class Chest : MonoBehaviour
 		if(removed == null) removed = new int[16];
 		removedNum = 0;
 		
-		string[] s = str.Split('@');
-		int num = int.Parse( s[0] );
-		if(num == 0) return;
+		string[] fields = str.Split('@');
+		int count = int.Parse( fields[0] );
+		if(count == 0) return;
 		Chest[] chests = FindObjectsOfType(typeof(Chest)) as Chest[];
 		if(chests==null) return;
 		
-		for(int i=0;i<num;i++)
+		for(int i=0;i<count;i++)
 		{
-			int p = int.Parse( s[i+1] );
+			int cell = int.Parse( fields[i+1] );
 			for(int j=0;j<chests.Length;j++)
-				if( chests[j] && p == Chest.ReducePos(chests[j].transform.position) )
+				if( chests[j] && cell == Chest.ReducePos(chests[j].transform.position) )
 					Remove(chests[j]);
 		}
 	}

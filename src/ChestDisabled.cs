@@ -15,7 +15,7 @@ public class ChestDisabled : MonoBehaviour
 
 	public ChestDisabled()
 	{
-		this.lerpSpeed = (float)2;
+		this.lerpSpeed = 2f;
 		this.moveSound = eSoundFX.none;
 	}
 
