@@ -125,13 +125,13 @@ public class Mission : MonoBehaviour
 	public virtual void Test() 
 	{
 		foreach (Transform n in transform)
-			(n.gameObject as GameObject).SendMessage("TestLogic");
+			n.gameObject.SendMessage("TestLogic");
     }
 	
 	public virtual   void  Work() 
 	{
 		foreach (Transform n in transform) {
-			(n.gameObject as GameObject).SendMessage("StepLogic");
+			n.gameObject.SendMessage("StepLogic");
 		}
 
         if (CutsceneManager.HasInstance())
@@ -141,7 +141,7 @@ public class Mission : MonoBehaviour
 	public static  void  StopLogic() 
 	{
 		foreach (Transform n in instance.transform)
-			(n.gameObject as GameObject).SendMessage("DeactiveNode");
+			n.gameObject.SendMessage("DeactiveNode");
 	}
 
     /// <summary>
@@ -174,13 +174,13 @@ public class Mission : MonoBehaviour
     {
         // The trailing ';' leaves an empty last element, which the pair loop skips. "0" splits to
         // one element and loads nothing.
-        var val = s.Split(';');
-        if (val.Length < 2)
+        var fields = s.Split(';');
+        if (fields.Length < 2)
             return;
-        for (int i = 0; i < val.Length - 1; i += 2 )
+        for (int i = 0; i < fields.Length - 1; i += 2 )
         {
             // Scrolls are added on top of the current set, not replacing it.
-            scrolls.AddScroll((eScroll)int.Parse(val[i]), int.Parse(val[i + 1]), true);
+            scrolls.AddScroll((eScroll)int.Parse(fields[i]), int.Parse(fields[i + 1]), true);
         }
     }
 
@@ -202,7 +202,7 @@ public class Mission : MonoBehaviour
 
         foreach (Transform n in instance.transform)
         {
-            str += ((n.gameObject as GameObject).GetComponent(typeof(MissionLogic)) as MissionLogic).isActive ? "1@" : "0@";
+            str += (n.gameObject.GetComponent(typeof(MissionLogic)) as MissionLogic).isActive ? "1@" : "0@";
         }
 
         return str;
@@ -210,12 +210,12 @@ public class Mission : MonoBehaviour
 
     public static void LoadFromString(string str)
     {
-        var val = str.Split('@');
-        turn = int.Parse(val[0]);
-        step = int.Parse(val[1]);
-        gold = int.Parse(val[2]);
+        var fields = str.Split('@');
+        turn = int.Parse(fields[0]);
+        step = int.Parse(fields[1]);
+        gold = int.Parse(fields[2]);
 
-        instance.LoadScrollsFromSave(val[3]);
+        instance.LoadScrollsFromSave(fields[3]);
 
         // Flags are matched to children by position, so the child order must match the one used
         // when saving.
@@ -223,9 +223,9 @@ public class Mission : MonoBehaviour
         foreach (Transform n in instance.transform)
         {
             // Missing flags leave the remaining nodes unchanged.
-            if (i >= val.Length || val[i] == "")
+            if (i >= fields.Length || fields[i] == "")
                 continue;
-            ((n.gameObject as GameObject).GetComponent(typeof(MissionLogic)) as MissionLogic).isActive = int.Parse(val[i]) > 0;
+            (n.gameObject.GetComponent(typeof(MissionLogic)) as MissionLogic).isActive = int.Parse(fields[i]) > 0;
             i ++;
         }
 
