@@ -85,15 +85,15 @@ public class MissionLogic : MonoBehaviour
 
         // Grows by copying into an array one longer; existing Condition references are kept, not
         // cloned.
-        Condition[] tmp = conditions;
+        Condition[] oldConditions = conditions;
 
         // new array
-        conditions = new Condition[tmp.Length + 1];
+        conditions = new Condition[oldConditions.Length + 1];
 
-        for (int i = 0; i < tmp.Length; i++)
-            conditions[i] = tmp[i];
+        for (int i = 0; i < oldConditions.Length; i++)
+            conditions[i] = oldConditions[i];
 
-        conditions[tmp.Length] = new Condition();
+        conditions[oldConditions.Length] = new Condition();
     }
 
     /// <summary>
@@ -132,13 +132,13 @@ public class MissionLogic : MonoBehaviour
 
         // The last entry has been copied over the removed slot, so cutting the final element drops
         // the removed one. Order is not kept: removing 2 of [A,B,C,D] gives [A,D,C].
-        Condition[] tmp = conditions;
+        Condition[] oldConditions = conditions;
 
         // new array
-        conditions = new Condition[tmp.Length - 1];
+        conditions = new Condition[oldConditions.Length - 1];
 
-        for (i = 0; i < tmp.Length - 1; i++)
-            conditions[i] = tmp[i];
+        for (i = 0; i < oldConditions.Length - 1; i++)
+            conditions[i] = oldConditions[i];
     }
 
     /// <summary>
@@ -153,15 +153,15 @@ public class MissionLogic : MonoBehaviour
             return;
         }
 
-        Action[] tmp = actions;
+        Action[] oldActions = actions;
 
         // new array
-        actions = new Action[tmp.Length + 1];
+        actions = new Action[oldActions.Length + 1];
 
-        for (int i = 0; i < tmp.Length; i++)
-            actions[i] = tmp[i];
+        for (int i = 0; i < oldActions.Length; i++)
+            actions[i] = oldActions[i];
 
-        actions[tmp.Length] = new Action();
+        actions[oldActions.Length] = new Action();
     }
 
     /// <summary>
@@ -194,13 +194,13 @@ public class MissionLogic : MonoBehaviour
         // move target to end
         actions[i] = actions[actions.Length - 1];
 
-        Action[] tmp = actions;
+        Action[] oldActions = actions;
 
         // new array
-        actions = new Action[tmp.Length - 1];
+        actions = new Action[oldActions.Length - 1];
 
-        for (i = 0; i < tmp.Length - 1; i++)
-            actions[i] = tmp[i];
+        for (i = 0; i < oldActions.Length - 1; i++)
+            actions[i] = oldActions[i];
     }
 
     /// <summary>
@@ -225,10 +225,9 @@ public class MissionLogic : MonoBehaviour
             return;
 
         // Check if conditions are satisfied
-        eLogicRequire r = require;
         // A null conditions array counts as satisfied under both modes, so such a node fires on
         // its first active step.
-        switch (r)
+        switch (require)
         {
             case eLogicRequire.allTrue:
                 if (conditions != null)
