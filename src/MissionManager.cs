@@ -40,10 +40,10 @@ public class MissionManager : MonoBehaviour
 
         // Loads the prefab from Resources and keeps it across scene loads; the missions are its
         // child objects carrying MissionData.
-        GameObject tmp = (GameObject)Instantiate(Resources.Load("_PARAMETERS/MissionManager") as GameObject);
-        DontDestroyOnLoad(tmp);
+        GameObject managerObject = (GameObject)Instantiate(Resources.Load("_PARAMETERS/MissionManager") as GameObject);
+        DontDestroyOnLoad(managerObject);
 
-        instance = (MissionManager)tmp.GetComponent(typeof(MissionManager));
+        instance = (MissionManager)managerObject.GetComponent(typeof(MissionManager));
 
         instance.InitLocal();
     }
@@ -58,9 +58,9 @@ public class MissionManager : MonoBehaviour
 
         data = new MissionData[count];
 
-        int max = AddMission(this.transform, 0);
+        int added = AddMission(this.transform, 0);
 
-        Debug.Log("Missions Added = " + max);
+        Debug.Log("Missions Added = " + added);
 
         CheckSaveIDs();
     }
@@ -164,30 +164,30 @@ public class MissionManager : MonoBehaviour
         return null;
     }
 
-    public static int GetStars(string i)
+    public static int GetStars(string sceneName)
     {
         if (!instance)
             Init();
 
-        MissionData data = GetData(i);
+        MissionData mission = GetData(sceneName);
 
-        if (!data)
+        if (!mission)
             return 0;
 
-        return data.GetStars();
+        return mission.GetStars();
     }
 
-    public static string GetPrevious(string i)
+    public static string GetPrevious(string sceneName)
     {
         if (!instance)
             Init();
 
-        MissionData data = GetData(i);
+        MissionData mission = GetData(sceneName);
 
-        if (!data)
+        if (!mission)
             return string.Empty;
 
-        return data.Previous();
+        return mission.Previous();
     }
 
     public static int GetAllStars()
@@ -218,29 +218,29 @@ public class MissionManager : MonoBehaviour
     }
 
     // SET
-    public static void AddStar(string i)
+    public static void AddStar(string sceneName)
     {
         if (!instance)
             Init();
 
-        MissionData data = GetData(i);
+        MissionData mission = GetData(sceneName);
 
-        if (data)
+        if (mission)
         {
-            data.AddStar();
+            mission.AddStar();
         }
     }
 
-    public static void SetStars(string i, int s)
+    public static void SetStars(string sceneName, int stars)
     {
         if (!instance)
             Init();
 
-        MissionData data = GetData(i);
+        MissionData mission = GetData(sceneName);
 
-        if (data)
+        if (mission)
         {
-            data.SetStars(s);
+            mission.SetStars(stars);
         }
     }
 
