@@ -131,7 +131,7 @@ public class ScrollParam : MonoBehaviour
 	// descr
 	public virtual string Descr()
 	{
-		string trl = "tScrollD_" + UnityScript.Lang.UnityBuiltins.parseInt((int)id);
+		string trl = "tScrollD_" + (int)id;
 		
 		// In multiplayer GetArmour gives 85 for shield_100, so the description switches to the "m"
 		// variant text key.
@@ -224,44 +224,44 @@ public class ScrollParam : MonoBehaviour
 	// static functions
 	public static int GetArmour( eScroll s)
 	{
-		int damage = 0;
+		int armour = 0;
 		switch (s)
 		{
 			case eScroll.shield_50:
-				damage = 50;
+				armour = 50;
 				break;
 			case eScroll.shield_75:
-				damage = 75;
+				armour = 75;
 				break;
             case eScroll.shield_100:
                 if (MultiplayerGame.instance)
-                    damage = 85;
+                    armour = 85;
                 else
-				    damage = 100;
+				    armour = 100;
 				break;
 			case eScroll.invulnerable:
-				damage = 100;
+				armour = 100;
 				break;
 		}		
-		return damage;
+		return armour;
 	}
 	
 	public static int GetHealing( eScroll s)
 	{
-		int damage = 0;
+		int healing = 0;
 		switch (s)
 		{
 			case eScroll.healing_50:
-				damage = 50;
+				healing = 50;
 				break;
 			case eScroll.healing_100:
-				damage = 100;
+				healing = 100;
 				break;
 			case eScroll.healing_200:
-				damage = 200;
+				healing = 200;
 				break;
 		}		
-		return damage;
+		return healing;
 	}
 	
 	/// <summary>
@@ -269,26 +269,26 @@ public class ScrollParam : MonoBehaviour
 	/// </summary>
 	public static int GetRegeneration( eScroll s)
 	{
-		int damage = 0;
+		int regeneration = 0;
 		switch (s)
 		{
 			case eScroll.reg_5:
-				damage = 5;
+				regeneration = 5;
 				break;
 			case eScroll.reg_10:
-				damage = 10;
+				regeneration = 10;
 				break;
 			case eScroll.reg_20:
-				damage = 20;
+				regeneration = 20;
 				break;
 			case eScroll.dot_20:
-				damage = -20;
+				regeneration = -20;
 				break;
 			case eScroll.dot_40:
-				damage = -40;
+				regeneration = -40;
 				break;
 		}		
-		return damage;
+		return regeneration;
 	}
 	
 	/// <summary>
