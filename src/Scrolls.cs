@@ -52,15 +52,15 @@ public class Scrolls
 		}
 		
 		// create new	
-		ScrollData[] aTmp = aSD;
+		ScrollData[] oldScrolls = aSD;
 		// Grows the array by one and appends the new id at the end.
-		aSD = new ScrollData[ aTmp.Length + 1];
+		aSD = new ScrollData[ oldScrolls.Length + 1];
 		
 		
 		int i = 0;
-		for( i = 0; i < aTmp.Length; i++)
+		for( i = 0; i < oldScrolls.Length; i++)
 		{
-			aSD[ i] = aTmp[ i];
+			aSD[ i] = oldScrolls[ i];
 		}
 		aSD[ i] = new ScrollData();
 		aSD[ i].id = id;
@@ -102,7 +102,7 @@ public class Scrolls
 			{
 				JSONObject scrollJSON = new JSONObject(JSONObject.Type.OBJECT);	
 				//n to string enum
-				scrollJSON.AddField( "e", ((eScroll)aSD[ i].id).ToString());
+				scrollJSON.AddField( "e", aSD[ i].id.ToString());
 				scrollJSON.AddField( "v", aSD[ i].amount);
 				scrollArrayJSON.Add( scrollJSON);
 			}
@@ -117,22 +117,22 @@ public class Scrolls
 		if( !jsonSave)
 			return;
 		
-		var ja = jsonSave.GetField( "aSD");
-		if( ja && ja.type == JSONObject.Type.ARRAY)
+		var scrollArrayJSON = jsonSave.GetField( "aSD");
+		if( scrollArrayJSON && scrollArrayJSON.type == JSONObject.Type.ARRAY)
 		{
-			for( int i = 0; i < ja.list.Count; i++)
+			for( int i = 0; i < scrollArrayJSON.list.Count; i++)
 			{
 				string enumString = null;
-				int myVal = 0;
-				var js = (JSONObject)ja.list[ i];
-				js.GetField( ref enumString, "e");
-				js.GetField( ref myVal, "v");
+				int amount = 0;
+				var scrollJSON = scrollArrayJSON.list[ i];
+				scrollJSON.GetField( ref enumString, "e");
+				scrollJSON.GetField( ref amount, "v");
 
 				// Names no longer in eScroll are skipped.
 				if( System.Enum.IsDefined( typeof( eScroll), enumString))
 				{
 					// Loading adds to current amounts rather than replacing them.
-					AddScroll( (eScroll)System.Enum.Parse(typeof(eScroll), enumString), myVal,true);
+					AddScroll( (eScroll)System.Enum.Parse(typeof(eScroll), enumString), amount,true);
 				}
 			}
 		}

@@ -6,7 +6,7 @@ using UnityEngine;
 [System.Serializable]
 public class ScrollsParam : MonoBehaviour
 {
-	private ScrollParam[] s;		
+	private ScrollParam[] scrollParams;		
 	static private ScrollsParam instance;
 	
     // true if app was destroyed
@@ -20,10 +20,10 @@ public class ScrollsParam : MonoBehaviour
         if (!instance)
             Init();
 		
-		foreach( ScrollParam s in instance.s)
+		foreach( ScrollParam param in instance.scrollParams)
 		{
-			if( s.id == id)
-				return s;
+			if( param.id == id)
+				return param;
 		}		
 		return null;
 	}	
@@ -60,26 +60,26 @@ public class ScrollsParam : MonoBehaviour
     void InitLocal()
     {        
         // count children
-        var num = 0;
+        var count = 0;
         foreach (Transform t in transform)
         {
-            if ((ScrollParam)t.GetComponent(typeof(ScrollParam))) num++;
+            if ((ScrollParam)t.GetComponent(typeof(ScrollParam))) count++;
         }
 
-        if (num == 0)
+        if (count == 0)
             Debug.LogError("Missing ScrollParam children in ScrollsParam object");
 
-        s = new ScrollParam[num];
+        scrollParams = new ScrollParam[count];
 
         // collect  
-        num = 0;            // we track if child has ScrollParam Component, use it as current index
+        count = 0;            // we track if child has ScrollParam Component, use it as current index
         foreach (Transform t in transform)
         {
             var sp = (ScrollParam)t.GetComponent(typeof(ScrollParam));
             if (sp) 
             {
-                s[num] = sp;
-                num++;
+                scrollParams[count] = sp;
+                count++;
             }
         }
     }
