@@ -406,14 +406,14 @@ public class Action
 				}
 			}break;
 			case eAction.UnitIdCastStorm: {
-				LogicComplexData lcd5 = (LogicComplexData)go.GetComponent( typeof( LogicComplexData ) );
+				LogicComplexData lcd = (LogicComplexData)go.GetComponent( typeof( LogicComplexData ) );
 				// Integers slot 0 is the caster and slot 1 the target; CheckData requires exactly
 				// two.
-				Unit u1 = UnitManager.GetUnitByID( lcd5.integers[0] ); //caster
-				if( !u1 ) return;
-				Unit u2 = UnitManager.GetUnitByID( lcd5.integers[1] ); //target
-				if( !u2 ) return;
-				u1.CastDirectSpellOnTarget( u2, eScroll.storm );
+				Unit caster = UnitManager.GetUnitByID( lcd.integers[0] ); //caster
+				if( !caster ) return;
+				Unit target = UnitManager.GetUnitByID( lcd.integers[1] ); //target
+				if( !target ) return;
+				caster.CastDirectSpellOnTarget( target, eScroll.storm );
 			}break;
 			case eAction.ChangeMissilePrefab: {
 				Unit u = UnitManager.GetUnitByID( id );
