@@ -22,10 +22,10 @@ public class ActionWindow : MonoBehaviour
         // Bounds are in world units; dividing by the UI scale brings them back to local units.
         Vector3 size = text.renderer.bounds.size / MUI_data.scale;
         float h = size.y + 2.0f;
-        var _a2 = bkg.transform.localScale; _a2.y = h; bkg.transform.localScale = _a2;
-        var _a3 = bkg.transform.localPosition; _a3.y = h / 2; bkg.transform.localPosition = _a3;
+        var bkgScale = bkg.transform.localScale; bkgScale.y = h; bkg.transform.localScale = bkgScale;
+        var bkgPosition = bkg.transform.localPosition; bkgPosition.y = h / 2; bkg.transform.localPosition = bkgPosition;
         bkg.gameObject.SendMessage("Calculate");
-        var _a4 = icon.localPosition; _a4.y = h - 1.3f; icon.localPosition = _a4;
+        var iconPosition = icon.localPosition; iconPosition.y = h - 1.3f; icon.localPosition = iconPosition;
 
     }
 }
