@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [System.Serializable]
-public class @ForceMission : MonoBehaviour
+public class ForceMission : MonoBehaviour
 {
 	public bool maxUnitUpgradesInEditor;
 
