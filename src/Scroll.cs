@@ -31,10 +31,10 @@ public class Scroll : MonoBehaviour
 	[System.NonSerialized]
 	public static int PERMANENT_SCROLL_TURN_COUNT = 1000;
 
-	public virtual  void  SetData ( Unit u, eScroll i, int t, int p1, eParty currTurnOfParty, bool fromSave  ){
+	public virtual  void  SetData ( Unit u, eScroll scrollID, int turnCount, int p1, eParty currTurnOfParty, bool fromSave  ){
 		unit = u;
-		id = i;
-		turns = t;
+		id = scrollID;
+		turns = turnCount;
 		param1 = p1;
 		createdAtRoundOfParty = currTurnOfParty;
 		if(!fromSave)healStep = true;

@@ -30,20 +30,20 @@ public class Scrolls
 	{
 	}
 	
-	public virtual void AddScroll( eScroll id, int val)
+	public virtual void AddScroll( eScroll id, int amount)
 	{
-		AddScroll(id, val, false);
+		AddScroll(id, amount, false);
 	}
 	
 	// add new scroll
-	public virtual void AddScroll( eScroll id, int val, bool fromSave)
+	public virtual void AddScroll( eScroll id, int amount, bool fromSave)
 	{		
 		//check existing
 		foreach( ScrollData sd in aSD)
 		{
             if (sd.id == id)
 			{				
-                sd.amount += val;
+                sd.amount += amount;
                 if(!fromSave)
                     Player.RaiseChangesCounter();
 				PrintDebug();
@@ -64,7 +64,7 @@ public class Scrolls
 		}
 		aSD[ i] = new ScrollData();
 		aSD[ i].id = id;
-		aSD[ i].amount = val;
+		aSD[ i].amount = amount;
 		if(!fromSave)
 			Player.RaiseChangesCounter();
 		PrintDebug();
