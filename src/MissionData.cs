@@ -11,7 +11,7 @@ public class MissionData : MonoBehaviour
 	private string prev_scene_name = string.Empty;
 
 	public string Previous() { return prev_scene_name; }
-	public void SetPrevious(string a) { prev_scene_name = a; }
+	public void SetPrevious(string sceneName) { prev_scene_name = sceneName; }
 
 	public int GetStars() { return stars; }
 	/// <summary>
