@@ -79,6 +79,6 @@ public class MissionButton : MonoBehaviour
 		
 	public void Click()
 	{
-		((UI_Missions)transform.parent.parent.GetComponent(typeof(UI_Missions))).OpenDescripion(id);
+		((UI_Missions)transform.parent.parent.GetComponent(typeof(UI_Missions))).OpenDescription(id);
 	}
 }

@@ -70,7 +70,7 @@ public class MissionSkirmishButton : MonoBehaviour
     public virtual void Click()
     {
         UI_MissionsSkirmish ui = (UI_MissionsSkirmish)this.transform.parent.parent.GetComponent(typeof(UI_MissionsSkirmish));
-        ui.OpenDescripion(id);
+        ui.OpenDescription(id);
     }
 
     public virtual void Main() { }

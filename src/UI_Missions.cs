@@ -68,9 +68,9 @@ public partial class UI_Missions : MonoBehaviour
 		}
 	}
 	
-	virtual public void OpenDescripion(string i)
+	virtual public void OpenDescription(string id)
 	{
-		missionID = i;
+		missionID = id;
 		currDifficulty = -1;
 		Player.SetCurrentMission(missionID);
 		UpdateDescription();

@@ -26,12 +26,12 @@ public class UI_MissionsSkirmish : MonoBehaviour
 		descriptionWindow.SetActive(false);
 	}
 	
-	virtual public void OpenDescripion(string i)
+	virtual public void OpenDescription(string id)
 	{
-		missionID = i;
+		missionID = id;
 		Player.SetCurrentMission(missionID);
         descriptionWindow.SetActive(true); // open description window
-        descriptionTitle.text = Trl.Get("t"+i);
+        descriptionTitle.text = Trl.Get("t"+id);
         PrintReward();       
 		bool save = SaveLoadManager.HasSave();
 

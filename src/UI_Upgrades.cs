@@ -106,7 +106,7 @@ public class UI_Upgrades : MonoBehaviour {
 	{
     }
 		
-    public virtual void OpenDescripion(UParam upar, Material mat)
+    public virtual void OpenDescription(UParam upar, Material mat)
 	{
 		uPar=upar;
         if (icon) icon.material = mat;

@@ -74,7 +74,7 @@ public class UpgradeButton : MonoBehaviour
 			;
 
 		if (uu)
-			uu.OpenDescripion(Upgrades.GetParam((int)id), renderer.material);
+			uu.OpenDescription(Upgrades.GetParam((int)id), renderer.material);
 	}
 
 	public virtual void Main()
