@@ -67,7 +67,7 @@ public class ScrollManager : MonoBehaviour {
 	public static void UpdateScrollsWindow(){
 		if (UI_ScrollsWindow.IsVisible()){
 			if (scrollID > -1){
-				UI_ScrollsWindow.HideIconsExcpet((eScroll)scrollID);
+				UI_ScrollsWindow.HideIconsExcept((eScroll)scrollID);
 			}else{
 				UI_ScrollsWindow.ShowIcons();
 			}

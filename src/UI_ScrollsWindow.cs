@@ -66,7 +66,7 @@ public class UI_ScrollsWindow : MonoBehaviour
 		ScrollManager.Cancel();
 	}
 
-    public static void HideIconsExcpet(eScroll eid)
+    public static void HideIconsExcept(eScroll id)
     {
         if (instance.buttons == null)
 			return;
@@ -75,7 +75,7 @@ public class UI_ScrollsWindow : MonoBehaviour
         {
             if (instance.buttons[i])
             {
-                if (instance.ids[i] != eid)
+                if (instance.ids[i] != id)
 					instance.buttons[i].SetActive(false);
             }
         }
@@ -170,7 +170,7 @@ public class UI_ScrollsWindow : MonoBehaviour
 
         Vector3 g;
         // Sized by the merged count. Entries with amount below 1 are skipped and leave null slots
-        // at the end, which is why HideIconsExcpet and ShowIcons test each entry.
+        // at the end, which is why HideIconsExcept and ShowIcons test each entry.
         buttons = new GameObject[num];
 		ids = new eScroll[num];
         iconPrefab.SetActive(true);
