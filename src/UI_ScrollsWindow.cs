@@ -113,88 +113,88 @@ public class UI_ScrollsWindow : MonoBehaviour
 		buttons = null;
         
 		
-		var pl = Player.GetScrolls().GetScrollsArray(false);
-        var mis = Mission.GetScrollsArray(false);
-        var num = 0;
-        if (pl != null) num += pl.Length;
-        if (mis != null) num += mis.Length;
-        if (num == 0) return;
+		var scrolls = Player.GetScrolls().GetScrollsArray(false);
+        var missionScrolls = Mission.GetScrollsArray(false);
+        var count = 0;
+        if (scrolls != null) count += scrolls.Length;
+        if (missionScrolls != null) count += missionScrolls.Length;
+        if (count == 0) return;
 
-        if (pl != null && mis != null)
+        if (scrolls != null && missionScrolls != null)
         {
             var i = 0;
-            ScrollData[] sum = new ScrollData[num];
+            ScrollData[] merged = new ScrollData[count];
             i = 0;
-            for (; i < pl.Length; i++)  sum[i] = pl[i];
+            for (; i < scrolls.Length; i++)  merged[i] = scrolls[i];
             var offset = i;
             i = 0;
-            for (; i < mis.Length; i++) sum[i + offset] = mis[i];
+            for (; i < missionScrolls.Length; i++) merged[i + offset] = missionScrolls[i];
             i = 0;
             // Merge entries that share an id: add the later amount into the earlier one, move the
-            // last live entry into the freed slot, shrink num, and step t back so the moved entry
+            // last live entry into the freed slot, shrink count, and step t back so the moved entry
             // is checked too. Two entries of one id with amounts 2 and 3 become one entry of 5.
-            for (; i < num; i++)
+            for (; i < count; i++)
             {
                 int t = i + 1;
-                for (; t < num; t++)
-                    if (sum[i].id == sum[t].id)
+                for (; t < count; t++)
+                    if (merged[i].id == merged[t].id)
                     {
-                        sum[i].amount += sum[t].amount;
-                        num -= 1;
-                        sum[t] = sum[num];
+                        merged[i].amount += merged[t].amount;
+                        count -= 1;
+                        merged[t] = merged[count];
                         t -= 1;
                     }
             }
-            // Only the first num entries are merged and unique, so copy just those.
-            pl = new ScrollData[num];
+            // Only the first count entries are merged and unique, so copy just those.
+            scrolls = new ScrollData[count];
             i = 0;
-            for (; i < num; i++) pl[i] = sum[i];
+            for (; i < count; i++) scrolls[i] = merged[i];
         } else
-        if (pl == null && mis != null)  pl = mis;
+        if (scrolls == null && missionScrolls != null)  scrolls = missionScrolls;
 		
 		//sort item order
-        var slist = new List<ScrollData>();
-        if (pl!=null)
+        var sorted = new List<ScrollData>();
+        if (scrolls!=null)
         {
-			foreach (var n in pl)
+			foreach (var scroll in scrolls)
 			{
 				var i = 0;
-				for (; i < slist.Count; i++)
+				for (; i < sorted.Count; i++)
 				{
-					if (n.id < slist[i].id) break;
+					if (scroll.id < sorted[i].id) break;
 				}
-                slist.Insert(i, n);
+                sorted.Insert(i, scroll);
 			}
-            pl = slist.ToArray();
+            scrolls = sorted.ToArray();
         }
 
-        Vector3 g;
+        Vector3 pos;
         // Sized by the merged count. Entries with amount below 1 are skipped and leave null slots
         // at the end, which is why HideIconsExcept and ShowIcons test each entry.
-        buttons = new GameObject[num];
-		ids = new eScroll[num];
+        buttons = new GameObject[count];
+		ids = new eScroll[count];
         iconPrefab.SetActive(true);
-        var k = MUI_data.scale * iconPrefab.transform.localScale.x * 1.05f;
-        var v = 0;
-        foreach (var a in pl)
+        var spacing = MUI_data.scale * iconPrefab.transform.localScale.x * 1.05f;
+        var iconCount = 0;
+        foreach (var scroll in scrolls)
         {
-            if (a.amount < 1) continue;
+            if (scroll.amount < 1) continue;
 			
 			
-            // Icons fill columns of four. v / 4 is integer division and picks the column, v % 4
-            // picks the row: v = 5 gives column 1, row 1.
-            g = iconPrefab.transform.position - new Vector3(v / 4, -v % 4, 0) * k;
-            buttons[v] = (GameObject)Instantiate(iconPrefab, g, iconPrefab.transform.rotation);
-            buttons[v].SendMessage("SetScroll", a.id);
-            buttons[v].SendMessage("SetScrollNum", a.amount);
-            buttons[v].transform.parent = window.transform;
-            buttons[v].transform.localScale = iconPrefab.transform.localScale;
-			ids[v] = a.id;
-            v += 1;
+            // Icons fill columns of four. iconCount / 4 is integer division and picks the column,
+            // iconCount % 4 picks the row: iconCount = 5 gives column 1, row 1.
+            pos = iconPrefab.transform.position - new Vector3(iconCount / 4, -iconCount % 4, 0) * spacing;
+            buttons[iconCount] = (GameObject)Instantiate(iconPrefab, pos, iconPrefab.transform.rotation);
+            buttons[iconCount].SendMessage("SetScroll", scroll.id);
+            buttons[iconCount].SendMessage("SetScrollNum", scroll.amount);
+            buttons[iconCount].transform.parent = window.transform;
+            buttons[iconCount].transform.localScale = iconPrefab.transform.localScale;
+			ids[iconCount] = scroll.id;
+            iconCount += 1;
         }
 
         // The text is shown only when no icon was created.
-        text.SetActive(v < 1);
+        text.SetActive(iconCount < 1);
 
         iconPrefab.SetActive(false);
     }
