@@ -16,7 +16,7 @@ public class OpenHelp : MonoBehaviour
 		yield return null;
 		
 		// Il Fenris humans on first mission should see help on first window load
-		if(Player.currentRace == 0 && MissionManager.GetStars("M_IceHorn") < 1)
+		if(Player.currentRace == (int)eRace.human && MissionManager.GetStars("M_IceHorn") < 1)
 		{
 			// Help opens only until M_IceHorn has earned a star.
 			helpWindow.SetActive(true);

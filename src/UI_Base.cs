@@ -44,7 +44,7 @@ public class UI_Base : MonoBehaviour
 
         // Race 2 has a second hero that must not stay in the army until its unlock mission is
         // owned.
-        if (Player.currentRace == 2 && MissionManager.instance && !Player.HasMission(MissionManager.instance.elfHero2Mission))
+        if (Player.currentRace == (int)eRace.elf && MissionManager.instance && !Player.HasMission(MissionManager.instance.elfHero2Mission))
         {
             Unit unit = UnitManager.GetUnitByUpgrade(eUpgrade.elf_Hero2);
             if (unit) unit.Remove();

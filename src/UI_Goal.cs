@@ -23,7 +23,7 @@ public class UI_Goal : MonoBehaviour
         else
         {
             // Race 0 uses its own key instead of the enum-name pattern used for the other races.
-            if (Player.currentRace == 0)
+            if (Player.currentRace == (int)eRace.human)
                 text.text = Trl.Get("tGoalHuman");
             else
             {
