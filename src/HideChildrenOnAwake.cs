@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [System.Serializable]
-public class @HideChildrenOnAwake : MonoBehaviour
+public class HideChildrenOnAwake : MonoBehaviour
 {
 	public HideChildrenOnAwake()
 	{

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [System.Serializable]
-public class @HideOnLowQuality : MonoBehaviour
+public class HideOnLowQuality : MonoBehaviour
 {
 	private float time;
 

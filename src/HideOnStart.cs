@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [System.Serializable]
-public class @HideOnStart : MonoBehaviour
+public class HideOnStart : MonoBehaviour
 {
 	public HideOnStart()
 	{

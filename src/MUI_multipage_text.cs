@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [System.Serializable] 
-public partial class MUI_multipage_text : MonoBehaviour
+public class MUI_multipage_text : MonoBehaviour
 {
 	public int maxLines = 12;
 	

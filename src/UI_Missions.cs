@@ -4,7 +4,7 @@ using UnityEngine;
 using Boo.Lang.Runtime;
 
 [Serializable]
-public partial class UI_Missions : MonoBehaviour
+public class UI_Missions : MonoBehaviour
 {
 	public GameObject buttons;
 	public GameObject descriptionWindow;
