@@ -30,7 +30,7 @@ public class Message : MonoBehaviour
 		inst.timeLeft = 0;
 		inst.savedText = "";
 		inst.bkg.SetActive(false);
-		(inst.text.gameObject as GameObject).SetActive(false);
+		inst.text.gameObject.SetActive(false);
 		inst.buttonUnfold.SetActive(false);
 	}
 	
@@ -82,11 +82,11 @@ public class Message : MonoBehaviour
         if (folded)
         {
             inst.bkg.SetActive(false);
-            (inst.text.gameObject as GameObject).SetActive(false);
+            inst.text.gameObject.SetActive(false);
         }
         else
         {
-            (inst.text.gameObject as GameObject).SetActive(true);
+            inst.text.gameObject.SetActive(true);
             inst.bkg.SetActive(true);
             // Dividing by MUI_data.scale keeps padding and size in local units regardless of UI
             // scale.

@@ -44,7 +44,7 @@ public class MessageBox : MonoBehaviour
 		if (buttonNoR) buttonNoR.SetActive(yesno && yesnoreplaced);
 
 		text.text = t;
-		(text.gameObject as GameObject).SendMessage("BreakNow");
+		text.gameObject.SendMessage("BreakNow");
 	}
 	
 	public static void  Show (string t)
