@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Boo.Lang.Runtime;
 
 [Serializable]
 public class ColorSetup : MonoBehaviour
@@ -31,7 +30,7 @@ public class ColorSetup : MonoBehaviour
 
 	public ColorSetup()
 	{
-		this.resolution = (float)-1;
+		this.resolution = -1f;
 		this.currentMaterialName = string.Empty;
 	}
 
@@ -103,48 +102,48 @@ public class ColorSetup : MonoBehaviour
 		}
 		this.currentMaterialName = Map.instance.colorSetupMaterial;
 		this.currentSettings = ((!MUI_data.Get(eCheck.ColorSetup)) ? 0 : 1) + ((!MUI_data.Get(eCheck.ColorSetupHighRes)) ? 0 : 2);
-		string text = ColorSetup.colorSetupMaterials[0];
+		string materialName = ColorSetup.colorSetupMaterials[0];
 		for (int i = 0; i < ColorSetup.colorSetupMaterials.Length; i++)
 		{
 			// Case-insensitive match, but the table's own spelling is what gets loaded from
 			// Resources.
 			if (string.Equals(Map.instance.colorSetupMaterial, ColorSetup.colorSetupMaterials[i], StringComparison.OrdinalIgnoreCase))
 			{
-				text = ColorSetup.colorSetupMaterials[i];
+				materialName = ColorSetup.colorSetupMaterials[i];
 				break;
 			}
 		}
 		if (!MUI_data.Get(eCheck.ColorSetupHighRes))
 		{
-			this.resolution = (float)1;
+			this.resolution = 1f;
 		}
 		else if (MUI_Screen.height <= 768 || Screen.dpi == 0)
 		{
-			this.resolution = (float)1;
+			this.resolution = 1f;
 		}
 		else
 		{
 			// Scale toward 300 dpi: a 450 dpi screen gives 0.67, clamped to 0.5..1, so low-dpi
 			// screens stay at full size.
-			this.resolution = Mathf.Clamp(300f / (float)Screen.dpi, 0.5f, 1f);
+			this.resolution = Mathf.Clamp(300f / Screen.dpi, 0.5f, 1f);
 		}
-		bool flag = MUI_data.Get(eCheck.ColorSetup);
-		if (text == string.Empty || string.Equals(text, ColorSetup.noneSetupMaterial, StringComparison.OrdinalIgnoreCase))
+		bool useMaterial = MUI_data.Get(eCheck.ColorSetup);
+		if (materialName == string.Empty || string.Equals(materialName, ColorSetup.noneSetupMaterial, StringComparison.OrdinalIgnoreCase))
 		{
-			flag = false;
+			useMaterial = false;
 		}
 		// With grading off but scale below 1, a config flag can still route through a material
 		// named "none" purely to downscale.
-		if (!flag && !(this.resolution >= 1f) && GameConfig.GetConfigValueAsInt("ColorSetupUseNoneTextureForScaling") != 0)
+		if (!useMaterial && !(this.resolution >= 1f) && GameConfig.GetConfigValueAsInt("ColorSetupUseNoneTextureForScaling") != 0)
 		{
-			flag = true;
-			text = "none";
+			useMaterial = true;
+			materialName = "none";
 		}
-		RenderTexture renderTexture = null;
+		RenderTexture newTexture = null;
 		Material material = null;
-		if (flag)
+		if (useMaterial)
 		{
-			material = (Resources.Load(RuntimeServices.op_Addition("COLOR_STYLE/", text)) as Material);
+			material = Resources.Load("COLOR_STYLE/" + materialName) as Material;
 			// Previous texture is released and destroyed before allocating, so resolution or
 			// screen changes do not leak GPU memory.
 			if ((bool)this.renderTexture)
@@ -153,20 +152,20 @@ public class ColorSetup : MonoBehaviour
 				UnityEngine.Object.Destroy(this.renderTexture);
 				this.renderTexture = null;
 			}
-			float num = this.resolution;
-			renderTexture = new RenderTexture((int)((float)MUI_Screen.width * num), (int)((float)MUI_Screen.height * num), 24);
+			float scale = this.resolution;
+			newTexture = new RenderTexture((int)((float)MUI_Screen.width * scale), (int)((float)MUI_Screen.height * scale), 24);
 			// Fallback recomputes scale so the height is about 768: a 1536-high screen gets 0.5,
 			// clamped to 0.4..1.
-			if (renderTexture == (UnityEngine.Object)null)
+			if (newTexture == null)
 			{
 				this.resolution = Mathf.Clamp(768f / (float)MUI_Screen.height, 0.4f, 1f);
-				num = this.resolution;
-				renderTexture = new RenderTexture((int)((float)MUI_Screen.width * num), (int)((float)MUI_Screen.height * num), 24);
+				scale = this.resolution;
+				newTexture = new RenderTexture((int)((float)MUI_Screen.width * scale), (int)((float)MUI_Screen.height * scale), 24);
 			}
 		}
-		if (renderTexture != (UnityEngine.Object)null)
+		if (newTexture != null)
 		{
-			this.renderTexture = renderTexture;
+			this.renderTexture = newTexture;
 			this.renderTexture.filterMode = FilterMode.Bilinear;
 			// material comes from Resources.Load and is used without a check; a missing asset
 			// under COLOR_STYLE would throw here.
@@ -177,23 +176,23 @@ public class ColorSetup : MonoBehaviour
 			this.cam.clearFlags = CameraClearFlags.SolidColor;
 			this.quad.SetActive(true);
 			this.quad.renderer.material = material;
-			this.quad.renderer.material.SetFloat("_gain", (float)3);
-			int num2 = 10;
+			this.quad.renderer.material.SetFloat("_gain", 3f);
+			int quadHeight = 10;
 			Vector3 localScale = this.quad.transform.localScale;
-			localScale.y = (float)num2;
+			localScale.y = (float)quadHeight;
 			this.quad.transform.localScale = localScale;
-			float num4 = (float)MUI_Screen.width;
+			float width = (float)MUI_Screen.width;
 			float height = (float)MUI_Screen.height;
 			// Quad height is fixed at 10 and width follows aspect: 1920x1080 gives 17.78, so the
 			// quad fills the view.
-			float w = 10f * num4 / height;
+			float w = 10f * width / height;
 			Vector3 localScale2 = this.quad.transform.localScale;
 			localScale2.x = w;
 			this.quad.transform.localScale = localScale2;
 		}
 		else
 		{
-			this.cam.targetTexture = (RenderTexture)null;
+			this.cam.targetTexture = null;
 			this.cam.clearFlags = CameraClearFlags.Depth;
 			this.quad.SetActive(false);
 			if ((bool)this.renderTexture)
@@ -202,7 +201,7 @@ public class ColorSetup : MonoBehaviour
 				UnityEngine.Object.Destroy(this.renderTexture);
 				this.renderTexture = null;
 			}
-			this.resolution = (float)1;
+			this.resolution = 1f;
 		}
 		// Input code uses this factor to map screen coordinates into the scaled camera; it must
 		// match the texture scale.
@@ -215,15 +214,14 @@ public class ColorSetup : MonoBehaviour
 	/// </summary>
 	public virtual string GetResolutionText()
 	{
-		string text = string.Empty;
-		int num = MUI_Screen.width;
-		int num2 = MUI_Screen.height;
+		int width = MUI_Screen.width;
+		int height = MUI_Screen.height;
 		if (!(this.resolution >= 1f))
 		{
-			float num3 = this.resolution;
-			num = (int)((float)num * num3);
-			num2 = (int)((float)num2 * num3);
+			float scale = this.resolution;
+			width = (int)((float)width * scale);
+			height = (int)((float)height * scale);
 		}
-		return RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(text, (object)num), "x"), (object)num2), " x"), this.resolution.ToString("0.00")), (!this.quad.activeSelf) ? " OFF" : " ON");
+		return width + "x" + height + " x" + this.resolution.ToString("0.00") + ((!this.quad.activeSelf) ? " OFF" : " ON");
 	}
 }
