@@ -92,27 +92,26 @@ public class UI_Teleport : MonoBehaviour
 
         buttons = new GameObject[army.Length];
 
-        var n = 2.5f * MUI_data.scale;
+        var spacing = 2.5f * MUI_data.scale;
         var p = unitSlot.transform.position;
-        // Centers the row on the slot template. With 3 units, h = 1, so the first slot starts one
-        // spacing left of the template.
-        var h = (army.Length - 1) * 0.5f;
-        p.x -= h * n;
+        // Centers the row on the slot template. With 3 units, halfRow = 1, so the first slot starts
+        // one spacing left of the template.
+        var halfRow = (army.Length - 1) * 0.5f;
+        p.x -= halfRow * spacing;
 
         var i = 0;
-        var i2 = 0;
         foreach (var u in army )
         {
-                buttons[i] = (GameObject)UnityEngine.Object.Instantiate(unitSlot, p + new Vector3(i, 0, 0) * n, unitSlot.transform.rotation);
+                buttons[i] = (GameObject)UnityEngine.Object.Instantiate(unitSlot, p + new Vector3(i, 0, 0) * spacing, unitSlot.transform.rotation);
                 buttons[i].GetComponent<UI_UnitSlot>().Setup(army[i], GetUnitCount(u));
                 buttons[i].transform.localScale = new Vector3(1, 1, 1) * MUI_data.scale;
                 buttons[i].transform.parent = unitSlot.transform.parent;
 			    i++;
         }
         // The background is never narrower than 13.5. Each slot adds 2.5: 5 units give 14.5.
-        var w = Mathf.Max(13.5f, 2f + i * 2.5f);
+        var width = Mathf.Max(13.5f, 2f + i * 2.5f);
         var s = bkg.localScale;
-        s.x = w;
+        s.x = width;
         bkg.localScale = s;
 
 		unitSlot.SetActive(false);
@@ -140,8 +139,7 @@ public class UI_Teleport : MonoBehaviour
         // those already teleported.
         var par = Upgrades.GetParam((int)u.upgrade);
         if (!par) return -1;
-		var n= par.GetUnitsCount()-Teleport.GetTeleportedUnitsCount((int)u.upgrade); 
-        return  n;
+        return par.GetUnitsCount()-Teleport.GetTeleportedUnitsCount((int)u.upgrade);
     }
 
 }
