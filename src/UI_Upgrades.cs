@@ -110,7 +110,7 @@ public class UI_Upgrades : MonoBehaviour {
 	{
 		uPar=upar;
         if (icon) icon.material = mat;
-		var m = uPar.maxVal;
+		var maxLevel = uPar.maxVal;
 		
         // uid is stored here and read later by UpdateDescriptionButtons, UpdateDescriptionText and
         // UpgradeNow, so this method must run first.
@@ -122,15 +122,15 @@ public class UI_Upgrades : MonoBehaviour {
 
 		descriptionWindow.SetActive(true);
 
-        int v = uPar.GetVal();
+        int level = uPar.GetVal();
 
         if (Trl.Has("tUpgrade_" + uid + "_name"))
             descriptionTitle.text = Trl.GetNoBreaks("tUpgrade_" + uid + "_name");
         else
 			descriptionTitle.text = Trl.GetNoBreaks("tUpgrade_" + uid);
 
-        if (v > 0)
-			descriptionLevel.text = Trl.Get("tLevel") + " " + v + "/" + m;
+        if (level > 0)
+			descriptionLevel.text = Trl.Get("tLevel") + " " + level + "/" + maxLevel;
 		else
 			descriptionLevel.text = "";
 		
@@ -140,22 +140,22 @@ public class UI_Upgrades : MonoBehaviour {
 			// Premium units show their maximum level. Others show at least level 1 and the next
 			// level beside it, and the next-level text stays empty if no unit exists for it.
 			if (uPar.premium)
-				v = m;
+				level = maxLevel;
 			else
-			if (v < 1) v = 1;
+			if (level < 1) level = 1;
 			
 			
 			unitWindow.SetActive(true);
 			
-			var u = UnitLoader.FindUnitByUpgrade((eUpgrade)uid, v);
+			var u = UnitLoader.FindUnitByUpgrade((eUpgrade)uid, level);
 			if (u)
-                unit1Text.text = v+"\n"+u.GetTextForUpgrades();
+                unit1Text.text = level+"\n"+u.GetTextForUpgrades();
 			else 
 			unit1Text.text = "";
 			
-			u = UnitLoader.FindUnitByUpgrade((eUpgrade)uid, v+1);
+			u = UnitLoader.FindUnitByUpgrade((eUpgrade)uid, level+1);
 			if (u)
-                unit2Text.text = (v + 1) + "\n" + u.GetTextForUpgrades();
+                unit2Text.text = (level + 1) + "\n" + u.GetTextForUpgrades();
 			else unit2Text.text ="";
 			
 		}else
@@ -200,10 +200,10 @@ public class UI_Upgrades : MonoBehaviour {
 
 		if (!descriptionWindow.activeSelf)	return;
 
-		var v = uPar.GetVal();
+		var level = uPar.GetVal();
         // Prefer text specific to the current level and fall back to the generic "_D" text.
-        if (Trl.Has("tUpgrade_" + uid + "_" + v))
-            descriptionText.text = Trl.Get("tUpgrade_" + uid + "_" + v);
+        if (Trl.Has("tUpgrade_" + uid + "_" + level))
+            descriptionText.text = Trl.Get("tUpgrade_" + uid + "_" + level);
         else
 			descriptionText.text = Trl.Get("tUpgrade_" + uid + "_D");
 		descriptionText.gameObject.SendMessage("BreakNow");
@@ -219,11 +219,11 @@ public class UI_Upgrades : MonoBehaviour {
         if ((int)uPar.previous > 0 && !uPar.premium)
 		{
 			Debug.Log(uPar.id+"  "+uPar.previous);
-			var prev = Player.GetUpgrade(uPar.previous);
-			if (prev<uPar.previousVal)
+			var previousLevel = Player.GetUpgrade(uPar.previous);
+			if (previousLevel<uPar.previousVal)
 			{
-				var n = (int)uPar.previous;
-				descriptionCost.text=Trl.Get("tNeedUpgrade")+" "+Trl.GetNoBreaks("tUpgrade_"+n)+" "+Trl.Get("tLevel")+" "+uPar.previousVal;
+				var previousId = (int)uPar.previous;
+				descriptionCost.text=Trl.Get("tNeedUpgrade")+" "+Trl.GetNoBreaks("tUpgrade_"+previousId)+" "+Trl.Get("tLevel")+" "+uPar.previousVal;
 			}
 			else
 			descriptionCost.text = "";
