@@ -66,18 +66,18 @@ public class UI_Chest : MonoBehaviour
         icon[1].gameObject.SetActive(false);
         icon[2].gameObject.SetActive(false);
 
-        int numscrolls = 0;
+        int rewardCount = 0;
         if (chest.scroll != eScroll.none && chest.scrollCount > 0)
-            numscrolls++;
+            rewardCount++;
         if (chest.scroll2 != eScroll.none && chest.scroll2Count > 0)
-            numscrolls++;
+            rewardCount++;
         if (gold > 0)
-            numscrolls++;
+            rewardCount++;
 
         // With exactly two rewards the fill starts at slot 1, so slots 1 and 2 are used; one or
         // three rewards start at slot 0.
         int currIcon = 0;
-        if (numscrolls == 2)
+        if (rewardCount == 2)
             currIcon = 1;
         
         if (chest.scroll != eScroll.none && chest.scrollCount > 0)
