@@ -89,8 +89,8 @@ public class UI_House : MonoBehaviour
             // A building can be built only after its required building, which is named here.
             if (!uPar.IsPreviousAvailable())
             {
-                int prew_upgrade = (int)uPar.previous;
-                textDescription.text += "\n" + Trl.Get("tRequiredBuilding") + " " + Trl.Get("tUpgrade_" + prew_upgrade + "_H");
+                int previousUpgrade = (int)uPar.previous;
+                textDescription.text += "\n" + Trl.Get("tRequiredBuilding") + " " + Trl.Get("tUpgrade_" + previousUpgrade + "_H");
             }
         }
 
@@ -121,8 +121,8 @@ public class UI_House : MonoBehaviour
 
         if (uPar.unit)
         {
-            GameObject o = Resources.Load(UnitLoader.GetPathByUpgrade(upgrade, uPar.GetVal())) as GameObject;
-            if (o) unit = o.GetComponent(typeof(Unit)) as Unit;
+            GameObject prefab = Resources.Load(UnitLoader.GetPathByUpgrade(upgrade, uPar.GetVal())) as GameObject;
+            if (prefab) unit = prefab.GetComponent(typeof(Unit)) as Unit;
         }
 
         if (unit)
