@@ -67,14 +67,14 @@ public class UpgradeButton : MonoBehaviour
 
 	public virtual void Click()
 	{
-		UI_Upgrades uu = null;
+		UI_Upgrades upgradesWindow = null;
 		// Walks up the parents until the first UI_Upgrades is found; the loop body is empty
 		// because all the work is in the header.
-		for (Transform tran = transform.parent; tran && !uu; uu = (UI_Upgrades)tran.GetComponent(typeof(UI_Upgrades)), tran = tran.parent)
+		for (Transform parent = transform.parent; parent && !upgradesWindow; upgradesWindow = (UI_Upgrades)parent.GetComponent(typeof(UI_Upgrades)), parent = parent.parent)
 			;
 
-		if (uu)
-			uu.OpenDescription(Upgrades.GetParam((int)id), renderer.material);
+		if (upgradesWindow)
+			upgradesWindow.OpenDescription(Upgrades.GetParam((int)id), renderer.material);
 	}
 
 	public virtual void Main()
