@@ -6,13 +6,13 @@ public class EnemyInfoWindow : MonoBehaviour {
 	public TextMesh text;
 	BoxCollider box;
 	float time;
-	string t;
+	string label;
 	bool visible;
 	[System.NonSerialized]
 	static bool updateNow;
 	public void Start () {
 		box = GetComponent(typeof(BoxCollider)) as BoxCollider;
-		t = Trl.Get("tEnemiesLeft");
+		label = Trl.Get("tEnemiesLeft");
 	}
 	public void Update () {
 		if (updateNow) {
@@ -32,7 +32,7 @@ public class EnemyInfoWindow : MonoBehaviour {
 		// In multiplayer, enemies are counted relative to the local player's party.
 		if (MultiplayerGame.instance) count = UnitManager.CountUnits(Party.GetEnemiesOfLocalPlayerParty());
 		else count = UnitManager.CountUnits(eParty.enemy);
-		text.text = t+" "+count;
+		text.text = label+" "+count;
 		text.gameObject.SendMessage("Calculate");
 	}
 	public void Click() {
