@@ -135,10 +135,10 @@ public class Dialogue : MonoBehaviour {
 		var chars = new char[] {" "[0], "\r"[0]};
 		// A line "#abc" becomes "tabc", which is used as the translation key and the portrait path
 		// Heads/tabc.
-		var n = t.Replace("#"[0], "t"[0]);
-		n = n.TrimEnd(chars);
-		textName.text = Trl.Get(n);
-		var texture = Resources.Load("Heads/"+n) as Texture;
+		var key = t.Replace("#"[0], "t"[0]);
+		key = key.TrimEnd(chars);
+		textName.text = Trl.Get(key);
+		var texture = Resources.Load("Heads/"+key) as Texture;
 		picture.material.SetTexture("_MainTex", texture);
 	}
 	void ShowLines() {

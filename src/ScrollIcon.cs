@@ -12,9 +12,9 @@ public class ScrollIcon : MonoBehaviour
 	private float time;
 
 
-	public virtual void SetScroll (eScroll i)
+	public virtual void SetScroll (eScroll scroll)
 	{
-		id = i;
+		id = scroll;
 		sp = null;
 		text.gameObject.SetActive(true);
 		Scrolls scrolls = Player.GetScrolls();

@@ -103,8 +103,8 @@ public class UI_ColorConfig : MonoBehaviour
         float bestScore = 10000000.0f;
         for(int x=0; x<colorTexture.width; x++)
         {
-            Color v = colorTexture.GetPixel(x, colorTexture.height / 2);
-            float sqrMag = ((Vector4)(v - c)).sqrMagnitude;
+            Color pixel = colorTexture.GetPixel(x, colorTexture.height / 2);
+            float sqrMag = ((Vector4)(pixel - c)).sqrMagnitude;
             if (sqrMag < bestScore)
             {
                 bestSoFar = x;

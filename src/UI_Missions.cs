@@ -44,10 +44,10 @@ public class UI_Missions : MonoBehaviour
 		// True only when every mission button except the tutorial is owned; it then gates the
 		// one-time "more missions" info.
 		haveAllMissions = true;
-		MissionButton[] mb = FindObjectsOfType(typeof(MissionButton)) as MissionButton[];
-		foreach(MissionButton m in mb)
+		MissionButton[] missionButtons = FindObjectsOfType(typeof(MissionButton)) as MissionButton[];
+		foreach(MissionButton button in missionButtons)
 		{
-			if(m.id != MissionManager.instance.tutorialMission && !Player.HasMission(m.id))
+			if(button.id != MissionManager.instance.tutorialMission && !Player.HasMission(button.id))
 			{
 				haveAllMissions = false;
 				break;

@@ -91,13 +91,13 @@ public class UnitWindow : MonoBehaviour {
 		return false;
 	}
 
-	public static void ShowScroll (string t, Material ic) {
+	public static void ShowScroll (string t, Material icon) {
 		if (!inst)
 			return;
 		
 		inst.typeScroll = true;
 		
-		inst.portrait.material = ic;
+		inst.portrait.material = icon;
 		inst.progress.enabled = false;
 		
 		inst.text.text = t;
