@@ -4,7 +4,7 @@ using UnityEngine;
 using Boo.Lang.Runtime;
 
 [Serializable]
-public partial class UI_Missions : MonoBehaviour
+public class UI_Missions : MonoBehaviour
 {
 	public GameObject buttons;
 	public GameObject descriptionWindow;
@@ -44,10 +44,10 @@ public partial class UI_Missions : MonoBehaviour
 		// True only when every mission button except the tutorial is owned; it then gates the
 		// one-time "more missions" info.
 		haveAllMissions = true;
-		MissionButton[] mb = FindObjectsOfType(typeof(MissionButton)) as MissionButton[];
-		foreach(MissionButton m in mb)
+		MissionButton[] missionButtons = FindObjectsOfType(typeof(MissionButton)) as MissionButton[];
+		foreach(MissionButton button in missionButtons)
 		{
-			if(m.id != MissionManager.instance.tutorialMission && !Player.HasMission(m.id))
+			if(button.id != MissionManager.instance.tutorialMission && !Player.HasMission(button.id))
 			{
 				haveAllMissions = false;
 				break;
@@ -68,9 +68,9 @@ public partial class UI_Missions : MonoBehaviour
 		}
 	}
 	
-	virtual public void OpenDescripion(string i)
+	virtual public void OpenDescription(string id)
 	{
-		missionID = i;
+		missionID = id;
 		currDifficulty = -1;
 		Player.SetCurrentMission(missionID);
 		UpdateDescription();
