@@ -24,7 +24,7 @@ public class MissionLogic : MonoBehaviour
     // Structures
     public Condition[] conditions;
     /// <summary>
-    /// Parallel to conditions in the editor; the shown code never ties an action to a particular
+    /// Parallel to conditions in the editor; the code never ties an action to a particular
     /// condition, so every action runs once the whole set is satisfied.
     /// </summary>
     public Action[] actions;

@@ -23,7 +23,7 @@ public class MissionManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Nothing shown ever sets this, so the guard below only matters if it is set elsewhere.
+    /// Nothing ever sets this, so the guard below never triggers.
     /// </summary>
     static bool destroyed;
     public static bool IsDestroyed() { return destroyed; }

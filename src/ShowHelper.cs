@@ -16,7 +16,7 @@ public class ShowHelper : MonoBehaviour
 	private bool visible;
     public virtual  void Start()
     {
-        // Scale is stored here but is not read by the code shown.
+        // Scale is stored here but is not read.
         scale = transform.localScale;
         Hide();
     }
