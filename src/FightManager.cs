@@ -1564,7 +1564,7 @@ public class FightManager : MonoBehaviour
                 enemyTurnText.text = Trl.Get("tRageTurn") + "\n" + j + " / " + aU.Length;
                 j++;
                 yield return StartCoroutine(UnitTurn(u));
-                TurnToBiggestThread(u);
+                TurnToBiggestThreat(u);
             }
         }
         yield return StartCoroutine(WaitFinishTurn());
@@ -1577,10 +1577,10 @@ public class FightManager : MonoBehaviour
             Unit u = aU[i];
             enemyTurnText.text = Trl.Get("tFriendTurn") + "\n" + (i+1) + " / " + aU.Length;
             yield return StartCoroutine(UnitTurn(u));
-            TurnToBiggestThread(u);
+            TurnToBiggestThreat(u);
             // Moves the nearest visible remaining unit up to act next, so the camera jumps less
             // between units.
-            int m = FindNearerst(aU, i);
+            int m = FindNearest(aU, i);
             if (m > i+1)
             {
                 u = aU[m];
@@ -1600,8 +1600,8 @@ public class FightManager : MonoBehaviour
             Unit u = aU[i];
             enemyTurnText.text = Trl.Get("tEnemyTurn") + "\n" + (i+1) + " / " + aU.Length;
             yield return StartCoroutine(UnitTurn(u));
-            TurnToBiggestThread(u);
-            int m = FindNearerst(aU, i);
+            TurnToBiggestThreat(u);
+            int m = FindNearest(aU, i);
             if (m > i+1)
             {
                 u = aU[m];
@@ -1619,7 +1619,7 @@ public class FightManager : MonoBehaviour
             Unit u = aU[i];
             enemyTurnText.text = Trl.Get("tCreatureTurn") + "\n" + (i+1) + " / "+ aU.Length;
             yield return StartCoroutine(UnitTurn(u));
-            int m = FindNearerst(aU, i);
+            int m = FindNearest(aU, i);
             if (m > i+1)
             {
                 u = aU[m];
@@ -1637,7 +1637,7 @@ public class FightManager : MonoBehaviour
             Unit u = aU[i];
             enemyTurnText.text = Trl.Get("tCreatureTurn") + "\n" + (i+1) + " / "+ aU.Length;
             yield return StartCoroutine(UnitTurn(u));
-            int m = FindNearerst(aU, i);
+            int m = FindNearest(aU, i);
             if (m > i+1)
             {
                 u = aU[m];
@@ -1656,7 +1656,7 @@ public class FightManager : MonoBehaviour
     /// Returns -1 when index is the last unit or no visible unit lies closer than a squared
     /// distance of 10000.
     /// </summary>
-    public virtual int FindNearerst(Unit[] u, int index)
+    public virtual int FindNearest(Unit[] u, int index)
     {
         if (index < 0 || index >= u.Length-1) return -1;
         int ret = -1;
@@ -1996,7 +1996,7 @@ public class FightManager : MonoBehaviour
         return (path != null) && (u != null) && (path.Length > 0) && (u.moveRange > 0);
     }
 
-    public virtual void TurnToBiggestThread(Unit u)
+    public virtual void TurnToBiggestThreat(Unit u)
     {
     }
 
