@@ -1058,40 +1058,40 @@ public class FightManager : MonoBehaviour
         if (!target) return;
         arrowAttack.SetActive(true);
         arrowAttack.transform.position = target.transform.position;
-        float d = selected.GetUnitDamage(target);
+        float damage = selected.GetUnitDamage(target);
         float h = target.GetHeigthMul (selected);
         // Only moving cavalry or unicorns use the path-based charge; a standing attack (path null)
         // asks the unit for its charge multiplier instead.
-        float ch = path != null && (selected.type == eUnitType.calvary || selected.type == eUnitType.unicorn) ? CalculateChargeMulFromPath() : selected.GetChargeMul (target);
+        float chargeMul = path != null && (selected.type == eUnitType.calvary || selected.type == eUnitType.unicorn) ? CalculateChargeMulFromPath() : selected.GetChargeMul (target);
         // A charge above 1 sets the defence multiplier to 1, so armour and shield do not count.
         // Otherwise ranged attackers (range above 1) meet the shield multiplier and melee
         // attackers meet armour.
-        float h2 = ch > 1 ? 1 : (selected.attackRange > 1 ? target.GetShieldMul(selected) : target.GetArmorMul (selected));
-        float p = selected.GetPikemanMul(target);
-        string i = Trl.Get("tFightResult");
-        if (h2 < 1) i += "\n" + Trl.Get("tShieldBonus") + ": -" + Mathf.Round((1 - h2)*100) + "%";
-        if (h > 1) i += "\n" + Trl.Get("tHeigthBonus") + ": +" + Mathf.Round((h - 1)*100) + "%";
-        if (h < 1) i += "\n" + Trl.Get("tHeigthBonus") + ": " + Mathf.Round((h - 1)*100) + "%";
-        if (ch > 1) i += "\n" + Trl.Get("tChargeBonus") + ": +" + Mathf.Round((ch - 1)*100) + "%";
-        if (ch < 1) i += "\n" + Trl.Get("tPikemanBonus") + ": -" + Mathf.Round((1 - ch)*100) + "%";
-        if (p > 1) i += "\n" + Trl.Get("tPikemanBonus") + ": +" + Mathf.Round((p - 1)*100) + "%";
+        float defenceMul = chargeMul > 1 ? 1 : (selected.attackRange > 1 ? target.GetShieldMul(selected) : target.GetArmorMul (selected));
+        float pikemanMul = selected.GetPikemanMul(target);
+        string info = Trl.Get("tFightResult");
+        if (defenceMul < 1) info += "\n" + Trl.Get("tShieldBonus") + ": -" + Mathf.Round((1 - defenceMul)*100) + "%";
+        if (h > 1) info += "\n" + Trl.Get("tHeigthBonus") + ": +" + Mathf.Round((h - 1)*100) + "%";
+        if (h < 1) info += "\n" + Trl.Get("tHeigthBonus") + ": " + Mathf.Round((h - 1)*100) + "%";
+        if (chargeMul > 1) info += "\n" + Trl.Get("tChargeBonus") + ": +" + Mathf.Round((chargeMul - 1)*100) + "%";
+        if (chargeMul < 1) info += "\n" + Trl.Get("tPikemanBonus") + ": -" + Mathf.Round((1 - chargeMul)*100) + "%";
+        if (pikemanMul > 1) info += "\n" + Trl.Get("tPikemanBonus") + ": +" + Mathf.Round((pikemanMul - 1)*100) + "%";
         // The preview multiplies the base damage by every factor. For example 100 base × 0.8
         // shield × 1.2 height × 1 × 1 gives 96.
-        d *= h2;
-        d *= h;
-        d *= ch;
-        d *= p;
-        float nhp = target.HP;
+        damage *= defenceMul;
+        damage *= h;
+        damage *= chargeMul;
+        damage *= pikemanMul;
+        float hpBefore = target.HP;
         // Clamped at zero so overkill never shows more HP lost than the target has.
-        float trhp = Mathf.Max(0, target.HP - d);
-        int nc = target.count;
+        float hpAfter = Mathf.Max(0, target.HP - damage);
+        int countBefore = target.count;
         // Men left follow the share of HP left, rounded up. With 300 of 300 HP, 10 men and 96
         // damage: 204 HP stays, ceil(204/300 × 10) = ceil(6.8) = 7 men, so the preview shows -3
         // men.
-        int trc = (int) Mathf.Ceil(trhp/((float) target.GetMaxHP())*target.GetMaxCount());
-        i += "\n" + Trl.Get("tHP") + ": -" + Mathf.Round(nhp - trhp);
-        if (nc - trc > 0) i += "\n" + Trl.Get("tMen") + ": -" + (nc - trc);
-        InfoWindow.Show(i);
+        int countAfter = (int) Mathf.Ceil(hpAfter/target.GetMaxHP()*target.GetMaxCount());
+        info += "\n" + Trl.Get("tHP") + ": -" + Mathf.Round(hpBefore - hpAfter);
+        if (countBefore - countAfter > 0) info += "\n" + Trl.Get("tMen") + ": -" + (countBefore - countAfter);
+        InfoWindow.Show(info);
     }
 
     /// <summary>
