@@ -582,10 +582,10 @@ public class FightManager : MonoBehaviour
             UnitWindow.Show();
             // The hex name holds cube x and y; z is rebuilt as -x-y because cube coordinates sum
             // to zero.
-            string[] tmp = go.name.Split(';');
+            string[] cubeXY = go.name.Split(';');
             Vector3 pos = new Vector3(0,0,0);
-            pos.x = float.Parse(tmp[0]);
-            pos.y = float.Parse(tmp[1]);
+            pos.x = float.Parse(cubeXY[0]);
+            pos.y = float.Parse(cubeXY[1]);
             pos.z = -pos.x -pos.y;
             path = Map.GetPath(selected.GetPos(), pos, selected.type, selected.party, selected);
             if (path == null) selectedHex = null; else
@@ -603,9 +603,9 @@ public class FightManager : MonoBehaviour
                     {
                         arrowMove[i].SetActive(true);
                         arrowMove[i].transform.position = startPos;
-                        float heigth = Map.GetH(arrowMove[i].transform.position)+1;
+                        float height = Map.GetH(arrowMove[i].transform.position)+1;
                         Vector3 pos2 = arrowMove[i].transform.position;
-                        pos2.y = heigth;
+                        pos2.y = height;
                         arrowMove[i].transform.position = pos2;
 
                         startPos = Map.Cube2World(path[i]) + Vector3.up;
@@ -656,10 +656,10 @@ public class FightManager : MonoBehaviour
             selectedHex = go;
             HideArrows();
             UnitWindow.Show ();
-            string[] tmp = go.name.Split(';');
+            string[] cubeXY = go.name.Split(';');
             Vector3 pos = new Vector3(0,0,0);
-            pos.x = float.Parse(tmp[0]);
-            pos.y = float.Parse(tmp[1]);
+            pos.x = float.Parse(cubeXY[0]);
+            pos.y = float.Parse(cubeXY[1]);
             pos.z = -pos.x -pos.y;
             path = Map.GetPath(selected.GetPos(), pos, selected.type, selected.party, selected);
             if (path == null) selectedHex = null; else
@@ -672,9 +672,9 @@ public class FightManager : MonoBehaviour
                     {
                         arrowMove[i].SetActive(true);
                         arrowMove[i].transform.position = startPos;
-                        float heigth = Map.GetH(arrowMove[i].transform.position)+1;
+                        float height = Map.GetH(arrowMove[i].transform.position)+1;
                         Vector3 pos2 = arrowMove[i].transform.position;
-                        pos2.y = heigth;
+                        pos2.y = height;
                         arrowMove[i].transform.position = pos2;
 
                         startPos = Map.Cube2World(path[i]) + Vector3.up;
@@ -802,13 +802,13 @@ public class FightManager : MonoBehaviour
         Vector3[] aPos;
         if (selected.CanMoveAndAttack() && selected.uIdentifier != eUnitIdentifier.GoblinSpirit)
         {
-            Vector3[] tmp = Map.HexesToMove(selected.GetPos(), selected.type, selected.MoveRange(), selected.party, selected);
-            if (tmp != null && tmp.Length > 0)
+            Vector3[] reachable = Map.HexesToMove(selected.GetPos(), selected.type, selected.MoveRange(), selected.party, selected);
+            if (reachable != null && reachable.Length > 0)
             {
                 // Slot 0 is filled with the unit's own hex after this, so the current position is
                 // always checked first.
-                aPos = new Vector3[tmp.Length + 1];
-                for (int i = 0; i < tmp.Length; i++) aPos[i + 1] = tmp[i];
+                aPos = new Vector3[reachable.Length + 1];
+                for (int i = 0; i < reachable.Length; i++) aPos[i + 1] = reachable[i];
             }
             else aPos = new Vector3[1];
         }
@@ -817,12 +817,12 @@ public class FightManager : MonoBehaviour
         if (aPos == null || aPos.Length < 1) aPos = new Vector3[1];
         aPos[0] = selected.GetPos();
 
-        Unit[] tmp2 = UnitManager.GetUnitsForHealing(selected.pos, selected.attackRange, selected);
+        Unit[] unitsFromHere = UnitManager.GetUnitsForHealing(selected.pos, selected.attackRange, selected);
         // Sized to the total unit count, since each unit is listed at most once.
         Unit[] aUnit = new Unit[UnitManager.CountAllUnits()];
         int aNUnit = 0;
-        if (tmp2 != null) aNUnit = tmp2.Length;
-        for (int i = 0; i < aNUnit; i++) aUnit[i] = tmp2[i];
+        if (unitsFromHere != null) aNUnit = unitsFromHere.Length;
+        for (int i = 0; i < aNUnit; i++) aUnit[i] = unitsFromHere[i];
 
         Vector3[] aHPos = new Vector3[aUnit.Length];
         Vector3 posBackup = selected.GetPos();
@@ -859,7 +859,7 @@ public class FightManager : MonoBehaviour
             hexesH[i].transform.position = pos;
             hexesH[i].SetActive(true);
             // name the hex by x,y from the move cube coordinates with "A" if no need move before
-            if (tmp2 != null && i < tmp2.Length) hexesH[i].name = "A"; else hexesH[i].name = "" + aHPos[i].x + ";" + aHPos[i].y;
+            if (unitsFromHere != null && i < unitsFromHere.Length) hexesH[i].name = "A"; else hexesH[i].name = "" + aHPos[i].x + ";" + aHPos[i].y;
             // we use RenderTexture for hexesH layer 9, so can't use Layer MUI_Input "hex".
             if (!Party.IsLocalPlayerParty(selected) ||
                 (MultiplayerGame.instance && !MultiplayerMission.IsCurrentTurnOfLocalPlayer()))
@@ -881,11 +881,11 @@ public class FightManager : MonoBehaviour
         Vector3[] aPos;
         if (selected.CanMoveAndAttack())
         {
-            Vector3[] tmp = Map.HexesToMove(selected.GetPos(), selected.type, selected.MoveRange(), selected.party, selected);
-            if (tmp != null && tmp.Length > 0)
+            Vector3[] reachable = Map.HexesToMove(selected.GetPos(), selected.type, selected.MoveRange(), selected.party, selected);
+            if (reachable != null && reachable.Length > 0)
             {
-                aPos = new Vector3[tmp.Length+1];
-                for(int i=0; i<tmp.Length; i++) aPos[i+1] = tmp[i];
+                aPos = new Vector3[reachable.Length+1];
+                for(int i=0; i<reachable.Length; i++) aPos[i+1] = reachable[i];
             }
             else aPos = new Vector3[1];
         }
@@ -896,11 +896,11 @@ public class FightManager : MonoBehaviour
 
         // The fifth argument is true unless the unit is a mortar; mortars also skip the
         // line-of-sight check in BuildHexesRange.
-        Unit[] tmp2 = UnitManager.GetUnitsInRange(selected.pos, selected.attackRangeMin, selected.attackRange, selected.party, !selected.mortar, true, selected);
+        Unit[] unitsFromHere = UnitManager.GetUnitsInRange(selected.pos, selected.attackRangeMin, selected.attackRange, selected.party, !selected.mortar, true, selected);
         Unit[] aUnit = new Unit[UnitManager.CountAllUnits()];
         int aNUnit = 0;
-        if (tmp2 != null) aNUnit = tmp2.Length;
-        for(int i=0; i<aNUnit; i++) aUnit[i] = tmp2[i];
+        if (unitsFromHere != null) aNUnit = unitsFromHere.Length;
+        for(int i=0; i<aNUnit; i++) aUnit[i] = unitsFromHere[i];
 
         Vector3[] aHPos = new Vector3[aUnit.Length];
         Vector3 posBackup = selected.GetPos();
@@ -933,7 +933,7 @@ public class FightManager : MonoBehaviour
             hexesAM[i].transform.position = pos;
             hexesAM[i].SetActive(true);
             // name the hex by x,y from the move cube coordinates with "A" if no need move before
-            if (tmp2 != null && i < tmp2.Length) hexesAM[i].name = "A"; else hexesAM[i].name = "" + aHPos[i].x + ";" + aHPos[i].y;
+            if (unitsFromHere != null && i < unitsFromHere.Length) hexesAM[i].name = "A"; else hexesAM[i].name = "" + aHPos[i].x + ";" + aHPos[i].y;
             // we use RenderTexture for hexesH layer 9, so can't use Layer MUI_Input "hex".
             if (!Party.IsLocalPlayerParty(selected) ||
                 (MultiplayerGame.instance && !MultiplayerMission.IsCurrentTurnOfLocalPlayer()))
@@ -1019,10 +1019,10 @@ public class FightManager : MonoBehaviour
                         {
                             arrowMove[i].SetActive(true);
                             arrowMove[i].transform.position = startPos;
-                            float heigth = Map.GetH(arrowMove[i].transform.position) + 1f;
+                            float height = Map.GetH(arrowMove[i].transform.position) + 1f;
 
                             Vector3 pos = arrowMove[i].transform.position;
-                            pos.y = heigth;
+                            pos.y = height;
                             arrowMove[i].transform.position = pos;
 
                             startPos = Map.Cube2World(path[i]) + Vector3.up;
@@ -1111,19 +1111,19 @@ public class FightManager : MonoBehaviour
         {
             // The chain is start hex, path hexes, then target hex, so the last difference is the
             // direction of the strike itself.
-            Vector3[] tmp = new Vector3[path.Length+2];
-            tmp[path.Length+1] = target.GetPos();
-            tmp[0] = selected.GetPos();
-            for(int i=0; i<path.Length; i++) tmp[i+1] = path[i];
+            Vector3[] chain = new Vector3[path.Length+2];
+            chain[path.Length+1] = target.GetPos();
+            chain[0] = selected.GetPos();
+            for(int i=0; i<path.Length; i++) chain[i+1] = path[i];
 
             float chargeMul = 1.0f;
-            Vector3 dN0 = tmp[path.Length+1]-tmp[path.Length];
+            Vector3 strikeDir = chain[path.Length+1]-chain[path.Length];
             // Walks back from the last move step and counts every step equal to the strike
             // direction, not only an unbroken run. The first match adds 0.8 and later ones 0.4,
             // and it stops once 2.4 is reached. Three matching steps give 1.0 → 1.8 → 2.2 → 2.6,
             // so 2.6 is the highest value.
             for(int i=path.Length+1; i>1 && chargeMul < 2.4f; i--)
-            if (dN0 == tmp[i-1]-tmp[i-2])
+            if (strikeDir == chain[i-1]-chain[i-2])
             {
                 chargeMul += chargeMul <= 1 ? 0.8f : 0.4f;
             }
@@ -1684,12 +1684,12 @@ public class FightManager : MonoBehaviour
         if (!closestEnemy) yield break;
         if (Map.Distance(closestEnemy.GetPos(), u.GetPos()) > u.viewRange) yield break;
         bool lookAt = u.IsVisible();
-        Vector3[] tmp = Map.HexesToMove(u.GetPos(), u.type, u.MoveRange(), u.party, u);
+        Vector3[] reachable = Map.HexesToMove(u.GetPos(), u.type, u.MoveRange(), u.party, u);
         Vector3[] aPos;
-        if (tmp != null)
+        if (reachable != null)
         {
-            aPos = new Vector3[tmp.Length+1];
-            for(int i=0; i<tmp.Length; i++) aPos[i+1] = tmp[i];
+            aPos = new Vector3[reachable.Length+1];
+            for(int i=0; i<reachable.Length; i++) aPos[i+1] = reachable[i];
         }
         else
             aPos = new Vector3[1];
@@ -1724,12 +1724,12 @@ public class FightManager : MonoBehaviour
     public virtual IEnumerator HealerTurn(Unit u)
     {
         bool lookAt = u.IsVisible();
-        Vector3[] tmp = Map.HexesToMove(u.GetPos(), u.type, u.MoveRange(), u.party, u);
+        Vector3[] reachable = Map.HexesToMove(u.GetPos(), u.type, u.MoveRange(), u.party, u);
         Vector3[] aPos;
-        if (tmp != null)
+        if (reachable != null)
         {
-            aPos = new Vector3[tmp.Length+1];
-            for(int i=0; i<tmp.Length; i++) aPos[i+1] = tmp[i];
+            aPos = new Vector3[reachable.Length+1];
+            for(int i=0; i<reachable.Length; i++) aPos[i+1] = reachable[i];
         }
         else
             aPos = new Vector3[1];
@@ -1772,8 +1772,8 @@ public class FightManager : MonoBehaviour
             // No one to heal is nearby, follow the lane
             if (u.AIsetting == eAIType.lane)
             {
-                Vector3 tmpPos = WaypointManager.FindBestMovePos(u);
-                Vector3[] pathForMove = Map.GetPath(u.GetPos(), tmpPos, u.type, u.party, u);
+                Vector3 waypointPos = WaypointManager.FindBestMovePos(u);
+                Vector3[] pathForMove = Map.GetPath(u.GetPos(), waypointPos, u.type, u.party, u);
                 if (!CheckUnitPath(u, pathForMove)) yield break;
                 if (lookAt) CameraMove.LookAt(u.transform.position*0.5f + 0.5f*Map.Cube2World(pathForMove[Mathf.Min(2, pathForMove.Length-1)]));
                 yield return StartCoroutine(u.Move(pathForMove));
@@ -1839,8 +1839,8 @@ public class FightManager : MonoBehaviour
             bool lookAt = u.IsVisible();
             if (u.AIsetting == eAIType.runner || u.AIsetting == eAIType.runnerHoldPosition)
             {
-                Vector3 tmpPos = WaypointManager.FindBestMovePos(u);
-                path = Map.GetPath(u.GetPos(), tmpPos, u.type, u.party, u);
+                Vector3 waypointPos = WaypointManager.FindBestMovePos(u);
+                path = Map.GetPath(u.GetPos(), waypointPos, u.type, u.party, u);
                 if (CheckUnitPath(u, path))
                 {
                     if (lookAt) CameraMove.LookAt(u.transform.position*0.5f + 0.5f*Map.Cube2World(path[Mathf.Min(2, path.Length-1)]));
@@ -1890,12 +1890,12 @@ public class FightManager : MonoBehaviour
                 }
             }
 
-            Vector3[] tmp = Map.HexesToMove(u.GetPos(), u.type, u.MoveRange(), u.party, u);
+            Vector3[] reachable = Map.HexesToMove(u.GetPos(), u.type, u.MoveRange(), u.party, u);
             Vector3[] aPos;
-            if (tmp != null)
+            if (reachable != null)
             {
-                aPos = new Vector3[tmp.Length+1];
-                for(int i=0; i<tmp.Length; i++) aPos[i+1] = tmp[i];
+                aPos = new Vector3[reachable.Length+1];
+                for(int i=0; i<reachable.Length; i++) aPos[i+1] = reachable[i];
             }
             else
                 aPos = new Vector3[1];
@@ -1941,8 +1941,8 @@ public class FightManager : MonoBehaviour
                     bestUnit = UnitManager.FindNearestUnit(u.GetPos(), u.type, u.party, true, u.IsFlying());
                     if (u.AIsetting == eAIType.chaseFirstUnitId)
                     {
-                        Unit mc = UnitManager.GetUnitByID(1);
-                        if (mc) bestUnit = mc;
+                        Unit firstUnit = UnitManager.GetUnitByID(1);
+                        if (firstUnit) bestUnit = firstUnit;
                     }
 
                     if (bestUnit && Map.Distance(bestUnit.GetPos(), u.GetPos()) <= u.viewRange && u.AIsetting != eAIType.LineOfSightRunner)
@@ -1958,8 +1958,8 @@ public class FightManager : MonoBehaviour
                         // No one to attack is nearby, follow the lane
                         if (u.AIsetting == eAIType.lane || u.AIsetting == eAIType.LineOfSightRunner)
                         {
-                            Vector3 tmpPos = WaypointManager.FindBestMovePos(u);
-                            Vector3[] pathForMove = Map.GetPath(u.GetPos(), tmpPos, u.type, u.party, u);
+                            Vector3 waypointPos = WaypointManager.FindBestMovePos(u);
+                            Vector3[] pathForMove = Map.GetPath(u.GetPos(), waypointPos, u.type, u.party, u);
                             if (!CheckUnitPath(u, pathForMove)) yield break;
                             if (lookAt) CameraMove.LookAt(u.transform.position*0.5f + 0.5f*Map.Cube2World(pathForMove[Mathf.Min(2, pathForMove.Length-1)]));
                             yield return StartCoroutine(u.Move(pathForMove));
