@@ -1580,11 +1580,11 @@ public class FightManager : MonoBehaviour
             TurnToBiggestThreat(u);
             // Moves the nearest visible remaining unit up to act next, so the camera jumps less
             // between units.
-            int m = FindNearest(aU, i);
-            if (m > i+1)
+            int nearest = FindNearest(aU, i);
+            if (nearest > i+1)
             {
-                u = aU[m];
-                aU[m] = aU[i+1];
+                u = aU[nearest];
+                aU[nearest] = aU[i+1];
                 aU[i+1] = u;
             }
         }
@@ -1601,11 +1601,11 @@ public class FightManager : MonoBehaviour
             enemyTurnText.text = Trl.Get("tEnemyTurn") + "\n" + (i+1) + " / " + aU.Length;
             yield return StartCoroutine(UnitTurn(u));
             TurnToBiggestThreat(u);
-            int m = FindNearest(aU, i);
-            if (m > i+1)
+            int nearest = FindNearest(aU, i);
+            if (nearest > i+1)
             {
-                u = aU[m];
-                aU[m] = aU[i+1];
+                u = aU[nearest];
+                aU[nearest] = aU[i+1];
                 aU[i+1] = u;
             }
         }
@@ -1619,11 +1619,11 @@ public class FightManager : MonoBehaviour
             Unit u = aU[i];
             enemyTurnText.text = Trl.Get("tCreatureTurn") + "\n" + (i+1) + " / "+ aU.Length;
             yield return StartCoroutine(UnitTurn(u));
-            int m = FindNearest(aU, i);
-            if (m > i+1)
+            int nearest = FindNearest(aU, i);
+            if (nearest > i+1)
             {
-                u = aU[m];
-                aU[m] = aU[i+1];
+                u = aU[nearest];
+                aU[nearest] = aU[i+1];
                 aU[i+1] = u;
             }
         }
@@ -1637,11 +1637,11 @@ public class FightManager : MonoBehaviour
             Unit u = aU[i];
             enemyTurnText.text = Trl.Get("tCreatureTurn") + "\n" + (i+1) + " / "+ aU.Length;
             yield return StartCoroutine(UnitTurn(u));
-            int m = FindNearest(aU, i);
-            if (m > i+1)
+            int nearest = FindNearest(aU, i);
+            if (nearest > i+1)
             {
-                u = aU[m];
-                aU[m] = aU[i+1];
+                u = aU[nearest];
+                aU[nearest] = aU[i+1];
                 aU[i+1] = u;
             }
         }
@@ -1656,22 +1656,22 @@ public class FightManager : MonoBehaviour
     /// Returns -1 when index is the last unit or no visible unit lies closer than a squared
     /// distance of 10000.
     /// </summary>
-    public virtual int FindNearest(Unit[] u, int index)
+    public virtual int FindNearest(Unit[] units, int index)
     {
-        if (index < 0 || index >= u.Length-1) return -1;
-        int ret = -1;
+        if (index < 0 || index >= units.Length-1) return -1;
+        int nearest = -1;
         int bestDist = 10000;
-        for(int j = index+1; j < u.Length; j++)
+        for(int j = index+1; j < units.Length; j++)
         {
-            if (!u[j].IsVisible()) continue;
-            float dist = (u[index].transform.position - u[j].transform.position).sqrMagnitude;
+            if (!units[j].IsVisible()) continue;
+            float dist = (units[index].transform.position - units[j].transform.position).sqrMagnitude;
             if (dist < bestDist)
             {
                 bestDist = (int) dist;
-                ret = j;
+                nearest = j;
             }
         }
-        return ret;
+        return nearest;
     }
 
     /// <summary>
@@ -2084,22 +2084,22 @@ public class FightManager : MonoBehaviour
     /// </summary>
     public virtual void CenterOnNext()
     {
-        Unit[] p = UnitManager.GetActiveUnits(Party.GetLocalPlayerParty());
-        if (p == null) return;
-        Unit u = null;
+        Unit[] units = UnitManager.GetActiveUnits(Party.GetLocalPlayerParty());
+        if (units == null) return;
+        Unit next = null;
         if (current == null || !current.IsAlive())
         {
-            current = p[0];
+            current = units[0];
         }
         else
         {
-            for(int j = 0; j < p.Length; j++) if (p[j] == current)
+            for(int j = 0; j < units.Length; j++) if (units[j] == current)
             {
-                if (j == p.Length-1) u = p[0]; else u = p[j+1];
+                if (j == units.Length-1) next = units[0]; else next = units[j+1];
                 break;
             }
         }
-        if (u) current = u; else current = p[0];
+        if (next) current = next; else current = units[0];
         if (current) CameraMove.LookAt(current.transform.position);
     }
 
@@ -2107,10 +2107,10 @@ public class FightManager : MonoBehaviour
     public virtual void SwapSides()
     {
         CommandUnselect();
-        Unit[] uP = UnitManager.GetUnits(Party.GetLocalPlayerParty());
-        Unit[] uE = UnitManager.GetUnits(Party.GetEnemyOfLocalPlayerParty());
-        foreach (Unit u in uP) u.SetParty(Party.GetEnemyOfLocalPlayerParty());
-        foreach (Unit u in uE) u.SetParty(Party.GetLocalPlayerParty());
+        Unit[] playerUnits = UnitManager.GetUnits(Party.GetLocalPlayerParty());
+        Unit[] enemyUnits = UnitManager.GetUnits(Party.GetEnemyOfLocalPlayerParty());
+        foreach (Unit u in playerUnits) u.SetParty(Party.GetEnemyOfLocalPlayerParty());
+        foreach (Unit u in enemyUnits) u.SetParty(Party.GetLocalPlayerParty());
     }
     
     public static void DisableNextUndo()
