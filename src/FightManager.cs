@@ -36,7 +36,7 @@ public class FightManager : MonoBehaviour
     private GameObject[] hexesJ ;
 
     private bool busy = false ;
-    private bool busy2 = false ;
+    private bool timeOutEndTurnWaiting = false ;
     private int showEndTurnCounter = 0;
 
     // Delayed remote command handling (for robustness against packet arriving in wrong order)
@@ -204,21 +204,21 @@ public class FightManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A time-out end of turn waits for the running action, with busy2 making sure only one such
-    /// waiter exists. A normal end of turn is dropped if anything is still busy.
+    /// A time-out end of turn waits for the running action, with timeOutEndTurnWaiting making sure
+    /// only one such waiter exists. A normal end of turn is dropped if anything is still busy.
     /// </summary>
     public IEnumerator EndTurn2(bool timeOut)
     {
         if (timeOut)
         {
-            if (busy2) yield break;
-            busy2 = true;
+            if (timeOutEndTurnWaiting) yield break;
+            timeOutEndTurnWaiting = true;
             while (busy) yield return null;
-            busy2 = false;
+            timeOutEndTurnWaiting = false;
         }
         else
         {
-            if (busy || busy2) yield break;
+            if (busy || timeOutEndTurnWaiting) yield break;
         }
 
         // Held remote finishes, scrolls and the selection are settled before the turn passes, so
