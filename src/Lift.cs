@@ -12,7 +12,7 @@ public class Lift : MonoBehaviour
     public virtual void Start()
     {
         Register(this);
-        // The lift's hex carries units up and down whatever the height (Map.MoveHeigthDiff).
+        // The lift's hex carries units up and down whatever the height (Map.MoveHeightDiff).
         Map.Set(Map.World2Cube(platform.position), eMapObject.lift);
     }
     /// <summary>

@@ -251,7 +251,7 @@ public class Map : MonoBehaviour {
 	public static Vector3 Ax2Cube(Vector2 ax){
 		return new Vector3(ax.x,ax.y,-ax.x-ax.y);
 	}
-	public static Vector2 Ax3Cube2Ax(Vector3 cube){
+	public static Vector2 Cube2Ax(Vector3 cube){
 		return new Vector2(cube.x,cube.y);
 	}
 	/// <summary>
@@ -435,7 +435,7 @@ public class Map : MonoBehaviour {
 	/// Stairs, lifts and wall-to-wall steps count as level. Off-map hexes return 50, which is well
 	/// above maxHDiff.
 	/// </summary>
-	public static float MoveHeigthDiff(Vector3 a,Vector3 b){
+	public static float MoveHeightDiff(Vector3 a,Vector3 b){
 		if(! IsValid(a) || !IsValid(b))
 			return 50;
 		eMapObject ta=Get(a);
@@ -490,7 +490,7 @@ public class Map : MonoBehaviour {
 					// Each step costs 1, so tileDistance is the ring radius. Only free, empty,
 					// road or wall hexes within the height limit take part.
 					int al=label-1;
-					if(al<0 || al<= GetAP(nbs[j]) || ! IsEmptyPlace(nbs[j],true) || !NoUnitHere(nbs[j]) ||MoveHeigthDiff(pos,nbs[j])>Map.maxHDiff)
+					if(al<0 || al<= GetAP(nbs[j]) || ! IsEmptyPlace(nbs[j],true) || !NoUnitHere(nbs[j]) ||MoveHeightDiff(pos,nbs[j])>Map.maxHDiff)
 						continue;
 					if(GetAP(nbs[j])==-100)
 						allList.Add(nbs[j]);
@@ -538,7 +538,7 @@ public class Map : MonoBehaviour {
 					if(al>0 && UnitManager.IsEnemyArmedUnitAround(movingUnit, nbs[j], party)){
 						al=0; //stop movement in case we are walking beside an enemy unit
 					}
-					if(al<0 || al<= GetAP(nbs[j]) || ! NoUnitHere(nbs[j]) || (MoveHeigthDiff(pos,nbs[j])>Map.maxHDiff && isFlying==false))
+					if(al<0 || al<= GetAP(nbs[j]) || ! NoUnitHere(nbs[j]) || (MoveHeightDiff(pos,nbs[j])>Map.maxHDiff && isFlying==false))
 						continue;
 					// -100 is the value set by ClearAPs, so each hex is added to the result only
 					// the first time it is reached.
@@ -610,7 +610,7 @@ public class Map : MonoBehaviour {
 			for(int j=0;j<nbs.Length;j++){
 				if (GetLabel(nbs[j])>=maxL)
 					continue;
-				if(MoveHeigthDiff(here,nbs[j])>Map.maxHDiff && isFlying==false)
+				if(MoveHeightDiff(here,nbs[j])>Map.maxHDiff && isFlying==false)
 					continue;
 				int l=GetLabel(nbs[j]);
 				if(l<least){
@@ -681,7 +681,7 @@ public class Map : MonoBehaviour {
 				if(UnitManager.IsEnemyArmedUnitAround(movingUnit, nbs[j], party)){
 					al+=9; //move cost it is veeeery expensive to walk beside enemy unit
 				}
-				float hDiff = MoveHeigthDiff(pos,nbs[j]);
+				float hDiff = MoveHeightDiff(pos,nbs[j]);
 				// Labels grow outward from end, so reaching start ends the search. 29000 marks
 				// start as reached and stays below the 30000 rejection used by GetPath.
 				if(nbs[j]==start)
@@ -749,7 +749,7 @@ public class Map : MonoBehaviour {
 					Vector3[] nbs=Neighbours(pos);
 					for(int j=0;j<nbs.Length;j++){
 						if( GetLabel(nbs[j])==maxL+1 ||  GetLabel(nbs[j])>al){
-							if(MoveHeigthDiff(pos,nbs[j])<= Map.maxHDiff || flying == true){	
+							if(MoveHeightDiff(pos,nbs[j])<= Map.maxHDiff || flying == true){	
 								SetLabel(nbs[j],al);
 								open.Add(nbs[j]);
 							}

@@ -55,7 +55,7 @@ public class MapTests
 		foreach (Vector3 p in path)
 		{
 			Assert.Equal(1, Map.Distance(at, p));
-			Assert.True(Map.MoveHeigthDiff(at, p) <= Map.maxHDiff);
+			Assert.True(Map.MoveHeightDiff(at, p) <= Map.maxHDiff);
 			Assert.Equal(eMapObject.empty, Map.Get(p));
 			at = p;
 		}
