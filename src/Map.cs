@@ -209,8 +209,8 @@ public class Map : MonoBehaviour {
 		// terrain armor is returned.
 		if(p.x<0 || p.x>=sizeX || p.y<0 || p.y>=sizeY )
 			return 0;
-		int ma=mapArmor[(int)(p.x+p.y*sizeX)];
-		return Mathf.Max(ma,Map.armor[(int)Get(p)]);
+		int placedArmor=mapArmor[(int)(p.x+p.y*sizeX)];
+		return Mathf.Max(placedArmor,Map.armor[(int)Get(p)]);
 	}
 	public static  float GetH(Vector3 pos){
 		// The mask is built lazily on the first call, because Start calls this before anything
@@ -356,18 +356,18 @@ public class Map : MonoBehaviour {
 	}
 	public static Vector3[] HexesEmpty(Vector3 pos, int range, bool allowWall){
 		Vector3[] all=HexesInRange(pos,range);
-		Vector3[] w=new Vector3[all.Length];
+		Vector3[] found=new Vector3[all.Length];
 		int i=0;
 		for (int j=0;j<all.Length;j++){
 			if (IsEmptyPlace(all[j], allowWall)){
-				w[i]=all[j];i++;
+				found[i]=all[j];i++;
 			}
 		}
 		if (i==0)
 			return null;
 		all=new Vector3[i];
 		for (int j=0;j<i;j++)
-			all[j]=w[j];
+			all[j]=found[j];
 		return all;
 	}
 	static bool IsEmptyPlace(Vector3 pos, bool allowWall){
@@ -489,12 +489,12 @@ public class Map : MonoBehaviour {
 				for(int j=0;j<nbs.Length;j++){
 					// Each step costs 1, so tileDistance is the ring radius. Only free, empty,
 					// road or wall hexes within the height limit take part.
-					int al=label-1;
-					if(al<0 || al<= GetAP(nbs[j]) || ! IsEmptyPlace(nbs[j],true) || !NoUnitHere(nbs[j]) ||MoveHeightDiff(pos,nbs[j])>Map.maxHDiff)
+					int distanceLeft=label-1;
+					if(distanceLeft<0 || distanceLeft<= GetAP(nbs[j]) || ! IsEmptyPlace(nbs[j],true) || !NoUnitHere(nbs[j]) ||MoveHeightDiff(pos,nbs[j])>Map.maxHDiff)
 						continue;
 					if(GetAP(nbs[j])==-100)
 						allList.Add(nbs[j]);
-					SetAP(nbs[j],al);
+					SetAP(nbs[j],distanceLeft);
 					open.Add(nbs[j]);
 				}
 			}
@@ -505,16 +505,16 @@ public class Map : MonoBehaviour {
 		}
 		if(allList.Count<1)
 			return null;
-		Vector3[]t= new Vector3[allList.Count];
+		Vector3[]hexes= new Vector3[allList.Count];
 		for(int j=0;j<allList.Count;j++){
-			t[j]=(Vector3)allList[j];
+			hexes[j]=(Vector3)allList[j];
 		}
-		return t;
+		return hexes;
 	}
 //END SPAWN STUFF
 	public static Vector3[] HexesToMove(Vector3 hex,eUnitType type,int actionPoints,eParty party,Unit movingUnit){
 		ArrayList allList = new ArrayList();
-		int c=0;
+		int count=0;
 		ClearAPs();
 		bool isFlying = false;
 		if(movingUnit != null)
@@ -532,13 +532,13 @@ public class Map : MonoBehaviour {
 					// The label holds the action points left. A move is taken only if it leaves at
 					// least zero points, and only if it improves on the points already recorded
 					// for that hex.
-					int al=label-GetMoveCost(nbs[j],type);
+					int pointsLeft=label-GetMoveCost(nbs[j],type);
 					// Stepping next to an armed enemy uses up all remaining points: the hex can be
 					// entered but not moved beyond.
-					if(al>0 && UnitManager.IsEnemyArmedUnitAround(movingUnit, nbs[j], party)){
-						al=0; //stop movement in case we are walking beside an enemy unit
+					if(pointsLeft>0 && UnitManager.IsEnemyArmedUnitAround(movingUnit, nbs[j], party)){
+						pointsLeft=0; //stop movement in case we are walking beside an enemy unit
 					}
-					if(al<0 || al<= GetAP(nbs[j]) || ! NoUnitHere(nbs[j]) || (MoveHeightDiff(pos,nbs[j])>Map.maxHDiff && isFlying==false))
+					if(pointsLeft<0 || pointsLeft<= GetAP(nbs[j]) || ! NoUnitHere(nbs[j]) || (MoveHeightDiff(pos,nbs[j])>Map.maxHDiff && isFlying==false))
 						continue;
 					// -100 is the value set by ClearAPs, so each hex is added to the result only
 					// the first time it is reached.
@@ -549,7 +549,7 @@ public class Map : MonoBehaviour {
 						if(isFlying && IsFlyableOnly(Get(nbs[j])))
 							numFlying++;
 					}
-					SetAP(nbs[j],al);
+					SetAP(nbs[j],pointsLeft);
 					open.Add(nbs[j]);
 				}
 			}
@@ -561,21 +561,21 @@ public class Map : MonoBehaviour {
 		// Returns null, not an empty array, when nothing can be reached.
 		if(allList.Count-numFlying<1)
 			return null;
-		Vector3[]t= new Vector3[allList.Count-numFlying];
+		Vector3[]hexes= new Vector3[allList.Count-numFlying];
 		if(isFlying){
-			c=0;
+			count=0;
 			for(int j=0;j<allList.Count;j++){
 				if(IsFlyableOnly(Get ((Vector3)allList[j])))
 					continue;
-				t[c]=(Vector3)allList[j];
-				c++;
+				hexes[count]=(Vector3)allList[j];
+				count++;
 			}
 		}else{
 			for(int j=0;j<allList.Count;j++){
-				t[j]=(Vector3)allList[j];
+				hexes[j]=(Vector3)allList[j];
 			}
 		}
-		return t;
+		return hexes;
 	}
 	public static Vector3[] Neighbours(Vector3 hex){
 		Vector3[] nbs= new Vector3[6];
@@ -641,7 +641,7 @@ public class Map : MonoBehaviour {
 	}
 	public static  int GetLabel(Vector3 pos){
 		if(pos.x<0 || pos.x>=sizeX || pos.y<0 || pos.y>=sizeY )
-			return (int)maxL+2;
+			return maxL+2;
 		return (int)labels[(int)(pos.x+pos.y*sizeX)];
 	}
 	public static  bool IsValid(Vector3 pos){
@@ -675,11 +675,11 @@ public class Map : MonoBehaviour {
 			
 			Vector3[] nbs=Neighbours(pos);
 			for(int j=0;j<nbs.Length;j++){
-				int al=label+GetMoveCost(nbs[j],type);
+				int newLabel=label+GetMoveCost(nbs[j],type);
 				// Adding 9 means a route past enemies is chosen only when no cheaper route exists.
 				// It is not a hard block.
 				if(UnitManager.IsEnemyArmedUnitAround(movingUnit, nbs[j], party)){
-					al+=9; //move cost it is veeeery expensive to walk beside enemy unit
+					newLabel+=9; //move cost it is veeeery expensive to walk beside enemy unit
 				}
 				float hDiff = MoveHeightDiff(pos,nbs[j]);
 				// Labels grow outward from end, so reaching start ends the search. 29000 marks
@@ -692,15 +692,15 @@ public class Map : MonoBehaviour {
 					break;
 					}
 				}
-				if(al>=maxL)
+				if(newLabel>=maxL)
 					continue;
 				// maxL+1 is the cleared value from ClearLabels. A hex is relabeled only when it is
 				// unvisited or when a cheaper cost is found, so occupied hexes are never expanded.
-				if( GetLabel(nbs[j])==maxL+1 ||  GetLabel(nbs[j])>al)
+				if( GetLabel(nbs[j])==maxL+1 ||  GetLabel(nbs[j])>newLabel)
 					if(NoUnitHere(nbs[j])){
 						if(hDiff > Map.maxHDiff && isFlying==false)
 							continue;
-						SetLabel(nbs[j],al);
+						SetLabel(nbs[j],newLabel);
 						open.Add(nbs[j]);
 					}
 			}
@@ -711,19 +711,19 @@ public class Map : MonoBehaviour {
 			
 			// This is a linear scan for the lowest label, which gives a Dijkstra order. The best
 			// entry is swapped to slot 0 so the shared pop below takes it.
-			int least=0;
-			int val = maxL;
+			int leastIndex=0;
+			int leastLabel = maxL;
 			for(int j=0;j<open.Count;j++){
 				int l=GetLabel((Vector3)(open[j]));
-				if(l<val){
-					val=l;
-					least=j;
+				if(l<leastLabel){
+					leastLabel=l;
+					leastIndex=j;
 				}
 			}
-			if(least>0){
+			if(leastIndex>0){
 				pos=(Vector3)(open[0]);
-				open[0]=open[least];
-				open[least]=pos;
+				open[0]=open[leastIndex];
+				open[leastIndex]=pos;
 			}
 			
 			pos=(Vector3)(open[0]);
@@ -744,13 +744,13 @@ public class Map : MonoBehaviour {
 				int label=GetLabel(pos);
 				// Here the cost of leaving pos is charged, not the cost of entering the neighbour.
 				// A start hex with cost maxL therefore expands nothing.
-				int al=label+GetMoveCost(pos,type);
-				if(al<maxL+1){
+				int newLabel=label+GetMoveCost(pos,type);
+				if(newLabel<maxL+1){
 					Vector3[] nbs=Neighbours(pos);
 					for(int j=0;j<nbs.Length;j++){
-						if( GetLabel(nbs[j])==maxL+1 ||  GetLabel(nbs[j])>al){
+						if( GetLabel(nbs[j])==maxL+1 ||  GetLabel(nbs[j])>newLabel){
 							if(MoveHeightDiff(pos,nbs[j])<= Map.maxHDiff || flying == true){	
-								SetLabel(nbs[j],al);
+								SetLabel(nbs[j],newLabel);
 								open.Add(nbs[j]);
 							}
 						}
