@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [System.Serializable]
-public class @FlyingNumber : MonoBehaviour
+public class FlyingNumber : MonoBehaviour
 {
 	public Renderer counter1;
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 
 [System.Serializable]
-public class @GunFireManager : MonoBehaviour
+public class GunFireManager : MonoBehaviour
 {
 	public float delay;
 

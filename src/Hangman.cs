@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [System.Serializable]
-public class @Hangman : MonoBehaviour
+public class Hangman : MonoBehaviour
 {
 	private float angle;
 
