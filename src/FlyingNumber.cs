@@ -46,16 +46,16 @@ public class FlyingNumber : MonoBehaviour
 	/// Floors the value by rounding; values below 1 show nothing. Hits landing on the exact same
 	/// position while zoomed in past 0.7 merge into the last number instead of spawning a new one.
 	/// </summary>
-	public static void Show(float numf, Vector3 pos)
+	public static void Show(float value, Vector3 pos)
 	{
 		if (!instance)
 		{
 			return;
 		}
-		int num = (int)Mathf.Round(numf);
-		if (numf >= 1)
+		int num = (int)Mathf.Round(value);
+		if (value >= 1)
 		{
-			if (CameraMove.zoom > 0.7f && (bool)last && lastPos == pos)
+			if (CameraMove.zoom > 0.7f && last && lastPos == pos)
 			{
 				FlyingNumber flyingNumber = (FlyingNumber)last.GetComponent(typeof(FlyingNumber));
 				flyingNumber.Add(num);
