@@ -25,11 +25,9 @@ public class GunFireManager : MonoBehaviour
 	public virtual IEnumerator Reset()
 	{
 		int i = 0;
-		GameObject[] array = fire;
-		int num = array.Length;
-		while (i < num)
+		while (i < fire.Length)
 		{
-			array[i].SetActive(true);
+			fire[i].SetActive(true);
 			yield return new WaitForSeconds(delay);
 			i++;
 		}

@@ -23,7 +23,7 @@ public class Hangman : MonoBehaviour
 		// Sways ±25 degrees with a period of about 25 seconds (2π × 4).
 		float y = angle + Mathf.Sin(offset + Time.time / 4f) * 25f;
 		Vector3 localEulerAngles = transform.localEulerAngles;
-		float num = (localEulerAngles.y = y);
-		Vector3 vector = (transform.localEulerAngles = localEulerAngles);
+		localEulerAngles.y = y;
+		transform.localEulerAngles = localEulerAngles;
 	}
 }

@@ -48,7 +48,7 @@ public class Missile : MonoBehaviour
 		// Passing null only purges entries whose objects were destroyed, so the count stays
 		// accurate.
 		RemoveActiveMissile(null);
-		return (activeMissiles.Count > 0) ? true : false;
+		return activeMissiles.Count > 0;
 	}
 
     static void AddActiveMissile(Missile m)
@@ -111,20 +111,15 @@ public class Missile : MonoBehaviour
 		if (hMul > 0.1f) 
 		{
             y = this.transform.position.y - h;
-			Vector3 vector7;
-            Vector3 pos7 = this.transform.position; pos7.y = y;
-			vector7 = pos7;
-            Vector3 vector8;
-            vector8 = this.transform.position = vector7;
+            Vector3 straightPos = this.transform.position; straightPos.y = y;
+            this.transform.position = straightPos;
 
 			// Sine over time/flyTime gives 0 at launch, peak at midpoint, back to 0 at arrival.
 			h = Mathf.Sin(Mathf.PI * time / flyTime) * hMul * H;
 
             y = this.transform.position.y + h;
-            Vector3 pos8 = this.transform.position; pos8.y = y;
-			vector8 = pos8;
-            Vector3 vector9;
-            vector9 = this.transform.position = vector8;
+            Vector3 arcPos = this.transform.position; arcPos.y = y;
+            this.transform.position = arcPos;
 			// Faces along the frame's motion by looking at a point one step further on.
 			this.transform.LookAt (this.transform.position * 2 -oldPos);
 		}
@@ -133,9 +128,8 @@ public class Missile : MonoBehaviour
             this.transform.position = target.transform.position;
 
             y = this.transform.position.y + 1;
-            Vector3 pos9 = this.transform.position; pos9.y = y;
-            Vector3 vector;
-            vector = this.transform.position = pos9;
+            Vector3 abovePos = this.transform.position; abovePos.y = y;
+            this.transform.position = abovePos;
 		}
 		
 		// Bum may be started on more than one frame while hitDelay is zero, since the Destroy
