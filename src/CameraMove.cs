@@ -54,7 +54,7 @@ public class CameraMove : MonoBehaviour
 		Clamp();
 	}
 	
-	private float dumper = 9.0f;
+	private float damper = 9.0f;
 	
 	public void RotateCamera()
 	{
@@ -86,9 +86,9 @@ public class CameraMove : MonoBehaviour
 		moveToPos = pos;
 		instance.newY = pos.y;
 		
-		// A lower dumper makes the programmatic pan slower and smoother than drag panning, which
+		// A lower damper makes the programmatic pan slower and smoother than drag panning, which
 		// uses 9.
-		instance.dumper = 3;
+		instance.damper = 3;
 		instance.Clamp();
 	}
 	
@@ -107,7 +107,7 @@ public class CameraMove : MonoBehaviour
 	public static void RestorePos()
 	{
 		moveToPos = savePos;
-		instance.dumper = 3;
+		instance.damper = 3;
 	}
 	
 	public void Update()
@@ -116,15 +116,15 @@ public class CameraMove : MonoBehaviour
 		{
 			if( MUI_Input.drag && !BuildBaseWindow.drag)
 			{
-				dumper = 9;
+				damper = 9;
 				
 				// Drag speed scales with zoom and inversely with screen height, e.g. zoom 0.5 on a
 				// 1000 px screen gives (9+12.5)/1000*1.5 = 0.03225 units per pixel.
-				float d = (9 + zoom*25 ) / MUI_Screen.height;
-				d *= 1.5f;
+				float panPerPixel = (9 + zoom*25 ) / MUI_Screen.height;
+				panPerPixel *= 1.5f;
 				
-				moveToPos -= MUI_Input.vDrag.x * d * pivot.right;
-				moveToPos -= MUI_Input.vDrag.y * d * pivot.forward;
+				moveToPos -= MUI_Input.vDrag.x * panPerPixel * pivot.right;
+				moveToPos -= MUI_Input.vDrag.y * panPerPixel * pivot.forward;
 				
 				newY = Map.GetHMax(pivot.position, 15);
 				moveToPos.x = Mathf.Clamp(moveToPos.x,min.x,max.x);
@@ -150,7 +150,7 @@ public class CameraMove : MonoBehaviour
 		if( (t.parent.position-moveToPos) .sqrMagnitude
 				> 0.01f )
 		{
-			pivot.position = Vector3.Lerp( pivot.position,moveToPos, Time.deltaTime * dumper );
+			pivot.position = Vector3.Lerp( pivot.position,moveToPos, Time.deltaTime * damper );
 		}
 	}
 	
