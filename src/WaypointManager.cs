@@ -27,8 +27,8 @@ public class WaypointManager : MonoBehaviour
 	/// </summary>
 	public static Waypoint FindBestWaypoint(Unit u)
 	{
-		Waypoint active = null;
-		float min = float.PositiveInfinity;
+		Waypoint nearest = null;
+		float minDist = float.PositiveInfinity;
 		float dist;
 		Waypoint waypoint = null;
 		int i = 0;
@@ -40,14 +40,14 @@ public class WaypointManager : MonoBehaviour
 				continue;
 
 			dist = (u.transform.position - waypoint.gameObject.transform.position).sqrMagnitude;
-			if (dist < min)
+			if (dist < minDist)
 			{
-				active = waypoint;
-				min = dist;
+				nearest = waypoint;
+				minDist = dist;
 			}
 		}
 
-		return active;
+		return nearest;
 	}
 
 	/// <summary>
