@@ -12,11 +12,11 @@ public class DestroyTimed : MonoBehaviour {
 		if (detach) transform.parent = null;
 		// A sound-effects volume at or below 0.1 skips playback entirely.
 		if (MUI_data.GetFloat(eSlider.SFX)<=0.1f) return;
-		var a = GetComponent(typeof(AudioSource)) as AudioSource;
-		if (a) {
-			if (clip!=null && clip.Length>0) a.clip = clip[Random.Range(0, clip.Length)];
-			a.volume = MUI_data.GetFloat(eSlider.SFX);
-			a.Play();
+		var source = GetComponent(typeof(AudioSource)) as AudioSource;
+		if (source) {
+			if (clip!=null && clip.Length>0) source.clip = clip[Random.Range(0, clip.Length)];
+			source.volume = MUI_data.GetFloat(eSlider.SFX);
+			source.Play();
 		}
 	}
 }

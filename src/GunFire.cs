@@ -32,24 +32,24 @@ public class GunFire : MonoBehaviour
 	
 	public virtual void Update ()
 	{
-		float ch = Time.deltaTime;
-		time += ch;
+		float step = Time.deltaTime;
+		time += step;
 		
 		// The flash grows fast for 0.15 s and then slowly; fading begins after 0.2 s.
 		if (time < breakTime)
 		{
-			scale += grow1 * ch;
+			scale += grow1 * step;
 		}
 		else if (time < breakTime + 0.05f)
 		{
-			scale += grow2 * ch;
+			scale += grow2 * step;
 		}
 		else
 		{
-			scale += grow2 * ch;
+			scale += grow2 * step;
 			// Fading at 2 per second takes alpha from 1 to 0 in 0.5 s, then the object
 			// deactivates.
-			color.a -= fade * ch;
+			color.a -= fade * step;
 			if (color.a < 0)
 				color.a = 0;
 			transform.renderer.material.SetColor("_Color", color);		

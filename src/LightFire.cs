@@ -31,8 +31,8 @@ public class LightFire : MonoBehaviour
 	
 	public virtual void Update ()
 	{
-		float ch = Time.deltaTime;
-		time += ch;
+		float step = Time.deltaTime;
+		time += step;
 		
 		if (time < breakTime)
 		{

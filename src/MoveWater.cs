@@ -31,13 +31,13 @@ public class MoveWater : MonoBehaviour
 
         // The cast truncates toward zero, so the cells either side of 0 both map to 0 and that
         // cell is twice as wide.
-        int x1 = (int)(x / 10);
-        int z1 = (int)(z / 10);
+        int cellX = (int)(x / 10);
+        int cellZ = (int)(z / 10);
 
-        if (X != x1 || Z != z1)
+        if (X != cellX || Z != cellZ)
         {
-            X = x1;
-            Z = z1;
+            X = cellX;
+            Z = cellZ;
             this.transform.position = new Vector3
                 (X * 10, y, Z * 10 + 50);
         }
