@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 4, the computer's turn after the player ends his: enemy, friend, rage and creature parties
+/// The computer's turn after the player ends his: enemy, friend, rage and creature parties
 /// act by their AI settings, view ranges and the waypoints.
 /// </summary>
 public class AITests

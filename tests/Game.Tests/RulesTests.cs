@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The rules the battle jobs rest on, on the units of a mission: damage with armour, shields,
+/// The rules the battles rest on, on the units of a mission: damage with armour, shields,
 /// terrain, height, charge and pikes; move costs; scroll effects over the turns.
 /// </summary>
 public class RulesTests
