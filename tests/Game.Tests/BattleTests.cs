@@ -3,7 +3,7 @@ using Xunit;
 using static TestKit;
 
 /// <summary>
-/// Job 3, the player's turn in a battle (the host's mission scene, played with the host's commands:
+/// The player's turn in a battle (the host's mission scene, played with the host's commands:
 /// `hex X Y` taps a hex, `click NAME` a button). The helpers here start a mission as the campaign
 /// map does and are shared by the other battle tests.
 /// </summary>
@@ -89,9 +89,9 @@ public class BattleTests
 		Unit knights = U(6), healer = U(7), militiaA = U(3), militiaB = U(4), goblins = U(10);
 
 		// the camera moved so that the End turn button covers the knights: the tap still selects them
-		Vector3 p = Map.Cube2World(Hex(7, 2)) + Vector3.up * 1.1f;
-		Ray r = MUI_Input.GetCamera().ScreenPointToRay(MUI_Input.GetUICamera().WorldToScreenPoint(Find("EndTurn").transform.position));
-		CameraMove.LookAt(CameraMove.tp.position + p - r.GetPoint((p.y - r.origin.y) / r.direction.y));
+		Vector3 aboveKnights = Map.Cube2World(Hex(7, 2)) + Vector3.up * 1.1f;
+		Ray buttonRay = MUI_Input.GetCamera().ScreenPointToRay(MUI_Input.GetUICamera().WorldToScreenPoint(Find("EndTurn").transform.position));
+		CameraMove.LookAt(CameraMove.tp.position + aboveKnights - buttonRay.GetPoint((aboveKnights.y - buttonRay.origin.y) / buttonRay.direction.y));
 		EngineHost.Wait(2);
 		Do("hex 7 2");
 		Assert.Equal(knights, FightManager.selected);
