@@ -1904,7 +1904,7 @@ public class FightManager : MonoBehaviour
             Vector3 bestPos = aPos[0];
             Unit bestUnit = null;
             {
-                float bestD = -1;
+                float bestDamage = -1;
                 for(int i=0; i<aPos.Length; i++)
                     if (IsFree(aPos[i]) || i == 0)
                 {
@@ -1920,12 +1920,12 @@ public class FightManager : MonoBehaviour
                         u.SetPos(aPos[i]);
                         if (newBestUnit)
                         {
-                            float d = newBestUnit.GetTakenDamage(u.GetUnitDamage(newBestUnit), u);
-                            if (d > bestD)
+                            float damage = newBestUnit.GetTakenDamage(u.GetUnitDamage(newBestUnit), u);
+                            if (damage > bestDamage)
                             {
                                 bestUnit = newBestUnit;
                                 bestPos = pos;
-                                bestD = d;
+                                bestDamage = damage;
                             }
                         }
                     }
