@@ -36,7 +36,7 @@ public class FightManager : MonoBehaviour
     private GameObject[] hexesJ ;
 
     private bool busy = false ;
-    private bool busy2 = false ;
+    private bool timeOutEndTurnWaiting = false ;
     private int showEndTurnCounter = 0;
 
     // Delayed remote command handling (for robustness against packet arriving in wrong order)
@@ -204,21 +204,21 @@ public class FightManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A time-out end of turn waits for the running action, with busy2 making sure only one such
-    /// waiter exists. A normal end of turn is dropped if anything is still busy.
+    /// A time-out end of turn waits for the running action, with timeOutEndTurnWaiting making sure
+    /// only one such waiter exists. A normal end of turn is dropped if anything is still busy.
     /// </summary>
     public IEnumerator EndTurn2(bool timeOut)
     {
         if (timeOut)
         {
-            if (busy2) yield break;
-            busy2 = true;
+            if (timeOutEndTurnWaiting) yield break;
+            timeOutEndTurnWaiting = true;
             while (busy) yield return null;
-            busy2 = false;
+            timeOutEndTurnWaiting = false;
         }
         else
         {
-            if (busy || busy2) yield break;
+            if (busy || timeOutEndTurnWaiting) yield break;
         }
 
         // Held remote finishes, scrolls and the selection are settled before the turn passes, so
@@ -582,10 +582,10 @@ public class FightManager : MonoBehaviour
             UnitWindow.Show();
             // The hex name holds cube x and y; z is rebuilt as -x-y because cube coordinates sum
             // to zero.
-            string[] tmp = go.name.Split(';');
+            string[] cubeXY = go.name.Split(';');
             Vector3 pos = new Vector3(0,0,0);
-            pos.x = float.Parse(tmp[0]);
-            pos.y = float.Parse(tmp[1]);
+            pos.x = float.Parse(cubeXY[0]);
+            pos.y = float.Parse(cubeXY[1]);
             pos.z = -pos.x -pos.y;
             path = Map.GetPath(selected.GetPos(), pos, selected.type, selected.party, selected);
             if (path == null) selectedHex = null; else
@@ -603,9 +603,9 @@ public class FightManager : MonoBehaviour
                     {
                         arrowMove[i].SetActive(true);
                         arrowMove[i].transform.position = startPos;
-                        float heigth = Map.GetH(arrowMove[i].transform.position)+1;
+                        float height = Map.GetH(arrowMove[i].transform.position)+1;
                         Vector3 pos2 = arrowMove[i].transform.position;
-                        pos2.y = heigth;
+                        pos2.y = height;
                         arrowMove[i].transform.position = pos2;
 
                         startPos = Map.Cube2World(path[i]) + Vector3.up;
@@ -656,10 +656,10 @@ public class FightManager : MonoBehaviour
             selectedHex = go;
             HideArrows();
             UnitWindow.Show ();
-            string[] tmp = go.name.Split(';');
+            string[] cubeXY = go.name.Split(';');
             Vector3 pos = new Vector3(0,0,0);
-            pos.x = float.Parse(tmp[0]);
-            pos.y = float.Parse(tmp[1]);
+            pos.x = float.Parse(cubeXY[0]);
+            pos.y = float.Parse(cubeXY[1]);
             pos.z = -pos.x -pos.y;
             path = Map.GetPath(selected.GetPos(), pos, selected.type, selected.party, selected);
             if (path == null) selectedHex = null; else
@@ -672,9 +672,9 @@ public class FightManager : MonoBehaviour
                     {
                         arrowMove[i].SetActive(true);
                         arrowMove[i].transform.position = startPos;
-                        float heigth = Map.GetH(arrowMove[i].transform.position)+1;
+                        float height = Map.GetH(arrowMove[i].transform.position)+1;
                         Vector3 pos2 = arrowMove[i].transform.position;
-                        pos2.y = heigth;
+                        pos2.y = height;
                         arrowMove[i].transform.position = pos2;
 
                         startPos = Map.Cube2World(path[i]) + Vector3.up;
@@ -802,13 +802,13 @@ public class FightManager : MonoBehaviour
         Vector3[] aPos;
         if (selected.CanMoveAndAttack() && selected.uIdentifier != eUnitIdentifier.GoblinSpirit)
         {
-            Vector3[] tmp = Map.HexesToMove(selected.GetPos(), selected.type, selected.MoveRange(), selected.party, selected);
-            if (tmp != null && tmp.Length > 0)
+            Vector3[] reachable = Map.HexesToMove(selected.GetPos(), selected.type, selected.MoveRange(), selected.party, selected);
+            if (reachable != null && reachable.Length > 0)
             {
                 // Slot 0 is filled with the unit's own hex after this, so the current position is
                 // always checked first.
-                aPos = new Vector3[tmp.Length + 1];
-                for (int i = 0; i < tmp.Length; i++) aPos[i + 1] = tmp[i];
+                aPos = new Vector3[reachable.Length + 1];
+                for (int i = 0; i < reachable.Length; i++) aPos[i + 1] = reachable[i];
             }
             else aPos = new Vector3[1];
         }
@@ -817,12 +817,12 @@ public class FightManager : MonoBehaviour
         if (aPos == null || aPos.Length < 1) aPos = new Vector3[1];
         aPos[0] = selected.GetPos();
 
-        Unit[] tmp2 = UnitManager.GetUnitsForHealing(selected.pos, selected.attackRange, selected);
+        Unit[] unitsFromHere = UnitManager.GetUnitsForHealing(selected.pos, selected.attackRange, selected);
         // Sized to the total unit count, since each unit is listed at most once.
         Unit[] aUnit = new Unit[UnitManager.CountAllUnits()];
         int aNUnit = 0;
-        if (tmp2 != null) aNUnit = tmp2.Length;
-        for (int i = 0; i < aNUnit; i++) aUnit[i] = tmp2[i];
+        if (unitsFromHere != null) aNUnit = unitsFromHere.Length;
+        for (int i = 0; i < aNUnit; i++) aUnit[i] = unitsFromHere[i];
 
         Vector3[] aHPos = new Vector3[aUnit.Length];
         Vector3 posBackup = selected.GetPos();
@@ -859,7 +859,7 @@ public class FightManager : MonoBehaviour
             hexesH[i].transform.position = pos;
             hexesH[i].SetActive(true);
             // name the hex by x,y from the move cube coordinates with "A" if no need move before
-            if (tmp2 != null && i < tmp2.Length) hexesH[i].name = "A"; else hexesH[i].name = "" + aHPos[i].x + ";" + aHPos[i].y;
+            if (unitsFromHere != null && i < unitsFromHere.Length) hexesH[i].name = "A"; else hexesH[i].name = "" + aHPos[i].x + ";" + aHPos[i].y;
             // we use RenderTexture for hexesH layer 9, so can't use Layer MUI_Input "hex".
             if (!Party.IsLocalPlayerParty(selected) ||
                 (MultiplayerGame.instance && !MultiplayerMission.IsCurrentTurnOfLocalPlayer()))
@@ -881,11 +881,11 @@ public class FightManager : MonoBehaviour
         Vector3[] aPos;
         if (selected.CanMoveAndAttack())
         {
-            Vector3[] tmp = Map.HexesToMove(selected.GetPos(), selected.type, selected.MoveRange(), selected.party, selected);
-            if (tmp != null && tmp.Length > 0)
+            Vector3[] reachable = Map.HexesToMove(selected.GetPos(), selected.type, selected.MoveRange(), selected.party, selected);
+            if (reachable != null && reachable.Length > 0)
             {
-                aPos = new Vector3[tmp.Length+1];
-                for(int i=0; i<tmp.Length; i++) aPos[i+1] = tmp[i];
+                aPos = new Vector3[reachable.Length+1];
+                for(int i=0; i<reachable.Length; i++) aPos[i+1] = reachable[i];
             }
             else aPos = new Vector3[1];
         }
@@ -896,11 +896,11 @@ public class FightManager : MonoBehaviour
 
         // The fifth argument is true unless the unit is a mortar; mortars also skip the
         // line-of-sight check in BuildHexesRange.
-        Unit[] tmp2 = UnitManager.GetUnitsInRange(selected.pos, selected.attackRangeMin, selected.attackRange, selected.party, !selected.mortar, true, selected);
+        Unit[] unitsFromHere = UnitManager.GetUnitsInRange(selected.pos, selected.attackRangeMin, selected.attackRange, selected.party, !selected.mortar, true, selected);
         Unit[] aUnit = new Unit[UnitManager.CountAllUnits()];
         int aNUnit = 0;
-        if (tmp2 != null) aNUnit = tmp2.Length;
-        for(int i=0; i<aNUnit; i++) aUnit[i] = tmp2[i];
+        if (unitsFromHere != null) aNUnit = unitsFromHere.Length;
+        for(int i=0; i<aNUnit; i++) aUnit[i] = unitsFromHere[i];
 
         Vector3[] aHPos = new Vector3[aUnit.Length];
         Vector3 posBackup = selected.GetPos();
@@ -933,7 +933,7 @@ public class FightManager : MonoBehaviour
             hexesAM[i].transform.position = pos;
             hexesAM[i].SetActive(true);
             // name the hex by x,y from the move cube coordinates with "A" if no need move before
-            if (tmp2 != null && i < tmp2.Length) hexesAM[i].name = "A"; else hexesAM[i].name = "" + aHPos[i].x + ";" + aHPos[i].y;
+            if (unitsFromHere != null && i < unitsFromHere.Length) hexesAM[i].name = "A"; else hexesAM[i].name = "" + aHPos[i].x + ";" + aHPos[i].y;
             // we use RenderTexture for hexesH layer 9, so can't use Layer MUI_Input "hex".
             if (!Party.IsLocalPlayerParty(selected) ||
                 (MultiplayerGame.instance && !MultiplayerMission.IsCurrentTurnOfLocalPlayer()))
@@ -1019,10 +1019,10 @@ public class FightManager : MonoBehaviour
                         {
                             arrowMove[i].SetActive(true);
                             arrowMove[i].transform.position = startPos;
-                            float heigth = Map.GetH(arrowMove[i].transform.position) + 1f;
+                            float height = Map.GetH(arrowMove[i].transform.position) + 1f;
 
                             Vector3 pos = arrowMove[i].transform.position;
-                            pos.y = heigth;
+                            pos.y = height;
                             arrowMove[i].transform.position = pos;
 
                             startPos = Map.Cube2World(path[i]) + Vector3.up;
@@ -1058,40 +1058,40 @@ public class FightManager : MonoBehaviour
         if (!target) return;
         arrowAttack.SetActive(true);
         arrowAttack.transform.position = target.transform.position;
-        float d = selected.GetUnitDamage(target);
+        float damage = selected.GetUnitDamage(target);
         float h = target.GetHeigthMul (selected);
         // Only moving cavalry or unicorns use the path-based charge; a standing attack (path null)
         // asks the unit for its charge multiplier instead.
-        float ch = path != null && (selected.type == eUnitType.calvary || selected.type == eUnitType.unicorn) ? CalculateChargeMulFromPath() : selected.GetChargeMul (target);
+        float chargeMul = path != null && (selected.type == eUnitType.calvary || selected.type == eUnitType.unicorn) ? CalculateChargeMulFromPath() : selected.GetChargeMul (target);
         // A charge above 1 sets the defence multiplier to 1, so armour and shield do not count.
         // Otherwise ranged attackers (range above 1) meet the shield multiplier and melee
         // attackers meet armour.
-        float h2 = ch > 1 ? 1 : (selected.attackRange > 1 ? target.GetShieldMul(selected) : target.GetArmorMul (selected));
-        float p = selected.GetPikemanMul(target);
-        string i = Trl.Get("tFightResult");
-        if (h2 < 1) i += "\n" + Trl.Get("tShieldBonus") + ": -" + Mathf.Round((1 - h2)*100) + "%";
-        if (h > 1) i += "\n" + Trl.Get("tHeigthBonus") + ": +" + Mathf.Round((h - 1)*100) + "%";
-        if (h < 1) i += "\n" + Trl.Get("tHeigthBonus") + ": " + Mathf.Round((h - 1)*100) + "%";
-        if (ch > 1) i += "\n" + Trl.Get("tChargeBonus") + ": +" + Mathf.Round((ch - 1)*100) + "%";
-        if (ch < 1) i += "\n" + Trl.Get("tPikemanBonus") + ": -" + Mathf.Round((1 - ch)*100) + "%";
-        if (p > 1) i += "\n" + Trl.Get("tPikemanBonus") + ": +" + Mathf.Round((p - 1)*100) + "%";
+        float defenceMul = chargeMul > 1 ? 1 : (selected.attackRange > 1 ? target.GetShieldMul(selected) : target.GetArmorMul (selected));
+        float pikemanMul = selected.GetPikemanMul(target);
+        string info = Trl.Get("tFightResult");
+        if (defenceMul < 1) info += "\n" + Trl.Get("tShieldBonus") + ": -" + Mathf.Round((1 - defenceMul)*100) + "%";
+        if (h > 1) info += "\n" + Trl.Get("tHeigthBonus") + ": +" + Mathf.Round((h - 1)*100) + "%";
+        if (h < 1) info += "\n" + Trl.Get("tHeigthBonus") + ": " + Mathf.Round((h - 1)*100) + "%";
+        if (chargeMul > 1) info += "\n" + Trl.Get("tChargeBonus") + ": +" + Mathf.Round((chargeMul - 1)*100) + "%";
+        if (chargeMul < 1) info += "\n" + Trl.Get("tPikemanBonus") + ": -" + Mathf.Round((1 - chargeMul)*100) + "%";
+        if (pikemanMul > 1) info += "\n" + Trl.Get("tPikemanBonus") + ": +" + Mathf.Round((pikemanMul - 1)*100) + "%";
         // The preview multiplies the base damage by every factor. For example 100 base × 0.8
         // shield × 1.2 height × 1 × 1 gives 96.
-        d *= h2;
-        d *= h;
-        d *= ch;
-        d *= p;
-        float nhp = target.HP;
+        damage *= defenceMul;
+        damage *= h;
+        damage *= chargeMul;
+        damage *= pikemanMul;
+        float hpBefore = target.HP;
         // Clamped at zero so overkill never shows more HP lost than the target has.
-        float trhp = Mathf.Max(0, target.HP - d);
-        int nc = target.count;
+        float hpAfter = Mathf.Max(0, target.HP - damage);
+        int countBefore = target.count;
         // Men left follow the share of HP left, rounded up. With 300 of 300 HP, 10 men and 96
         // damage: 204 HP stays, ceil(204/300 × 10) = ceil(6.8) = 7 men, so the preview shows -3
         // men.
-        int trc = (int) Mathf.Ceil(trhp/((float) target.GetMaxHP())*target.GetMaxCount());
-        i += "\n" + Trl.Get("tHP") + ": -" + Mathf.Round(nhp - trhp);
-        if (nc - trc > 0) i += "\n" + Trl.Get("tMen") + ": -" + (nc - trc);
-        InfoWindow.Show(i);
+        int countAfter = (int) Mathf.Ceil(hpAfter/target.GetMaxHP()*target.GetMaxCount());
+        info += "\n" + Trl.Get("tHP") + ": -" + Mathf.Round(hpBefore - hpAfter);
+        if (countBefore - countAfter > 0) info += "\n" + Trl.Get("tMen") + ": -" + (countBefore - countAfter);
+        InfoWindow.Show(info);
     }
 
     /// <summary>
@@ -1111,19 +1111,19 @@ public class FightManager : MonoBehaviour
         {
             // The chain is start hex, path hexes, then target hex, so the last difference is the
             // direction of the strike itself.
-            Vector3[] tmp = new Vector3[path.Length+2];
-            tmp[path.Length+1] = target.GetPos();
-            tmp[0] = selected.GetPos();
-            for(int i=0; i<path.Length; i++) tmp[i+1] = path[i];
+            Vector3[] chain = new Vector3[path.Length+2];
+            chain[path.Length+1] = target.GetPos();
+            chain[0] = selected.GetPos();
+            for(int i=0; i<path.Length; i++) chain[i+1] = path[i];
 
             float chargeMul = 1.0f;
-            Vector3 dN0 = tmp[path.Length+1]-tmp[path.Length];
+            Vector3 strikeDir = chain[path.Length+1]-chain[path.Length];
             // Walks back from the last move step and counts every step equal to the strike
             // direction, not only an unbroken run. The first match adds 0.8 and later ones 0.4,
             // and it stops once 2.4 is reached. Three matching steps give 1.0 → 1.8 → 2.2 → 2.6,
             // so 2.6 is the highest value.
             for(int i=path.Length+1; i>1 && chargeMul < 2.4f; i--)
-            if (dN0 == tmp[i-1]-tmp[i-2])
+            if (strikeDir == chain[i-1]-chain[i-2])
             {
                 chargeMul += chargeMul <= 1 ? 0.8f : 0.4f;
             }
@@ -1564,7 +1564,7 @@ public class FightManager : MonoBehaviour
                 enemyTurnText.text = Trl.Get("tRageTurn") + "\n" + j + " / " + aU.Length;
                 j++;
                 yield return StartCoroutine(UnitTurn(u));
-                TurnToBiggestThread(u);
+                TurnToBiggestThreat(u);
             }
         }
         yield return StartCoroutine(WaitFinishTurn());
@@ -1577,14 +1577,14 @@ public class FightManager : MonoBehaviour
             Unit u = aU[i];
             enemyTurnText.text = Trl.Get("tFriendTurn") + "\n" + (i+1) + " / " + aU.Length;
             yield return StartCoroutine(UnitTurn(u));
-            TurnToBiggestThread(u);
+            TurnToBiggestThreat(u);
             // Moves the nearest visible remaining unit up to act next, so the camera jumps less
             // between units.
-            int m = FindNearerst(aU, i);
-            if (m > i+1)
+            int nearest = FindNearest(aU, i);
+            if (nearest > i+1)
             {
-                u = aU[m];
-                aU[m] = aU[i+1];
+                u = aU[nearest];
+                aU[nearest] = aU[i+1];
                 aU[i+1] = u;
             }
         }
@@ -1600,12 +1600,12 @@ public class FightManager : MonoBehaviour
             Unit u = aU[i];
             enemyTurnText.text = Trl.Get("tEnemyTurn") + "\n" + (i+1) + " / " + aU.Length;
             yield return StartCoroutine(UnitTurn(u));
-            TurnToBiggestThread(u);
-            int m = FindNearerst(aU, i);
-            if (m > i+1)
+            TurnToBiggestThreat(u);
+            int nearest = FindNearest(aU, i);
+            if (nearest > i+1)
             {
-                u = aU[m];
-                aU[m] = aU[i+1];
+                u = aU[nearest];
+                aU[nearest] = aU[i+1];
                 aU[i+1] = u;
             }
         }
@@ -1619,11 +1619,11 @@ public class FightManager : MonoBehaviour
             Unit u = aU[i];
             enemyTurnText.text = Trl.Get("tCreatureTurn") + "\n" + (i+1) + " / "+ aU.Length;
             yield return StartCoroutine(UnitTurn(u));
-            int m = FindNearerst(aU, i);
-            if (m > i+1)
+            int nearest = FindNearest(aU, i);
+            if (nearest > i+1)
             {
-                u = aU[m];
-                aU[m] = aU[i+1];
+                u = aU[nearest];
+                aU[nearest] = aU[i+1];
                 aU[i+1] = u;
             }
         }
@@ -1637,11 +1637,11 @@ public class FightManager : MonoBehaviour
             Unit u = aU[i];
             enemyTurnText.text = Trl.Get("tCreatureTurn") + "\n" + (i+1) + " / "+ aU.Length;
             yield return StartCoroutine(UnitTurn(u));
-            int m = FindNearerst(aU, i);
-            if (m > i+1)
+            int nearest = FindNearest(aU, i);
+            if (nearest > i+1)
             {
-                u = aU[m];
-                aU[m] = aU[i+1];
+                u = aU[nearest];
+                aU[nearest] = aU[i+1];
                 aU[i+1] = u;
             }
         }
@@ -1656,22 +1656,22 @@ public class FightManager : MonoBehaviour
     /// Returns -1 when index is the last unit or no visible unit lies closer than a squared
     /// distance of 10000.
     /// </summary>
-    public virtual int FindNearerst(Unit[] u, int index)
+    public virtual int FindNearest(Unit[] units, int index)
     {
-        if (index < 0 || index >= u.Length-1) return -1;
-        int ret = -1;
+        if (index < 0 || index >= units.Length-1) return -1;
+        int nearest = -1;
         int bestDist = 10000;
-        for(int j = index+1; j < u.Length; j++)
+        for(int j = index+1; j < units.Length; j++)
         {
-            if (!u[j].IsVisible()) continue;
-            float dist = (u[index].transform.position - u[j].transform.position).sqrMagnitude;
+            if (!units[j].IsVisible()) continue;
+            float dist = (units[index].transform.position - units[j].transform.position).sqrMagnitude;
             if (dist < bestDist)
             {
                 bestDist = (int) dist;
-                ret = j;
+                nearest = j;
             }
         }
-        return ret;
+        return nearest;
     }
 
     /// <summary>
@@ -1684,12 +1684,12 @@ public class FightManager : MonoBehaviour
         if (!closestEnemy) yield break;
         if (Map.Distance(closestEnemy.GetPos(), u.GetPos()) > u.viewRange) yield break;
         bool lookAt = u.IsVisible();
-        Vector3[] tmp = Map.HexesToMove(u.GetPos(), u.type, u.MoveRange(), u.party, u);
+        Vector3[] reachable = Map.HexesToMove(u.GetPos(), u.type, u.MoveRange(), u.party, u);
         Vector3[] aPos;
-        if (tmp != null)
+        if (reachable != null)
         {
-            aPos = new Vector3[tmp.Length+1];
-            for(int i=0; i<tmp.Length; i++) aPos[i+1] = tmp[i];
+            aPos = new Vector3[reachable.Length+1];
+            for(int i=0; i<reachable.Length; i++) aPos[i+1] = reachable[i];
         }
         else
             aPos = new Vector3[1];
@@ -1724,12 +1724,12 @@ public class FightManager : MonoBehaviour
     public virtual IEnumerator HealerTurn(Unit u)
     {
         bool lookAt = u.IsVisible();
-        Vector3[] tmp = Map.HexesToMove(u.GetPos(), u.type, u.MoveRange(), u.party, u);
+        Vector3[] reachable = Map.HexesToMove(u.GetPos(), u.type, u.MoveRange(), u.party, u);
         Vector3[] aPos;
-        if (tmp != null)
+        if (reachable != null)
         {
-            aPos = new Vector3[tmp.Length+1];
-            for(int i=0; i<tmp.Length; i++) aPos[i+1] = tmp[i];
+            aPos = new Vector3[reachable.Length+1];
+            for(int i=0; i<reachable.Length; i++) aPos[i+1] = reachable[i];
         }
         else
             aPos = new Vector3[1];
@@ -1772,8 +1772,8 @@ public class FightManager : MonoBehaviour
             // No one to heal is nearby, follow the lane
             if (u.AIsetting == eAIType.lane)
             {
-                Vector3 tmpPos = WaypointManager.FindBestMovePos(u);
-                Vector3[] pathForMove = Map.GetPath(u.GetPos(), tmpPos, u.type, u.party, u);
+                Vector3 waypointPos = WaypointManager.FindBestMovePos(u);
+                Vector3[] pathForMove = Map.GetPath(u.GetPos(), waypointPos, u.type, u.party, u);
                 if (!CheckUnitPath(u, pathForMove)) yield break;
                 if (lookAt) CameraMove.LookAt(u.transform.position*0.5f + 0.5f*Map.Cube2World(pathForMove[Mathf.Min(2, pathForMove.Length-1)]));
                 yield return StartCoroutine(u.Move(pathForMove));
@@ -1839,8 +1839,8 @@ public class FightManager : MonoBehaviour
             bool lookAt = u.IsVisible();
             if (u.AIsetting == eAIType.runner || u.AIsetting == eAIType.runnerHoldPosition)
             {
-                Vector3 tmpPos = WaypointManager.FindBestMovePos(u);
-                path = Map.GetPath(u.GetPos(), tmpPos, u.type, u.party, u);
+                Vector3 waypointPos = WaypointManager.FindBestMovePos(u);
+                path = Map.GetPath(u.GetPos(), waypointPos, u.type, u.party, u);
                 if (CheckUnitPath(u, path))
                 {
                     if (lookAt) CameraMove.LookAt(u.transform.position*0.5f + 0.5f*Map.Cube2World(path[Mathf.Min(2, path.Length-1)]));
@@ -1890,12 +1890,12 @@ public class FightManager : MonoBehaviour
                 }
             }
 
-            Vector3[] tmp = Map.HexesToMove(u.GetPos(), u.type, u.MoveRange(), u.party, u);
+            Vector3[] reachable = Map.HexesToMove(u.GetPos(), u.type, u.MoveRange(), u.party, u);
             Vector3[] aPos;
-            if (tmp != null)
+            if (reachable != null)
             {
-                aPos = new Vector3[tmp.Length+1];
-                for(int i=0; i<tmp.Length; i++) aPos[i+1] = tmp[i];
+                aPos = new Vector3[reachable.Length+1];
+                for(int i=0; i<reachable.Length; i++) aPos[i+1] = reachable[i];
             }
             else
                 aPos = new Vector3[1];
@@ -1904,7 +1904,7 @@ public class FightManager : MonoBehaviour
             Vector3 bestPos = aPos[0];
             Unit bestUnit = null;
             {
-                float bestD = -1;
+                float bestDamage = -1;
                 for(int i=0; i<aPos.Length; i++)
                     if (IsFree(aPos[i]) || i == 0)
                 {
@@ -1920,12 +1920,12 @@ public class FightManager : MonoBehaviour
                         u.SetPos(aPos[i]);
                         if (newBestUnit)
                         {
-                            float d = newBestUnit.GetTakenDamage(u.GetUnitDamage(newBestUnit), u);
-                            if (d > bestD)
+                            float damage = newBestUnit.GetTakenDamage(u.GetUnitDamage(newBestUnit), u);
+                            if (damage > bestDamage)
                             {
                                 bestUnit = newBestUnit;
                                 bestPos = pos;
-                                bestD = d;
+                                bestDamage = damage;
                             }
                         }
                     }
@@ -1941,8 +1941,8 @@ public class FightManager : MonoBehaviour
                     bestUnit = UnitManager.FindNearestUnit(u.GetPos(), u.type, u.party, true, u.IsFlying());
                     if (u.AIsetting == eAIType.chaseFirstUnitId)
                     {
-                        Unit mc = UnitManager.GetUnitByID(1);
-                        if (mc) bestUnit = mc;
+                        Unit firstUnit = UnitManager.GetUnitByID(1);
+                        if (firstUnit) bestUnit = firstUnit;
                     }
 
                     if (bestUnit && Map.Distance(bestUnit.GetPos(), u.GetPos()) <= u.viewRange && u.AIsetting != eAIType.LineOfSightRunner)
@@ -1958,8 +1958,8 @@ public class FightManager : MonoBehaviour
                         // No one to attack is nearby, follow the lane
                         if (u.AIsetting == eAIType.lane || u.AIsetting == eAIType.LineOfSightRunner)
                         {
-                            Vector3 tmpPos = WaypointManager.FindBestMovePos(u);
-                            Vector3[] pathForMove = Map.GetPath(u.GetPos(), tmpPos, u.type, u.party, u);
+                            Vector3 waypointPos = WaypointManager.FindBestMovePos(u);
+                            Vector3[] pathForMove = Map.GetPath(u.GetPos(), waypointPos, u.type, u.party, u);
                             if (!CheckUnitPath(u, pathForMove)) yield break;
                             if (lookAt) CameraMove.LookAt(u.transform.position*0.5f + 0.5f*Map.Cube2World(pathForMove[Mathf.Min(2, pathForMove.Length-1)]));
                             yield return StartCoroutine(u.Move(pathForMove));
@@ -1996,7 +1996,7 @@ public class FightManager : MonoBehaviour
         return (path != null) && (u != null) && (path.Length > 0) && (u.moveRange > 0);
     }
 
-    public virtual void TurnToBiggestThread(Unit u)
+    public virtual void TurnToBiggestThreat(Unit u)
     {
     }
 
@@ -2084,22 +2084,22 @@ public class FightManager : MonoBehaviour
     /// </summary>
     public virtual void CenterOnNext()
     {
-        Unit[] p = UnitManager.GetActiveUnits(Party.GetLocalPlayerParty());
-        if (p == null) return;
-        Unit u = null;
+        Unit[] units = UnitManager.GetActiveUnits(Party.GetLocalPlayerParty());
+        if (units == null) return;
+        Unit next = null;
         if (current == null || !current.IsAlive())
         {
-            current = p[0];
+            current = units[0];
         }
         else
         {
-            for(int j = 0; j < p.Length; j++) if (p[j] == current)
+            for(int j = 0; j < units.Length; j++) if (units[j] == current)
             {
-                if (j == p.Length-1) u = p[0]; else u = p[j+1];
+                if (j == units.Length-1) next = units[0]; else next = units[j+1];
                 break;
             }
         }
-        if (u) current = u; else current = p[0];
+        if (next) current = next; else current = units[0];
         if (current) CameraMove.LookAt(current.transform.position);
     }
 
@@ -2107,10 +2107,10 @@ public class FightManager : MonoBehaviour
     public virtual void SwapSides()
     {
         CommandUnselect();
-        Unit[] uP = UnitManager.GetUnits(Party.GetLocalPlayerParty());
-        Unit[] uE = UnitManager.GetUnits(Party.GetEnemyOfLocalPlayerParty());
-        foreach (Unit u in uP) u.SetParty(Party.GetEnemyOfLocalPlayerParty());
-        foreach (Unit u in uE) u.SetParty(Party.GetLocalPlayerParty());
+        Unit[] playerUnits = UnitManager.GetUnits(Party.GetLocalPlayerParty());
+        Unit[] enemyUnits = UnitManager.GetUnits(Party.GetEnemyOfLocalPlayerParty());
+        foreach (Unit u in playerUnits) u.SetParty(Party.GetEnemyOfLocalPlayerParty());
+        foreach (Unit u in enemyUnits) u.SetParty(Party.GetLocalPlayerParty());
     }
     
     public static void DisableNextUndo()

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 
 [System.Serializable]
-public class @GunFireManager : MonoBehaviour
+public class GunFireManager : MonoBehaviour
 {
 	public float delay;
 
@@ -25,11 +25,9 @@ public class @GunFireManager : MonoBehaviour
 	public virtual IEnumerator Reset()
 	{
 		int i = 0;
-		GameObject[] array = fire;
-		int num = array.Length;
-		while (i < num)
+		while (i < fire.Length)
 		{
-			array[i].SetActive(true);
+			fire[i].SetActive(true);
 			yield return new WaitForSeconds(delay);
 			i++;
 		}
