@@ -1059,7 +1059,7 @@ public class FightManager : MonoBehaviour
         arrowAttack.SetActive(true);
         arrowAttack.transform.position = target.transform.position;
         float d = selected.GetUnitDamage(target);
-        float h = target.GetHeigthMul (selected);
+        float h = target.GetHeightMul (selected);
         // Only moving cavalry or unicorns use the path-based charge; a standing attack (path null)
         // asks the unit for its charge multiplier instead.
         float ch = path != null && (selected.type == eUnitType.calvary || selected.type == eUnitType.unicorn) ? CalculateChargeMulFromPath() : selected.GetChargeMul (target);

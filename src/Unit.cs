@@ -1326,7 +1326,7 @@ public class Unit : MonoBehaviour
 		return (1-shieldReal*0.01f)*(1 - Map.GetArmor(pos)*0.01f);		//100 armor is full immunity
 	}
 	
-	public virtual float GetHeigthMul(Unit attacker){
+	public virtual float GetHeightMul(Unit attacker){
 		// Melee ignores height; ranged damage changes by 5% per height unit, clamped to 0.5 to 1.5
 		// times.
 		if (attacker.attackRange == 1) return 1;
@@ -1355,7 +1355,7 @@ public class Unit : MonoBehaviour
 		if (attacker.attackRange>1)
 		{
 			damage *= GetShieldMul(attacker);
-			damage *= GetHeigthMul(attacker);
+			damage *= GetHeightMul(attacker);
 		}
 		else damage *= GetArmorMul(attacker);
 		
