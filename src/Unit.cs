@@ -206,11 +206,11 @@ public class Unit : MonoBehaviour
 						go = (GameObject) Instantiate(unit.gameObject, transform.position, transform.rotation);
 						if ((Team)go.GetComponent(typeof(Team)) && team) ((Team)go.GetComponent(typeof(Team))).team = team.team;
 
-						var gu = (Unit)go.GetComponent(typeof(Unit));
-						gu.party = party;
-						gu.hidden = hidden;
-						gu.InitMultiUID( GetMultiUID() );
-						gu.createType = createType;
+						var replacement = (Unit)go.GetComponent(typeof(Unit));
+						replacement.party = party;
+						replacement.hidden = hidden;
+						replacement.InitMultiUID( GetMultiUID() );
+						replacement.createType = createType;
 
 						((Unit)go.GetComponent(typeof(Unit))).missionID = missionID;
 						((Unit)go.GetComponent(typeof(Unit))).viewRange = viewRange;
@@ -460,8 +460,8 @@ public class Unit : MonoBehaviour
 		
 		// A loaded unit already has its saved scrolls, so the start-up scroll adder is removed to
 		// avoid applying them again.
-		var ass = go.GetComponent(typeof(AddScrollOnStart)) as AddScrollOnStart;
-		if (ass!=null) Destroy(ass);
+		var addScrollOnStart = go.GetComponent(typeof(AddScrollOnStart)) as AddScrollOnStart;
+		if (addScrollOnStart!=null) Destroy(addScrollOnStart);
 	}
 
 	public virtual void CheckVisibility(){
@@ -1078,7 +1078,7 @@ public class Unit : MonoBehaviour
 		dir.y = 0;
 		dir = Vector3.Normalize(dir);
 		
-		var i=0;
+		var heal=0;
 	
 		if (attackScroll==eScroll.transferHealth)
 		{
@@ -1088,13 +1088,13 @@ public class Unit : MonoBehaviour
 			elapsedHP = Mathf.Max(elapsedHP, 0);
 			
 			var recHeal = u.GetMaxHeal();
-			i = (int) Mathf.Min(elapsedHP, recHeal);
+			heal = (int) Mathf.Min(elapsedHP, recHeal);
 			
-			HP = HP-i;
+			HP = HP-heal;
 		} 
-		else i = (int) GetHeal();
+		else heal = (int) GetHeal();
 
-		u.Heal(i, remote);
+		u.Heal(heal, remote);
 
 		if (!remote)
 		if (attackScroll != eScroll.none && attackScrollParam.IsPositiveOrNeutral())
@@ -1113,7 +1113,7 @@ public class Unit : MonoBehaviour
 			}
 
 
-		for (i=0; i<count; i++)
+		for (var i=0; i<count; i++)
 		{
 			if (breakHealingOther) break;
 			if (soldier[i])
@@ -1290,10 +1290,10 @@ public class Unit : MonoBehaviour
 	}
 	
 	public virtual float GetScrollsArmor(){
-		var armor=0;
+		var scrollArmor=0;
 		if (scrolls!=null)
-			foreach (Scroll scroll in scrolls) if (scroll) armor += scroll.AddArmor();
-		return armor;
+			foreach (Scroll scroll in scrolls) if (scroll) scrollArmor += scroll.AddArmor();
+		return scrollArmor;
 	}
 
 	public virtual float GetArmorMul(Unit u){	//armor buffs are +40% etc
@@ -1484,11 +1484,9 @@ public class Unit : MonoBehaviour
 	
 	public virtual void ResolveDeath(Unit attacker, bool playSound)
 	{
-		var unit = this;
-		
 		if ( HP<1 ){
 			FightManager.ClearHexAttackNearUnit(this);						//cannot be ownAttacked after unit is dead
-			StartCoroutine( unit.OnDeath() );
+			StartCoroutine( OnDeath() );
 			
 			// Unkillable units stop at one HP and turn neutral instead of dying; OnDeath has
 			// already started and still runs.
@@ -1505,7 +1503,7 @@ public class Unit : MonoBehaviour
 			if (floatingIcon) Destroy(floatingIcon);
 			((MeshCollider) GetComponent(typeof(MeshCollider))).enabled = false;
 			UI_UnitsWindow.UpdateButtons();
-			unit.ClearScrolls();
+			ClearScrolls();
 			if (playSound) VoiceManager.PlayDelayed(this, eVO.dead, 0.6f);
 			EnemyInfoWindow.UpdateNow();
 			
