@@ -1570,7 +1570,7 @@ public class Unit : MonoBehaviour
 					{
 						// Burn spreads to only the first non-neutral, animate unit in the adjacent
 						// ring, for four turns with the same strength.
-						u.AddScroll(209, 4, burnScroll.GetParam1());
+						u.AddScroll((int)eScroll.burn, 4, burnScroll.GetParam1());
 						break;
 					}
 		}
