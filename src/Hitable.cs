@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [System.Serializable]
-public class @Hitable : MonoBehaviour
+public class Hitable : MonoBehaviour
 {
 	public eParty party;
 
