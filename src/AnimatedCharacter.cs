@@ -325,11 +325,11 @@ public class AnimatedCharacter : generic_char
 	public override void PlayOneMoveSound(float delay) {	 
 	 // playsound only if moveSound >= 0, otherwise movement sound muted
   if (moveSound >= 0) {
-   int snd = Map.GetSoundType(Map.World2Cube(transform.position));		
+   int soundType = Map.GetSoundType(Map.World2Cube(transform.position));		
    // Surface sounds are consecutive enum values after moveSound, offset by the map's sound type
    // for the cell.
-   AudioSource s = SoundManager.PlayLooped((eSoundFX)(moveSound + snd), gameObject);
-		 SoundManager.FadeOutDelayed(s, 0.7f, delay);
+   AudioSource stepSound = SoundManager.PlayLooped((eSoundFX)(moveSound + soundType), gameObject);
+		 SoundManager.FadeOutDelayed(stepSound, 0.7f, delay);
   }
  }
 	 
@@ -338,10 +338,10 @@ public class AnimatedCharacter : generic_char
   // Asking for move while already moving only swaps the looped footstep when the ground sound type
   // changes. The animation is not restarted.
   if (newState == (int)BodyState.move && state == (BodyState)newState && sound && moveSound >= 0) {
-   int o = soundOffset;
+   int oldSoundOffset = soundOffset;
 	  soundOffset = Map.GetSoundType(Map.World2Cube(transform.position));
 	    
-	  if (soundOffset != o) {
+	  if (soundOffset != oldSoundOffset) {
 			 sound.Stop();
 	   sound = SoundManager.PlayLooped((eSoundFX)(moveSound + soundOffset), gameObject);
    }
@@ -392,12 +392,12 @@ public class AnimatedCharacter : generic_char
 		}		
 	}					
 
-	public override IEnumerator Attack (Unit a, Unit[] defenderArray, float[] damageArray, bool healing, bool remote) {
+	public override IEnumerator Attack (Unit attacker, Unit[] defenderArray, float[] damageArray, bool healing, bool remote) {
 	 if (state == BodyState.attack || state == BodyState.dead) yield break;
 
 	 // Only the first defender sets the facing, so the array must have at least one entry.
-	 Unit t = defenderArray[0];
-	 targetPos = t.transform.position;
+	 Unit firstDefender = defenderArray[0];
+	 targetPos = firstDefender.transform.position;
   GameObject misPrefab = missilePrefab;
   if (healing && missileHealingPrefab) misPrefab = missileHealingPrefab;
 	 
@@ -414,19 +414,19 @@ public class AnimatedCharacter : generic_char
 
    if (misPrefab) {	  
     for (int i = 0; i < defenderArray.Length; i++) {
-     if (!defenderArray[i] || !a) continue;
+     if (!defenderArray[i] || !attacker) continue;
     
-		   GameObject mis = (GameObject)Instantiate(misPrefab, missilePos.position, missilePos.rotation);
-     if (mis) {
-			    Missile miss = (Missile)mis.GetComponent(typeof(Missile));
-			    miss.SetData(a, a, defenderArray[i], damageArray[i], remote);
+		   GameObject missileObject = (GameObject)Instantiate(misPrefab, missilePos.position, missilePos.rotation);
+     if (missileObject) {
+			    Missile missile = (Missile)missileObject.GetComponent(typeof(Missile));
+			    missile.SetData(attacker, attacker, defenderArray[i], damageArray[i], remote);
 			   }
     }
    }
    else {
     // Direct hits call Hit on every entry, so each entry must be non-null in this path.
     for (int i = 0; i < defenderArray.Length; i++)
-     defenderArray[i].Hit(damageArray[i], a, a, remote);
+     defenderArray[i].Hit(damageArray[i], attacker, attacker, remote);
    }
    
    yield break; // skip animation in debug mode
@@ -441,7 +441,7 @@ public class AnimatedCharacter : generic_char
  	 // If the state changed during the wait, for example to dead or idle, the hit is cancelled.
  	 if (state != BodyState.attack) yield break;
 
-	 if (unit && a) {
+	 if (unit && attacker) {
 	 
    if (!soundAtStartAtack) PlayAttackSound();
 	  if (gunFire) {
@@ -452,13 +452,13 @@ public class AnimatedCharacter : generic_char
    if (misPrefab) {
 	  
  		 for (int i = 0; i < defenderArray.Length; i++)
- 		 if (!defenderArray[i] || !a) {
+ 		 if (!defenderArray[i] || !attacker) {
  		  continue;
  		 } else {
-				 GameObject mis = (GameObject)Instantiate(misPrefab, missilePos.position, missilePos.rotation);
-				 if (mis) {			  			
-					 Missile miss = (Missile)mis.GetComponent(typeof(Missile));
-					 miss.SetData(a, a, defenderArray[i], damageArray[i], remote);
+				 GameObject missileObject = (GameObject)Instantiate(misPrefab, missilePos.position, missilePos.rotation);
+				 if (missileObject) {			  			
+					 Missile missile = (Missile)missileObject.GetComponent(typeof(Missile));
+					 missile.SetData(attacker, attacker, defenderArray[i], damageArray[i], remote);
 					 // Missiles to several targets are spaced 10 ms apart instead of all spawning
 					 // at once.
 					 yield return new WaitForSeconds(0.010f); // add shoot procedure
@@ -467,15 +467,15 @@ public class AnimatedCharacter : generic_char
 	  } else {
 
 	   for (int i = 0; i < defenderArray.Length; i++)
-     if (defenderArray[i]) defenderArray[i].Hit(damageArray[i], a, a, remote);
+     if (defenderArray[i]) defenderArray[i].Hit(damageArray[i], attacker, attacker, remote);
 	  }
 
   }
 
   // The wait lasts the rest of animAttack's length after the hit point, whichever attack clip was
   // played.
-  float tmpDelay = bones.animation[animAttack].length - attackHitDelay;
-  yield return new WaitForSeconds(tmpDelay);
+  float afterHitTime = bones.animation[animAttack].length - attackHitDelay;
+  yield return new WaitForSeconds(afterHitTime);
  	// A unit whose state left attack during the wait is left as it is, not forced back to idle.
  	if (state != BodyState.attack) yield break;
 
@@ -483,10 +483,10 @@ public class AnimatedCharacter : generic_char
   
 	}
 	
- public override IEnumerator Attack (Unit a, Unit t, float d, bool healing, bool remote) {	
+ public override IEnumerator Attack (Unit attacker, Unit target, float damage, bool healing, bool remote) {	
 	 if (state == BodyState.attack || state == BodyState.dead) yield break;
 
-	 targetPos = t.transform.position;
+	 targetPos = target.transform.position;
   GameObject misPrefab = missilePrefab;
   if (healing && missileHealingPrefab) misPrefab = missileHealingPrefab;
 	 	 
@@ -502,14 +502,14 @@ public class AnimatedCharacter : generic_char
    }
 
    if (misPrefab) {	  
-		  GameObject mis = (GameObject)Instantiate(misPrefab, missilePos.position, missilePos.rotation);
-    if (mis) {
-		    Missile miss = (Missile)mis.GetComponent(typeof(Missile));
-		    miss.SetData(a, a, t, d, remote);
+		  GameObject missileObject = (GameObject)Instantiate(misPrefab, missilePos.position, missilePos.rotation);
+    if (missileObject) {
+		    Missile missile = (Missile)missileObject.GetComponent(typeof(Missile));
+		    missile.SetData(attacker, attacker, target, damage, remote);
 		   }
    }
    else {	      
-     t.Hit(d, a, a, remote); // damage immediately
+     target.Hit(damage, attacker, attacker, remote); // damage immediately
 	   }
    
    yield break; // skip animation in debug mode
@@ -522,7 +522,7 @@ public class AnimatedCharacter : generic_char
   yield return new WaitForSeconds(attackHitDelay);
  	 if (state != BodyState.attack) yield break; // unit was interrupted during attack
 
-	 if (t && a) {
+	 if (target && attacker) {
 	 
    if (!soundAtStartAtack) PlayAttackSound();
 	  if (gunFire) {
@@ -532,19 +532,19 @@ public class AnimatedCharacter : generic_char
    
    if (misPrefab) {
 	  		 
-		  GameObject mis = (GameObject)Instantiate(misPrefab, missilePos.position, missilePos.rotation);
-			 if (mis) {			  			
-				 Missile miss = (Missile)mis.GetComponent(typeof(Missile));
-				 miss.SetData(a, a, t, d, remote);
+		  GameObject missileObject = (GameObject)Instantiate(misPrefab, missilePos.position, missilePos.rotation);
+			 if (missileObject) {			  			
+				 Missile missile = (Missile)missileObject.GetComponent(typeof(Missile));
+				 missile.SetData(attacker, attacker, target, damage, remote);
 			 }
 	  } else {	      
-      t.Hit(d, a, a, remote); // damage immediately
+      target.Hit(damage, attacker, attacker, remote); // damage immediately
 	  }
 
   }
   
-  float tmpDelay = bones.animation[animAttack].length - attackHitDelay; // play hit animation till end
-  yield return new WaitForSeconds(tmpDelay);
+  float afterHitTime = bones.animation[animAttack].length - attackHitDelay; // play hit animation till end
+  yield return new WaitForSeconds(afterHitTime);
  	if (state != BodyState.attack) yield break; 
 
 	ChangeState((int)BodyState.idle);

@@ -30,8 +30,8 @@ public abstract class generic_char : MonoBehaviour
 	public abstract void TurnTo(Vector3 pos);
 	public abstract IEnumerator TurnToDirection(Vector3 dir);
 
-	public abstract IEnumerator Attack(Unit a, Unit t, float d, bool healing, bool remote);
-	public abstract IEnumerator Attack(Unit a, Unit[] defenders, float[] damages, bool healing, bool remote);
+	public abstract IEnumerator Attack(Unit attacker, Unit target, float damage, bool healing, bool remote);
+	public abstract IEnumerator Attack(Unit attacker, Unit[] defenders, float[] damages, bool healing, bool remote);
 	public abstract float GetAttackTime();
 	public abstract float GetMissileTime(float dist);
 	public abstract void ChangeMissilePrefab(GameObject missilePrefab, eSoundFX fireSound);
