@@ -32,30 +32,30 @@ public class UnitManager : MonoBehaviour
 	/// </summary>
 	public static bool SetImmuneToMagicOfGroupId (int missionId, bool immuneToMagic)
 	{
-		var	ret = false;
+		var	changed = false;
 		
 		foreach (Unit u in units) {
 			if (u && u.IsAlive() && u.missionID == missionId && u.immuneToMagic != immuneToMagic) {
-				ret = true;
+				changed = true;
 				u.immuneToMagic = immuneToMagic;
 			}
 		}
 		
-		return ret;
+		return changed;
 	}
 
 	public static bool SetAIsettingToGroupId (int missionId, eAIType type)
 	{
-		var	ret = false;
+		var	changed = false;
 		
 		foreach (Unit u in units) {
 			if (u && u.IsAlive() && u.missionID == missionId && u.AIsetting != type) {
-				ret = true;
+				changed = true;
 				u.SetAIsetting (type);
 			}
 		}
 		
-		return ret;
+		return changed;
 	}
 
 	/// <summary>
@@ -545,8 +545,8 @@ public class UnitManager : MonoBehaviour
 		}
 
 		var	returnUnits = new Unit[count];
-		for (var u = 0; u < count; u++) {
-			returnUnits[u] = units[u];
+		for (var i = 0; i < count; i++) {
+			returnUnits[i] = units[i];
 		}
 		
 		return returnUnits;
@@ -616,8 +616,8 @@ public class UnitManager : MonoBehaviour
 		}
 
 		var	returnPos = new Vector3[count];
-		for (var u = 0; u < count; u++) {
-			returnPos[u] = positions[u];
+		for (var i = 0; i < count; i++) {
+			returnPos[i] = positions[i];
 		}	
 		
 		return returnPos;
@@ -625,24 +625,24 @@ public class UnitManager : MonoBehaviour
 
 	public static Unit FindNearestUnitForCivil (Vector3 pos, eParty party)
 	{
-		Unit	un = null;
-		var	d = -1;
+		Unit	nearest = null;
+		var	nearestDist = -1;
 		
 		foreach (Unit u in UnitManager.units) {
-			// Takes the nearest hostile unit by tile distance. d = -1 marks that none has been
+			// Takes the nearest hostile unit by tile distance. nearestDist = -1 marks that none has been
 			// found yet.
 			if (u == null || !u.IsObstacle() || !Party.AreEnemies ((int)party, (int)u.party)) {
 				continue;
 			}
 				
 			var	dist = Map.Distance (pos, u.GetPos());
-			if (d == -1 || d > dist) {
-				un = u;
-				d = dist;
+			if (nearestDist == -1 || nearestDist > dist) {
+				nearest = u;
+				nearestDist = dist;
 			}
 		}
 
-		return un;
+		return nearest;
 	}
 
 	/// <summary>
@@ -702,8 +702,8 @@ public class UnitManager : MonoBehaviour
 		}
 
 		var	returnUnits = new Unit[count];
-		for (var u = 0; u < count; u++) {
-			returnUnits[u] = units[u];
+		for (var i = 0; i < count; i++) {
+			returnUnits[i] = units[i];
 		}
 		
 		return returnUnits;
@@ -730,8 +730,8 @@ public class UnitManager : MonoBehaviour
 		}
 
 		var	returnUnits = new Unit[count];
-		for (var u = 0; u < count; u++) {
-			returnUnits[u] = units[u];
+		for (var i = 0; i < count; i++) {
+			returnUnits[i] = units[i];
 		}
 		
 		return returnUnits;
@@ -758,8 +758,8 @@ public class UnitManager : MonoBehaviour
 		}
 
 		var	returnUnits = new Unit[count];
-		for (var u = 0; u < count; u++) {
-			returnUnits[u] = units[u];
+		for (var i = 0; i < count; i++) {
+			returnUnits[i] = units[i];
 		}
 		
 		return returnUnits;
@@ -899,8 +899,8 @@ public class UnitManager : MonoBehaviour
 		}
 
 		var	returnUnits = new Unit[count];
-		for (var u = 0; u < count; u++) {
-			returnUnits[u] = units[u];
+		for (var i = 0; i < count; i++) {
+			returnUnits[i] = units[i];
 		}
 		
 		return returnUnits;
