@@ -38,9 +38,9 @@ public class TeamColorManager : MonoBehaviour
 			// Loads the prefab from Resources, keeps it across scene loads and caches its
 			// component; the flag textures are loaded once and survive ClearAllMembers because
 			// texture stays non-null.
-			GameObject tcmgo = Object.Instantiate(Resources.Load("_PARAMETERS/TeamColorManager") as GameObject) as GameObject;
-			Object.DontDestroyOnLoad(tcmgo);
-			instance = tcmgo.GetComponent(typeof(TeamColorManager)) as TeamColorManager;
+			GameObject managerObject = Object.Instantiate(Resources.Load("_PARAMETERS/TeamColorManager") as GameObject) as GameObject;
+			Object.DontDestroyOnLoad(managerObject);
+			instance = managerObject.GetComponent(typeof(TeamColorManager)) as TeamColorManager;
 			if (texture == null) {
 				texture = new Texture[instance.maxTextureNum];
 				for (int i = 0; i < instance.maxTextureNum; i++) {
@@ -96,9 +96,9 @@ public class TeamColorManager : MonoBehaviour
 		if (instance == null) {
 			Init();
 		}
-		foreach (FlagSetup i in instance.flagSetup) {
-			if (i.team == team) {
-				return i;
+		foreach (FlagSetup setup in instance.flagSetup) {
+			if (setup.team == team) {
+				return setup;
 			}
 		}
 		return null;
@@ -239,22 +239,22 @@ public class TeamColorManager : MonoBehaviour
 		if (s.Length < 5) {
 			return;
 		}
-		int n = int.Parse(s[0]);
+		int raceCount = int.Parse(s[0]);
 		// Reads only as many races as both the stored count and raceIndex allow, so a save with
 		// more or fewer races still loads.
-		for (int i = 0; i < n && i < raceIndex.Length; i++) {
+		for (int i = 0; i < raceCount && i < raceIndex.Length; i++) {
 			// In version 0 only player was supported.
 			if (version == 0 && raceIndex[i] != eTeam.humanPlayer) {
 				continue;
 			}
-			FlagSetup fs2 = instance.flagSetup[(int)raceIndex[i]];
+			FlagSetup setup = instance.flagSetup[(int)raceIndex[i]];
 			// Each race takes four fields after the count: race 0 uses parts 1 to 4, race 2 uses
 			// parts 9 to 12.
 			int j = 1 + i * 4;
-			fs2.color1 = String2Color(s[j]);
-			fs2.color2 = String2Color(s[j + 1]);
-			fs2.color3 = String2Color(s[j + 2]);
-			fs2.textureNum = int.Parse(s[j + 3]);
+			setup.color1 = String2Color(s[j]);
+			setup.color2 = String2Color(s[j + 1]);
+			setup.color3 = String2Color(s[j + 2]);
+			setup.textureNum = int.Parse(s[j + 3]);
 		}
 	}
 
@@ -263,7 +263,6 @@ public class TeamColorManager : MonoBehaviour
 	/// </summary>
 	public static string Color2String(Color c)
 	{
-		string s = string.Empty;
 		// Each channel is scaled to 0..99 and truncated, e.g. r=1, g=0.5, b=0 gives 99 + 4900 + 0
 		// = 4999; values outside 0..1 would spill into the next channel.
 		int r = (int)(c.r * 99);
@@ -286,7 +285,7 @@ public class TeamColorManager : MonoBehaviour
 		float r = n % 100;
 		float g = ((n / 100) % 100);
 		float b = ((n / 10000) % 100);
-		return new Color(((float)r) / 99, ((float)g) / 99, ((float)b) / 99);
+		return new Color(r / 99, g / 99, b / 99);
 	}
 
 }
