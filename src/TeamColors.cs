@@ -9,7 +9,7 @@ public class TeamColors : MonoBehaviour
 	public eMat type = eMat.flag;
 	Team team;
 	eParty party = eParty.player;
-	static TeamColors[] ar = null;
+	static TeamColors[] registered = null;
 
 	/// Start is called on the frame when a script is enabled just before
 	/// any of the Update methods is called the first time.
@@ -49,15 +49,15 @@ public class TeamColors : MonoBehaviour
 
 	static public void Add(TeamColors tc)
 	{
-		if (ar == null) {
+		if (registered == null) {
 			// Fixed capacity of 1024; once full, further objects are silently not registered and
 			// UpdateColors skips them.
-			ar = new TeamColors[1024];
+			registered = new TeamColors[1024];
 		}
-		for (int i = 0; i < ar.Length; i++) {
+		for (int i = 0; i < registered.Length; i++) {
 			// Destroyed entries compare as false in Unity, so their slots are reused.
-			if (!ar[i]) {
-				ar[i] = tc;
+			if (!registered[i]) {
+				registered[i] = tc;
 				break;
 			}
 		}
@@ -65,10 +65,10 @@ public class TeamColors : MonoBehaviour
 
 	static public void UpdateColors()
 	{
-		// Throws if called before any TeamColors has been added, because ar is still null.
-		foreach (TeamColors i in ar) {
-			if (i) {
-				i.UpdateColorsLocal();
+		// Throws if called before any TeamColors has been added, because registered is still null.
+		foreach (TeamColors tc in registered) {
+			if (tc) {
+				tc.UpdateColorsLocal();
 			}
 		}
 	}
