@@ -77,7 +77,7 @@ public class Party : MonoBehaviour
 	{
 		if (!IsNetPlayer(p))
 		{
-			return (eParty)p;
+			return p;
 		}
 		if (!MultiplayerGame.instance || MultiplayerGame.instance.GetLocalPlayer() == null)
 		{
@@ -99,7 +99,7 @@ public class Party : MonoBehaviour
     {
         // Offline only eParty.player counts; in multiplayer every network party counts, local or
         // not.
-        return ((!((bool) MultiplayerGame.instance))
+        return ((!MultiplayerGame.instance)
             ? ((p != eParty.player)
                ? false : true)
             : ((!IsNetPlayer(p))
@@ -115,11 +115,11 @@ public class Party : MonoBehaviour
     {
         // In multiplayer this compares against the local player's own party, so allies return
         // false.
-        return ((!((bool) MultiplayerGame.instance))
+        return ((!MultiplayerGame.instance)
             ? ((p != eParty.player)
                ? false : true)
             : ((p !=
-                ((MultiplayerPlayer) MultiplayerGame.instance.GetLocalPlayer()
+                (MultiplayerGame.instance.GetLocalPlayer()
                     ).
                 party)
                ? false : true));
@@ -130,9 +130,9 @@ public class Party : MonoBehaviour
     }
     public static eParty GetLocalPlayerParty()
     {
-        return ((!((bool) MultiplayerGame.instance))
+        return ((!MultiplayerGame.instance)
             ? eParty.player
-            : ((MultiplayerPlayer) MultiplayerGame.instance.GetLocalPlayer())
+            : (MultiplayerGame.instance.GetLocalPlayer())
             .party);
     }
 
@@ -160,23 +160,22 @@ public class Party : MonoBehaviour
     {
         // In multiplayer this is true for the local party itself and for every party that is not
         // its enemy.
-        return ((!((bool) MultiplayerGame.instance))
+        return ((!MultiplayerGame.instance)
             ? ((p != eParty.friend)
                ? false : true)
             : ((!((p !=
-                   ((MultiplayerPlayer)
-                       MultiplayerGame.instance.GetLocalPlayer()).party)
-                  && !((bool) MultiplayerGame.instance.ArePartiesEnemies(((MultiplayerPlayer) (MultiplayerGame.instance.GetLocalPlayer())).party,
+                       MultiplayerGame.instance.GetLocalPlayer().party)
+                  && !(MultiplayerGame.instance.ArePartiesEnemies(MultiplayerGame.instance.GetLocalPlayer().party,
                                       p)))) ? false : true));
     }
 
     public static eParty[] GetFriendsOfLocalPlayerParty()
     {
-        if ((bool) MultiplayerGame.instance)
+        if (MultiplayerGame.instance)
         {
-            System.Collections.Generic.List<eParty> l = new System.Collections.Generic.List<eParty>();
+            System.Collections.Generic.List<eParty> friends = new System.Collections.Generic.List<eParty>();
             eParty party =
-                ((MultiplayerPlayer) MultiplayerGame.instance.GetLocalPlayer())
+                (MultiplayerGame.instance.GetLocalPlayer())
                     .party;
             for (int i = 0;
                  i < MultiplayerGame.instance.GetPlayers().Count;
@@ -189,14 +188,14 @@ public class Party : MonoBehaviour
 				// Skips the local player; every non-enemy party goes into the list, however many
 				// there are.
 				if (!(MultiplayerGame.instance.GetPlayers()[i] ==
-                        ((MultiplayerGame) MultiplayerGame.instance).
+                        MultiplayerGame.instance.
                         GetLocalPlayer()) &&
-                    !((bool)MultiplayerGame.instance.ArePartiesEnemies(party,
+                    !(MultiplayerGame.instance.ArePartiesEnemies(party,
                                        MultiplayerGame.instance.GetPlayers()[
                                            i].party)))
-                    l.Add(MultiplayerGame.instance.GetPlayers()[i].party);
+                    friends.Add(MultiplayerGame.instance.GetPlayers()[i].party);
             }
-            return (eParty[]) l.ToArray();
+            return friends.ToArray();
         }
         else
         {
@@ -212,19 +211,19 @@ public class Party : MonoBehaviour
     }
     public static bool IsEnemyOfLocalPlayerParty(eParty p)
     {
-        return ((!((bool) MultiplayerGame.instance))
+        return ((!MultiplayerGame.instance)
             ? ((p != eParty.enemy)
                ? false : true)
-            : ((!((bool)MultiplayerGame.instance.ArePartiesEnemies(((MultiplayerPlayer)(MultiplayerGame.instance.GetLocalPlayer())).
+            : ((!(MultiplayerGame.instance.ArePartiesEnemies(MultiplayerGame.instance.GetLocalPlayer().
                                        party, p))) ? false : true));
     }
 
     public static eParty GetEnemyOfLocalPlayerParty()
     {
-        if ((bool) MultiplayerGame.instance)
+        if (MultiplayerGame.instance)
         {
             eParty party =
-                ((MultiplayerPlayer) MultiplayerGame.instance.GetLocalPlayer())
+                (MultiplayerGame.instance.GetLocalPlayer())
                     .party;
             for (int i = 0;
                  i < MultiplayerGame.instance.GetPlayers().Count;
@@ -236,7 +235,7 @@ public class Party : MonoBehaviour
 				}
 				// Returns the first enemy party in player order, or eParty.enemy when none is
 				// found.
-				if ((bool)MultiplayerGame.instance.ArePartiesEnemies(party, MultiplayerGame.instance.GetPlayers()[i].party))
+				if (MultiplayerGame.instance.ArePartiesEnemies(party, MultiplayerGame.instance.GetPlayers()[i].party))
 				{
 				    return MultiplayerGame.instance.GetPlayers()[i].party;
 				}
@@ -251,11 +250,11 @@ public class Party : MonoBehaviour
 
     public static eParty[] GetEnemiesOfLocalPlayerParty()
     {
-        if ((bool) MultiplayerGame.instance)
+        if (MultiplayerGame.instance)
         {
-            System.Collections.Generic.List<eParty> l = new System.Collections.Generic.List<eParty>();
+            System.Collections.Generic.List<eParty> enemies = new System.Collections.Generic.List<eParty>();
             eParty party =
-                ((MultiplayerPlayer) MultiplayerGame.instance.GetLocalPlayer())
+                (MultiplayerGame.instance.GetLocalPlayer())
                     .party;
             for (int i = 0;
                  i < MultiplayerGame.instance.GetPlayers().Count;
@@ -265,12 +264,12 @@ public class Party : MonoBehaviour
 				{
 				    continue;
 				}
-				if ((bool) MultiplayerGame.instance.ArePartiesEnemies(party, MultiplayerGame.instance.GetPlayers()[i].party))
+				if (MultiplayerGame.instance.ArePartiesEnemies(party, MultiplayerGame.instance.GetPlayers()[i].party))
 				{
-				    l.Add(MultiplayerGame.instance.GetPlayers()[i].party);
+				    enemies.Add(MultiplayerGame.instance.GetPlayers()[i].party);
 				}
             }
-            return (eParty[]) l.ToArray();
+            return enemies.ToArray();
         }
         else
         {
@@ -291,7 +290,7 @@ public class Party : MonoBehaviour
             return false;
         }
         // Compares as ints, so the result depends only on the numeric party value.
-        for (int i = 0; ((i) < ((Array) (parties)).Length); ++i)
+        for (int i = 0; ((i) < parties.Length); ++i)
         {
             if ((int) p == (int) parties[i])
             {
@@ -309,7 +308,7 @@ public class Party : MonoBehaviour
             // A party is never its own enemy; with no game running, network parties are never
             // enemies.
             return ((a != b)
-                ? ((bool) MultiplayerGame.instance &&
+                ? (MultiplayerGame.instance &&
                    MultiplayerGame.instance.ArePartiesEnemies((eParty)a, (eParty)b))
                 : false);
         }
@@ -335,17 +334,17 @@ public class Party : MonoBehaviour
         {
             // Loaded once and kept for all later calls; the index equals the numeric party after
             // network parties are mapped to UI parties.
-            Party.mat = ((Material[]) (new Material[5]));
+            Party.mat = new Material[5];
             Party.mat[(0)] =
-                ((Material) (Resources.Load("Party/hexPlayer") as Material));
+                Resources.Load("Party/hexPlayer") as Material;
             Party.mat[(1)] =
-                ((Material) (Resources.Load("Party/hexEnemy") as Material));
+                Resources.Load("Party/hexEnemy") as Material;
             Party.mat[(2)] =
-                ((Material) (Resources.Load("Party/hexNeutral") as Material));
+                Resources.Load("Party/hexNeutral") as Material;
             Party.mat[(3)] =
-                ((Material) (Resources.Load("Party/hexFriend") as Material));
+                Resources.Load("Party/hexFriend") as Material;
             Party.mat[(4)] =
-                ((Material) (Resources.Load("Party/hexRage") as Material));
+                Resources.Load("Party/hexRage") as Material;
         }
         if ((Party.IsNetPlayer(p)))
         {
