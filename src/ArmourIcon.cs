@@ -36,7 +36,7 @@ public class ArmourIcon : MonoBehaviour
         {
             iconObject = iconObjects[i];
             // Destroyed objects compare as false, so already removed icons are skipped.
-            if ((bool)iconObject)
+            if (iconObject)
                 UnityEngine.Object.Destroy(iconObject);
         }
         a = null;

@@ -56,7 +56,7 @@ public class SetupUnits : MonoBehaviour
             else
             {
 				//search a bit more
-				foreach (Transform t2 in t as Transform) 
+				foreach (Transform t2 in t) 
 				{
 					if ((Unit)t2.GetComponent(typeof(Unit)))
 					{
@@ -66,7 +66,7 @@ public class SetupUnits : MonoBehaviour
 					else
 					{
 						//search a bit more
-						foreach (Transform t3 in t2 as Transform) 
+						foreach (Transform t3 in t2) 
 						{
 							if ((Unit)t3.GetComponent(typeof(Unit)))
 							{
