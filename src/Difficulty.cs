@@ -5,9 +5,9 @@ public class Difficulty : MonoBehaviour {
 	public bool requireExactDif;
 	public eDifficulty dif = eDifficulty.medium;
 	public void Start () {
-		var d = Player.GetDifficulty();
+		var difficulty = Player.GetDifficulty();
 		// Removes the object below the required difficulty or, with requireExactDif, at any other
 		// difficulty.
-		if (d<(int)dif || (requireExactDif && (int)dif!=d)) Destroy(gameObject);
+		if (difficulty<(int)dif || (requireExactDif && (int)dif!=difficulty)) Destroy(gameObject);
 	}
 }
