@@ -786,33 +786,33 @@ public class Unit : MonoBehaviour
 		if (IsFlying())
 		{
 			var finalMoveVertexIdx= -1;
-			var mpIdx = 0;
-			var mr = MoveRange();
+			var vertexIdx = 0;
+			var movePoints = MoveRange();
 			foreach (var vertex in path)
 			{
 				if (UnitManager.GetUnitAt(vertex))
 				{
-					mr = 0;
+					movePoints = 0;
 					break;
 				}
 
-				mr -= Map.GetMoveCost(vertex, type);
+				movePoints -= Map.GetMoveCost(vertex, type);
 
-				if (mr<0) break;
+				if (movePoints<0) break;
 
-				if (UnitManager.IsEnemyArmedUnitAround(this, vertex, party)) mr = -100;
+				if (UnitManager.IsEnemyArmedUnitAround(this, vertex, party)) movePoints = -100;
 
 				if ( Map.Get(vertex)!=eMapObject.noMove && Map.Get(vertex)!=eMapObject.water)
-					finalMoveVertexIdx = mpIdx;
+					finalMoveVertexIdx = vertexIdx;
 
-				mpIdx++;
+				vertexIdx++;
 			}
 
-			var tmpPath = path;
+			var fullPath = path;
 			// If no hex qualifies the index stays -1 and the path becomes empty, so the unit does
 			// not move.
 			path = new Vector3[finalMoveVertexIdx+1];
-			for (var i=0;i<finalMoveVertexIdx+1; i++) path[i] = tmpPath[i];	//remove unnecessary moves
+			for (var i=0;i<finalMoveVertexIdx+1; i++) path[i] = fullPath[i];	//remove unnecessary moves
 		}
 
 		foreach (var vertex in path)
@@ -1428,9 +1428,9 @@ public class Unit : MonoBehaviour
 				{
 					// Absorbing scrolls reduce damage before armour; a scroll whose charge reaches
 					// zero ends right away.
-					var a = scroll.AbsorbDamage((int) damage);
+					var remaining = scroll.AbsorbDamage((int) damage);
 					if (scroll.GetParam1()<=0) scroll.End(false);
-					damage = a; 
+					damage = remaining; 
 				}
 		
 		var final = GetTakenDamage(damage, attacker);
@@ -1775,18 +1775,18 @@ public class Unit : MonoBehaviour
 	
 	public virtual string GetScrollsSave(){
 		var s = "";
-		var count=0;
+		var savedCount=0;
 		int i;
 		if (scrolls == null) return "0";
 		// Each active scroll is saved as "id;turns_party_param1;"; "0" means none, and
 		// LoadScrollsFromSave finds fewer than two parts there and skips it.
 		foreach (Scroll sc in scrolls) if (sc && sc.GetTurns()>0)
 		{
-			count++;
+			savedCount++;
 			i = (int) sc.GetID();
 			s+=		i+";"+sc.GetTurns()+"_"+(int) sc.GetCreatedAtRoundOfParty() +"_"+sc.GetParam1()+";";
 		}
-		return count<1? "0" : s;
+		return savedCount<1? "0" : s;
 	}
 	
 	public virtual void LoadScrollsFromSave(string s){
@@ -1801,14 +1801,14 @@ public class Unit : MonoBehaviour
 			var id = int.Parse(p[i]);
 			var dur=0; 
 			var par1=0;
-			eParty party = eParty.player;
+			eParty roundOfParty = eParty.player;
 			var vals = p[i+1].Split('_');
 			
 			dur=int.Parse(vals[0]);
-			if (vals.Length>=2) party = (eParty) int.Parse(vals[1]);
+			if (vals.Length>=2) roundOfParty = (eParty) int.Parse(vals[1]);
 			if (vals.Length>=3) par1  = int.Parse(vals[2]);
 			
-			AddScroll(id, dur, par1, party, true, false);
+			AddScroll(id, dur, par1, roundOfParty, true, false);
 		}
 	}
 	
@@ -1825,13 +1825,13 @@ public class Unit : MonoBehaviour
 	
 	public virtual void RemoveScrollsByType(eBuffType removeType){
 		if (scrolls == null) return;
-		var count = scrolls.Length;
-		foreach (Scroll sc in scrolls) if (sc!=null && ScrollsParam.Get(sc.GetID()).type == removeType) count--;
+		var keptCount = scrolls.Length;
+		foreach (Scroll sc in scrolls) if (sc!=null && ScrollsParam.Get(sc.GetID()).type == removeType) keptCount--;
 
 		var oldScrolls = scrolls;
 		// The array is rebuilt to exactly the kept scrolls; null slots are dropped, and removed
 		// scrolls end with true.
-		scrolls = new Scroll[count];
+		scrolls = new Scroll[keptCount];
 		var j=0;
 		foreach (Scroll sc in oldScrolls) if (sc!=null && ScrollsParam.Get(sc.GetID()).type == removeType) sc.End(true);
 		else { scrolls[j]=sc; j++;}
