@@ -335,15 +335,15 @@ public class Party : MonoBehaviour
             // Loaded once and kept for all later calls; the index equals the numeric party after
             // network parties are mapped to UI parties.
             Party.mat = new Material[5];
-            Party.mat[(0)] =
+            Party.mat[(int)eParty.player] =
                 Resources.Load("Party/hexPlayer") as Material;
-            Party.mat[(1)] =
+            Party.mat[(int)eParty.enemy] =
                 Resources.Load("Party/hexEnemy") as Material;
-            Party.mat[(2)] =
+            Party.mat[(int)eParty.neutral] =
                 Resources.Load("Party/hexNeutral") as Material;
-            Party.mat[(3)] =
+            Party.mat[(int)eParty.friend] =
                 Resources.Load("Party/hexFriend") as Material;
-            Party.mat[(4)] =
+            Party.mat[(int)eParty.rage] =
                 Resources.Load("Party/hexRage") as Material;
         }
         if ((Party.IsNetPlayer(p)))
@@ -371,7 +371,7 @@ public class Party : MonoBehaviour
             level = 5;
         }
         // A hero of party 0 uses slot 5 in each colour table.
-        if (hero && p == 0)
+        if (hero && p == (int)eParty.player)
         {
             p = 5;
         }
@@ -390,7 +390,7 @@ public class Party : MonoBehaviour
         {
             p = (int) Party.GetNetPlayerPartyForUI((eParty)p);
         }
-        if (hero && p == 0)
+        if (hero && p == (int)eParty.player)
         {
             p = 5;
         }
@@ -404,7 +404,7 @@ public class Party : MonoBehaviour
         {
             p = (int) Party.GetNetPlayerPartyForUI((eParty)p);
         }
-        if (hero && p == 0)
+        if (hero && p == (int)eParty.player)
         {
             p = 5;
         }
@@ -417,7 +417,7 @@ public class Party : MonoBehaviour
         {
             p = (int) Party.GetNetPlayerPartyForUI((eParty)p);
         }
-        if (hero && p == 0)
+        if (hero && p == (int)eParty.player)
         {
             p = 5;
         }
