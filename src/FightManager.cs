@@ -1059,7 +1059,7 @@ public class FightManager : MonoBehaviour
         arrowAttack.SetActive(true);
         arrowAttack.transform.position = target.transform.position;
         float damage = selected.GetUnitDamage(target);
-        float h = target.GetHeigthMul (selected);
+        float heightMul = target.GetHeightMul (selected);
         // Only moving cavalry or unicorns use the path-based charge; a standing attack (path null)
         // asks the unit for its charge multiplier instead.
         float chargeMul = path != null && (selected.type == eUnitType.calvary || selected.type == eUnitType.unicorn) ? CalculateChargeMulFromPath() : selected.GetChargeMul (target);
@@ -1070,15 +1070,15 @@ public class FightManager : MonoBehaviour
         float pikemanMul = selected.GetPikemanMul(target);
         string info = Trl.Get("tFightResult");
         if (defenceMul < 1) info += "\n" + Trl.Get("tShieldBonus") + ": -" + Mathf.Round((1 - defenceMul)*100) + "%";
-        if (h > 1) info += "\n" + Trl.Get("tHeigthBonus") + ": +" + Mathf.Round((h - 1)*100) + "%";
-        if (h < 1) info += "\n" + Trl.Get("tHeigthBonus") + ": " + Mathf.Round((h - 1)*100) + "%";
+        if (heightMul > 1) info += "\n" + Trl.Get("tHeigthBonus") + ": +" + Mathf.Round((heightMul - 1)*100) + "%";
+        if (heightMul < 1) info += "\n" + Trl.Get("tHeigthBonus") + ": " + Mathf.Round((heightMul - 1)*100) + "%";
         if (chargeMul > 1) info += "\n" + Trl.Get("tChargeBonus") + ": +" + Mathf.Round((chargeMul - 1)*100) + "%";
         if (chargeMul < 1) info += "\n" + Trl.Get("tPikemanBonus") + ": -" + Mathf.Round((1 - chargeMul)*100) + "%";
         if (pikemanMul > 1) info += "\n" + Trl.Get("tPikemanBonus") + ": +" + Mathf.Round((pikemanMul - 1)*100) + "%";
         // The preview multiplies the base damage by every factor. For example 100 base × 0.8
         // shield × 1.2 height × 1 × 1 gives 96.
         damage *= defenceMul;
-        damage *= h;
+        damage *= heightMul;
         damage *= chargeMul;
         damage *= pikemanMul;
         float hpBefore = target.HP;

@@ -206,11 +206,11 @@ public class Unit : MonoBehaviour
 						go = (GameObject) Instantiate(unit.gameObject, transform.position, transform.rotation);
 						if ((Team)go.GetComponent(typeof(Team)) && team) ((Team)go.GetComponent(typeof(Team))).team = team.team;
 
-						var gu = (Unit)go.GetComponent(typeof(Unit));
-						gu.party = party;
-						gu.hidden = hidden;
-						gu.InitMultiUID( GetMultiUID() );
-						gu.createType = createType;
+						var replacement = (Unit)go.GetComponent(typeof(Unit));
+						replacement.party = party;
+						replacement.hidden = hidden;
+						replacement.InitMultiUID( GetMultiUID() );
+						replacement.createType = createType;
 
 						((Unit)go.GetComponent(typeof(Unit))).missionID = missionID;
 						((Unit)go.GetComponent(typeof(Unit))).viewRange = viewRange;
@@ -460,8 +460,8 @@ public class Unit : MonoBehaviour
 		
 		// A loaded unit already has its saved scrolls, so the start-up scroll adder is removed to
 		// avoid applying them again.
-		var ass = go.GetComponent(typeof(AddScrollOnStart)) as AddScrollOnStart;
-		if (ass!=null) Destroy(ass);
+		var addScrollOnStart = go.GetComponent(typeof(AddScrollOnStart)) as AddScrollOnStart;
+		if (addScrollOnStart!=null) Destroy(addScrollOnStart);
 	}
 
 	public virtual void CheckVisibility(){
@@ -786,33 +786,33 @@ public class Unit : MonoBehaviour
 		if (IsFlying())
 		{
 			var finalMoveVertexIdx= -1;
-			var mpIdx = 0;
-			var mr = MoveRange();
+			var vertexIdx = 0;
+			var movePoints = MoveRange();
 			foreach (var vertex in path)
 			{
 				if (UnitManager.GetUnitAt(vertex))
 				{
-					mr = 0;
+					movePoints = 0;
 					break;
 				}
 
-				mr -= Map.GetMoveCost(vertex, type);
+				movePoints -= Map.GetMoveCost(vertex, type);
 
-				if (mr<0) break;
+				if (movePoints<0) break;
 
-				if (UnitManager.IsEnemyArmedUnitAround(this, vertex, party)) mr = -100;
+				if (UnitManager.IsEnemyArmedUnitAround(this, vertex, party)) movePoints = -100;
 
 				if ( Map.Get(vertex)!=eMapObject.noMove && Map.Get(vertex)!=eMapObject.water)
-					finalMoveVertexIdx = mpIdx;
+					finalMoveVertexIdx = vertexIdx;
 
-				mpIdx++;
+				vertexIdx++;
 			}
 
-			var tmpPath = path;
+			var fullPath = path;
 			// If no hex qualifies the index stays -1 and the path becomes empty, so the unit does
 			// not move.
 			path = new Vector3[finalMoveVertexIdx+1];
-			for (var i=0;i<finalMoveVertexIdx+1; i++) path[i] = tmpPath[i];	//remove unnecessary moves
+			for (var i=0;i<finalMoveVertexIdx+1; i++) path[i] = fullPath[i];	//remove unnecessary moves
 		}
 
 		foreach (var vertex in path)
@@ -1078,7 +1078,7 @@ public class Unit : MonoBehaviour
 		dir.y = 0;
 		dir = Vector3.Normalize(dir);
 		
-		var i=0;
+		var heal=0;
 	
 		if (attackScroll==eScroll.transferHealth)
 		{
@@ -1088,13 +1088,13 @@ public class Unit : MonoBehaviour
 			elapsedHP = Mathf.Max(elapsedHP, 0);
 			
 			var recHeal = u.GetMaxHeal();
-			i = (int) Mathf.Min(elapsedHP, recHeal);
+			heal = (int) Mathf.Min(elapsedHP, recHeal);
 			
-			HP = HP-i;
+			HP = HP-heal;
 		} 
-		else i = (int) GetHeal();
+		else heal = (int) GetHeal();
 
-		u.Heal(i, remote);
+		u.Heal(heal, remote);
 
 		if (!remote)
 		if (attackScroll != eScroll.none && attackScrollParam.IsPositiveOrNeutral())
@@ -1113,7 +1113,7 @@ public class Unit : MonoBehaviour
 			}
 
 
-		for (i=0; i<count; i++)
+		for (var i=0; i<count; i++)
 		{
 			if (breakHealingOther) break;
 			if (soldier[i])
@@ -1290,10 +1290,10 @@ public class Unit : MonoBehaviour
 	}
 	
 	public virtual float GetScrollsArmor(){
-		var armor=0;
+		var scrollArmor=0;
 		if (scrolls!=null)
-			foreach (Scroll scroll in scrolls) if (scroll) armor += scroll.AddArmor();
-		return armor;
+			foreach (Scroll scroll in scrolls) if (scroll) scrollArmor += scroll.AddArmor();
+		return scrollArmor;
 	}
 
 	public virtual float GetArmorMul(Unit u){	//armor buffs are +40% etc
@@ -1326,7 +1326,7 @@ public class Unit : MonoBehaviour
 		return (1-shieldReal*0.01f)*(1 - Map.GetArmor(pos)*0.01f);		//100 armor is full immunity
 	}
 	
-	public virtual float GetHeigthMul(Unit attacker){
+	public virtual float GetHeightMul(Unit attacker){
 		// Melee ignores height; ranged damage changes by 5% per height unit, clamped to 0.5 to 1.5
 		// times.
 		if (attacker.attackRange == 1) return 1;
@@ -1355,7 +1355,7 @@ public class Unit : MonoBehaviour
 		if (attacker.attackRange>1)
 		{
 			damage *= GetShieldMul(attacker);
-			damage *= GetHeigthMul(attacker);
+			damage *= GetHeightMul(attacker);
 		}
 		else damage *= GetArmorMul(attacker);
 		
@@ -1428,9 +1428,9 @@ public class Unit : MonoBehaviour
 				{
 					// Absorbing scrolls reduce damage before armour; a scroll whose charge reaches
 					// zero ends right away.
-					var a = scroll.AbsorbDamage((int) damage);
+					var remaining = scroll.AbsorbDamage((int) damage);
 					if (scroll.GetParam1()<=0) scroll.End(false);
-					damage = a; 
+					damage = remaining; 
 				}
 		
 		var final = GetTakenDamage(damage, attacker);
@@ -1484,11 +1484,9 @@ public class Unit : MonoBehaviour
 	
 	public virtual void ResolveDeath(Unit attacker, bool playSound)
 	{
-		var unit = this;
-		
 		if ( HP<1 ){
 			FightManager.ClearHexAttackNearUnit(this);						//cannot be ownAttacked after unit is dead
-			StartCoroutine( unit.OnDeath() );
+			StartCoroutine( OnDeath() );
 			
 			// Unkillable units stop at one HP and turn neutral instead of dying; OnDeath has
 			// already started and still runs.
@@ -1505,7 +1503,7 @@ public class Unit : MonoBehaviour
 			if (floatingIcon) Destroy(floatingIcon);
 			((MeshCollider) GetComponent(typeof(MeshCollider))).enabled = false;
 			UI_UnitsWindow.UpdateButtons();
-			unit.ClearScrolls();
+			ClearScrolls();
 			if (playSound) VoiceManager.PlayDelayed(this, eVO.dead, 0.6f);
 			EnemyInfoWindow.UpdateNow();
 			
@@ -1572,7 +1570,7 @@ public class Unit : MonoBehaviour
 					{
 						// Burn spreads to only the first non-neutral, animate unit in the adjacent
 						// ring, for four turns with the same strength.
-						u.AddScroll(209, 4, burnScroll.GetParam1());
+						u.AddScroll((int)eScroll.burn, 4, burnScroll.GetParam1());
 						break;
 					}
 		}
@@ -1777,18 +1775,18 @@ public class Unit : MonoBehaviour
 	
 	public virtual string GetScrollsSave(){
 		var s = "";
-		var count=0;
+		var savedCount=0;
 		int i;
 		if (scrolls == null) return "0";
 		// Each active scroll is saved as "id;turns_party_param1;"; "0" means none, and
 		// LoadScrollsFromSave finds fewer than two parts there and skips it.
 		foreach (Scroll sc in scrolls) if (sc && sc.GetTurns()>0)
 		{
-			count++;
+			savedCount++;
 			i = (int) sc.GetID();
 			s+=		i+";"+sc.GetTurns()+"_"+(int) sc.GetCreatedAtRoundOfParty() +"_"+sc.GetParam1()+";";
 		}
-		return count<1? "0" : s;
+		return savedCount<1? "0" : s;
 	}
 	
 	public virtual void LoadScrollsFromSave(string s){
@@ -1803,14 +1801,14 @@ public class Unit : MonoBehaviour
 			var id = int.Parse(p[i]);
 			var dur=0; 
 			var par1=0;
-			eParty party = eParty.player;
+			eParty roundOfParty = eParty.player;
 			var vals = p[i+1].Split('_');
 			
 			dur=int.Parse(vals[0]);
-			if (vals.Length>=2) party = (eParty) int.Parse(vals[1]);
+			if (vals.Length>=2) roundOfParty = (eParty) int.Parse(vals[1]);
 			if (vals.Length>=3) par1  = int.Parse(vals[2]);
 			
-			AddScroll(id, dur, par1, party, true, false);
+			AddScroll(id, dur, par1, roundOfParty, true, false);
 		}
 	}
 	
@@ -1827,13 +1825,13 @@ public class Unit : MonoBehaviour
 	
 	public virtual void RemoveScrollsByType(eBuffType removeType){
 		if (scrolls == null) return;
-		var count = scrolls.Length;
-		foreach (Scroll sc in scrolls) if (sc!=null && ScrollsParam.Get(sc.GetID()).type == removeType) count--;
+		var keptCount = scrolls.Length;
+		foreach (Scroll sc in scrolls) if (sc!=null && ScrollsParam.Get(sc.GetID()).type == removeType) keptCount--;
 
 		var oldScrolls = scrolls;
 		// The array is rebuilt to exactly the kept scrolls; null slots are dropped, and removed
 		// scrolls end with true.
-		scrolls = new Scroll[count];
+		scrolls = new Scroll[keptCount];
 		var j=0;
 		foreach (Scroll sc in oldScrolls) if (sc!=null && ScrollsParam.Get(sc.GetID()).type == removeType) sc.End(true);
 		else { scrolls[j]=sc; j++;}
