@@ -873,7 +873,7 @@ public class Player
 		return tutorialFinished > 0;
 	}
 
-	public static eUpgrade GetUnlockRaceUpgrace(eRace race)
+	public static eUpgrade GetUnlockRaceUpgrade(eRace race)
 	{
 		switch(race)
 		{
@@ -891,7 +891,7 @@ public class Player
 	{
 		Init();
 
-		eUpgrade upgrade = GetUnlockRaceUpgrace(race);
+		eUpgrade upgrade = GetUnlockRaceUpgrade(race);
 		return (upgrade != eUpgrade.none) ? HasUpgrade(upgrade) : true;
 	}
 	
@@ -899,7 +899,7 @@ public class Player
 	{
 		Init();
 
-		eUpgrade upgrade = GetUnlockRaceUpgrace(race);
+		eUpgrade upgrade = GetUnlockRaceUpgrade(race);
 		if(upgrade == eUpgrade.none)
 			return;
 
