@@ -131,7 +131,7 @@ public class Player
 		int ver = 0;
 		string appVer = null;
 		uint userID = 0;
-		int tmpInt = 0;
+		int amount = 0;
 		
 		JSONObject jsonObject = new JSONObject(saveString);
 		jsonObject.GetField(ref saveUID, "uid");
@@ -153,11 +153,11 @@ public class Player
 		}
 		else
 		{
-			jsonObject.GetField(ref tmpInt, "gems");
-			SetGems(tmpInt, true);
+			jsonObject.GetField(ref amount, "gems");
+			SetGems(amount, true);
 			
-			jsonObject.GetField(ref tmpInt, "gold");
-			SetGold(tmpInt, true);
+			jsonObject.GetField(ref amount, "gold");
+			SetGold(amount, true);
 			jsonObject.GetField(ref currentRace, "race");
 			
 			Upgrades.LoadSave(jsonObject.GetField("upgrade"));
@@ -304,7 +304,7 @@ public class Player
 	// get cloud save user ID from local save
 	public static uint GetSaveCloudUserId()
 	{
-		return (uint)(HaveGameSave() ? GetSaveCloudUserId(LoadGameSave()) : 0);
+		return HaveGameSave() ? GetSaveCloudUserId(LoadGameSave()) : 0;
 	}
 
 	// get cloud save user ID from save string
@@ -407,8 +407,7 @@ public class Player
 			return false;
 		}
 		
-		bool res = LoadFromString(save);
-		return res;
+		return LoadFromString(save);
 	}
 	
 	public static string ExportCloudSave()
@@ -1135,7 +1134,7 @@ public class Player
 				return;
 			
 			// max update value is low limit + 1, otherwise we can have a lot of raising steps if player spend a lot of time in main menu without playing
-			netFairnessRatingVal = Mathf.Min(netFairnessRatingVal + (int)raisingFractions, GameConfig.GetConfigValueAsInt("MultiplayerFairnessRatingLowLimit")+1);
+			netFairnessRatingVal = Mathf.Min(netFairnessRatingVal + raisingFractions, GameConfig.GetConfigValueAsInt("MultiplayerFairnessRatingLowLimit")+1);
 			
 			// Resets the clock even when the cap cut off some fractions, so the unused idle time
 			// is lost rather than banked.
