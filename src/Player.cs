@@ -571,23 +571,23 @@ public class Player
 	/// <summary>
 	/// Adds amount of gems to a current
 	/// </summary>
-	public static void AddGems(int a)
+	public static void AddGems(int amount)
 	{
-		SetGems(GetGems()+a);
+		SetGems(GetGems()+amount);
 		SaveToDisk();
 	}
 
 	/// <summary>
 	/// Sets current amount of gems
 	/// </summary>
-	public static void SetGems(int a)
+	public static void SetGems(int amount)
 	{
-		SetGems(a, false);
+		SetGems(amount, false);
 	}
 
-	public static void SetGems(int a, bool fromSave)
+	public static void SetGems(int amount, bool fromSave)
 	{
-		gems.setValue(a);
+		gems.setValue(amount);
 		if(!fromSave)
 			RaiseChangesCounter();
 	}
@@ -652,10 +652,10 @@ public class Player
 	/// <summary>
 	/// Sets the difficulty for current mission when user selects it
 	/// </summary>
-	public static void SetDifficulty(int a)
+	public static void SetDifficulty(int difficulty)
 	{
 		Init();
-		MissionManager.SetStars(currentMission, a);
+		MissionManager.SetStars(currentMission, difficulty);
 		RaiseChangesCounter();
 	}
 
@@ -686,46 +686,46 @@ public class Player
 	/// <summary>
 	/// Gets the current value of upgrade
 	/// </summary>
-	public static int GetUpgrade(eUpgrade a)
+	public static int GetUpgrade(eUpgrade upgrade)
 	{
-		return GetUpgrade(Party.GetLocalPlayerParty(), a);
+		return GetUpgrade(Party.GetLocalPlayerParty(), upgrade);
 	}
 
-	public static int GetUpgrade(eParty p, eUpgrade a)
+	public static int GetUpgrade(eParty p, eUpgrade upgrade)
 	{
 		Init();
 		// In a multiplayer match the upgrades come from the match for each party, not from the
 		// local profile.
 		if(MultiplayerGame.instance)
-			return MultiplayerGame.instance.GetPlayerUpgrade(p, a);
+			return MultiplayerGame.instance.GetPlayerUpgrade(p, upgrade);
 		
-		UParam U = Upgrades.GetParam((int)a);
+		UParam U = Upgrades.GetParam((int)upgrade);
 		return U ? U.GetVal() : 0;
 	}
 	
 	/// <summary>
 	/// Check that upgrade was bought above its start level
 	/// </summary>
-	public static bool HasUpgrade(eUpgrade a)
+	public static bool HasUpgrade(eUpgrade upgrade)
 	{
-		return HasUpgrade(Party.GetLocalPlayerParty(), a);
+		return HasUpgrade(Party.GetLocalPlayerParty(), upgrade);
 	}
 
-	public static bool HasUpgrade(eParty p, eUpgrade a)
+	public static bool HasUpgrade(eParty p, eUpgrade upgrade)
 	{
-		UParam U = Upgrades.GetParam((int)a);
+		UParam U = Upgrades.GetParam((int)upgrade);
 		// Counts only levels above the upgrade's start value; an unknown upgrade counts as not
 		// owned.
-		return U ? GetUpgrade(p, a)>U.startVal : false;
+		return U ? GetUpgrade(p, upgrade)>U.startVal : false;
 	}
 
 	/// <summary>
 	/// Adds one level of upgrade.
 	/// </summary>
-	public static void AddUpgrade(eUpgrade a)
+	public static void AddUpgrade(eUpgrade upgrade)
 	{
-		Upgrades.GetParam((int)a).AddVal(1);
-		if(a == eUpgrade.removeAds)
+		Upgrades.GetParam((int)upgrade).AddVal(1);
+		if(upgrade == eUpgrade.removeAds)
 			AdsManager.UpdateRemovedAds();
 		SaveToDisk();
 	}
@@ -733,17 +733,17 @@ public class Player
 	/// <summary>
 	/// Gets the price of next upgrade in gem. Should be checked by HasUpgrade that upgrade not overflow
 	/// </summary>
-	public static int UpgradePrice(int a)
+	public static int UpgradePrice(int upgradeId)
 	{
-		return Upgrades.GetParam(a).UpgradePriceGem();
+		return Upgrades.GetParam(upgradeId).UpgradePriceGem();
 	}
 
 	/// <summary>
 	/// Check that upgrade is available and user has enough gems to make upgrade
 	/// </summary>
-	public static bool CanUpgrade(eUpgrade a)
+	public static bool CanUpgrade(eUpgrade upgrade)
 	{
-		return Upgrades.GetParam((int)a).CanUpgrade();
+		return Upgrades.GetParam((int)upgrade).CanUpgrade();
 	}
 
 	/// <summary>
@@ -758,10 +758,10 @@ public class Player
 	/// <summary>
 	/// Check that user finish mission at least on Easy (ore higher) level.
 	/// </summary>
-	public static bool HasMission(string a)
+	public static bool HasMission(string missionID)
 	{
 		Init();
-		return MissionManager.GetStars(a)>0;
+		return MissionManager.GetStars(missionID)>0;
 	}
 
 	/// <summary>
@@ -1161,10 +1161,10 @@ public class Player
 	{
 	}
 
-	public static string GemsText(int i)
+	public static string GemsText(int count)
 	{
 		// Counts 0 to 4 use their own translation keys, e.g. "t3Gems"; other counts, negatives
 		// included, use the number plus the generic "tGems".
-		return (i>=0 && i<5) ? " " + Trl.Get("t" + i + "Gems") : " " + i + " " + Trl.Get("tGems");
+		return (count>=0 && count<5) ? " " + Trl.Get("t" + count + "Gems") : " " + count + " " + Trl.Get("tGems");
 	}
 }
