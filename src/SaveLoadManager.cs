@@ -278,7 +278,7 @@ public class SaveLoadManager : MonoBehaviour
 		rawresult += (Skirmish.skirmish ? Skirmish.difficulty : Player.GetDifficulty()).ToString()+"#";
 		
 		// saving race 
-		rawresult += UnityScript.Lang.UnityBuiltins.parseInt((int)Player.currentRace).ToString()+"#";
+		rawresult += Player.currentRace.ToString()+"#";
 		
 		SaveWrapper . SetString ( prefix + Player.currentMission, rawresult );
 		SaveWrapper . SetString ( lastSaveMission, Player.currentMission);
@@ -293,9 +293,7 @@ public class SaveLoadManager : MonoBehaviour
 		if(!(SaveWrapper . HasKey ( prefix + Player.currentMission ))  || IsCurrentMissionTutorial())
 			return string.Empty;
 		
-		string raw = SaveWrapper . GetString ( prefix + Player.currentMission );
-		
-		return raw;
+		return SaveWrapper . GetString ( prefix + Player.currentMission );
 	}
 	
 	public static void RestoreCurrentSavedMissionSave(string str)
@@ -424,7 +422,7 @@ public class SaveLoadManager : MonoBehaviour
 	}
 	
 	public static  void  StoreLastRaceBase (){
-		SaveWrapper.SetInt(lastRaceKey, UnityScript.Lang.UnityBuiltins.parseInt((int)Player.currentRace));
+		SaveWrapper.SetInt(lastRaceKey, Player.currentRace);
 	}
 	
 	public static  eRace  GetLastBaseRace (){
