@@ -169,16 +169,16 @@ public class SaveLoadManager : MonoBehaviour
 	public static string[] Split(string str, string delim) {
         System.Collections.Generic.List<string> l_splitResult = new System.Collections.Generic.List<string>();
 
-        int a = 0;
-        int b = str.IndexOf(delim, a);
+        int start = 0;
+        int delimIndex = str.IndexOf(delim, start);
 
-        while (b >= 0) {
-            l_splitResult.Add(str.Substring(a, b - a));
-            a = b + delim.Length;
-            b = str.IndexOf(delim, a);
+        while (delimIndex >= 0) {
+            l_splitResult.Add(str.Substring(start, delimIndex - start));
+            start = delimIndex + delim.Length;
+            delimIndex = str.IndexOf(delim, start);
         }
 
-        l_splitResult.Add(str.Substring(a));
+        l_splitResult.Add(str.Substring(start));
         return l_splitResult.ToArray();
     }
 	
@@ -204,11 +204,11 @@ public class SaveLoadManager : MonoBehaviour
 	}
 	
 	// imports mission from save file as last saved
-	public static void ImportMissionsFromCloudSave(string ret)
+	public static void ImportMissionsFromCloudSave(string missionsSave)
 	{
-		if(ret.Length==0) return;
+		if(missionsSave.Length==0) return;
 		
-		string[] resultSplitted = Split(ret, "!^^!");
+		string[] resultSplitted = Split(missionsSave, "!^^!");
 		
 		if(resultSplitted.Length<3) return;
 		
@@ -316,9 +316,9 @@ public class SaveLoadManager : MonoBehaviour
 		string[] result=rawResult.Split("#"[0]);
 		if(result[0]!=saveVersionID) return false;
 		int unitCounter = int.Parse(result[5]);
-		int s = unitCounter+6;
+		int skirmishIndex = unitCounter+6;
 		
-		return (result.Length>s && result[s].Length>0 && result[s]!="0");
+		return (result.Length>skirmishIndex && result[skirmishIndex].Length>0 && result[skirmishIndex]!="0");
 	}
 	
 	public static int GetDifficultyFromSave(string id)
@@ -332,13 +332,13 @@ public class SaveLoadManager : MonoBehaviour
 		if(result[0]!=saveVersionID) return -1;
 		
 		int unitCounter = int.Parse(result[5]);
-		int s = unitCounter+7;
+		int difficultyIndex = unitCounter+7;
 		
-		if(result.Length>s && result[s].Length>0)
+		if(result.Length>difficultyIndex && result[difficultyIndex].Length>0)
 		{
-			int dif = -1;
-			int.TryParse(result[s], out dif);
-			return dif;
+			int difficulty = -1;
+			int.TryParse(result[difficultyIndex], out difficulty);
+			return difficulty;
 		}
 
 		return -1;
@@ -355,12 +355,12 @@ public class SaveLoadManager : MonoBehaviour
 		if(result[0]!=saveVersionID) return -1;
 		
 		int unitCounter = int.Parse(result[5]);
-		int s = unitCounter+8;
+		int raceIndex = unitCounter+8;
 		
-		if(result.Length>s && result[s].Length>0)
+		if(result.Length>raceIndex && result[raceIndex].Length>0)
 		{
 			int race = -1;
-			int.TryParse(result[s], out race);
+			int.TryParse(result[raceIndex], out race);
 			return race;
 		}
 
@@ -434,18 +434,18 @@ public class SaveLoadManager : MonoBehaviour
 	}
 	
 	public static  void  OpenOnlineGuide (){
-		string str = string.Empty;
+		string guideID = string.Empty;
 		
 		if(Player.currentMission.Length>0 && !LoadingLevel.IsCurrentLoadedLevelBase())
 		{
 			MissionData data = MissionManager.GetData(Player.currentMission);
 			if(data && !string.IsNullOrEmpty(data.onlineGuideID))
-				str = data.onlineGuideID;
+				guideID = data.onlineGuideID;
 		}
 		
 		string guideLink = GameConfig.GetConfigValue("GuideLink");
-		if(str.Length>0)
-			guideLink += GameConfig.GetConfigValue("GuideLinkMission")+str;
+		if(guideID.Length>0)
+			guideLink += GameConfig.GetConfigValue("GuideLinkMission")+guideID;
 		
 		if(Platform.linuxStandalone && Platform.steam)
 		{
