@@ -29,16 +29,16 @@ public class OfferTextureCache
 {
 	public string iconFile;	
 	public Texture iconTexture;
-	bool qw;
+	bool initialized;
 	
 	/// <summary>
-	/// qw is false on a fresh instance, so iconFile starts as an empty string rather than null.
+	/// initialized is false on a fresh instance, so iconFile starts as an empty string rather than null.
 	/// </summary>
 	public OfferTextureCache()
 	{
-		if (qw) return;
+		if (initialized) return;
 		iconFile = "";
-		qw = true;
+		initialized = true;
 	}
 	
 	/// <summary>
@@ -46,10 +46,10 @@ public class OfferTextureCache
 	/// </summary>
 	public OfferTextureCache(string file, Texture texture)
 	{
-		if (!qw)
+		if (!initialized)
 		{
 			iconFile = "";
-			qw = true;
+			initialized = true;
 		}
 		iconFile = file;
 		iconTexture = texture;
