@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [System.Serializable]
-public class @GAME_HELPER : MonoBehaviour
+public class GAME_HELPER : MonoBehaviour
 {
 	public eScroll addScroll;
 
