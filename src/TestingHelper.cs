@@ -204,7 +204,7 @@ public class TestingHelper : MonoBehaviour
 		if (MUI_setup_Scaler.currTestResolutionsIndex >= 0 || allRes) {
 			suffix = MUI_setup_Scaler.testResolutions[0].screenshotName;
 		}
-		string number = "Screenshot_" + screenNum.ToString("0000") + "_" + suffix + ".png";
+		string fileName = "Screenshot_" + screenNum.ToString("0000") + "_" + suffix + ".png";
 	}
 
 	/// <summary>
@@ -218,8 +218,8 @@ public class TestingHelper : MonoBehaviour
 		if (MUI_setup_Scaler.currTestResolutionsIndex >= 0) {
 			res = MUI_setup_Scaler.testResolutions[MUI_setup_Scaler.currTestResolutionsIndex].screenshotName;
 		}
-		string number = "Screenshot_" + screenNum.ToString("0000") + "_" + res + suffix + ".png";
-		Application.CaptureScreenshot(number);
+		string fileName = "Screenshot_" + screenNum.ToString("0000") + "_" + res + suffix + ".png";
+		Application.CaptureScreenshot(fileName);
 	}
 
 	public IEnumerator TakeScreenshotAllRes()
