@@ -178,10 +178,10 @@ public class VoiceManager : MonoBehaviour
 		if (!play)
 			return;
 
-		int num = u.voiceProfileNum;
+		int voiceProfileNum = u.voiceProfileNum;
 		int index = -1;
 		for (int i = 0; i < instance.pack.Length; i++)
-			if (instance.pack[i].ID == num)
+			if (instance.pack[i].ID == voiceProfileNum)
 			{
 				index = i;
 				break;
