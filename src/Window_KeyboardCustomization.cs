@@ -148,10 +148,8 @@ public class Window_KeyboardCustomization : MonoBehaviour
 		if (!Input.anyKeyDown)
 			return KeyCode.None;
 
-		KeyCode code;
-		foreach (KeyCode keyCode in Enum.GetValues(typeof(KeyCode)))
+		foreach (KeyCode code in Enum.GetValues(typeof(KeyCode)))
 		{
-			code = keyCode;
 			// Left mouse is ignored so that clicks are never captured as a binding; other mouse
 			// buttons still are.
 			if (code == KeyCode.Mouse0)
