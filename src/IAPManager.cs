@@ -215,12 +215,12 @@ public class IAPManager : MonoBehaviour
 	
 	public virtual void UpdateIAPItemsPrices()
 	{
-		IAP_click_Purchase[] items1 = FindObjectsOfType(typeof(IAP_click_Purchase)) as IAP_click_Purchase[];
-		foreach (IAP_click_Purchase it in items1)
+		IAP_click_Purchase[] purchaseButtons = FindObjectsOfType(typeof(IAP_click_Purchase)) as IAP_click_Purchase[];
+		foreach (IAP_click_Purchase it in purchaseButtons)
 			if (it.gameObject.activeInHierarchy)
 				it.UpdatePrice();
-		UpgradeButton[] items2 = FindObjectsOfType(typeof(UpgradeButton)) as UpgradeButton[];
-		foreach (UpgradeButton it in items2)
+		UpgradeButton[] upgradeButtons = FindObjectsOfType(typeof(UpgradeButton)) as UpgradeButton[];
+		foreach (UpgradeButton it in upgradeButtons)
 			if (it.gameObject.activeInHierarchy)
 				it.UpdatePrice();
 	}
