@@ -54,7 +54,7 @@ public class AdsManager : MonoBehaviour
 
 	private DateTime nextShowVideoRewardTime;
 
-	private bool videRewardRequested;
+	private bool videoRewardRequested;
 
 	private bool finishedReward;
 
@@ -78,7 +78,7 @@ public class AdsManager : MonoBehaviour
 	public static void OnShowBanner()
 	{
 		AdsManager.Log("Ads: AdsManager.OnShowBanner");
-		if ((bool)AdsManager.instance)
+		if (AdsManager.instance)
 		{
 			AdsManager adsManager = AdsManager.instance;
 			adsManager.showBannerCounter = adsManager.showBannerCounter + 1;
@@ -92,7 +92,7 @@ public class AdsManager : MonoBehaviour
 	public static void OnHideBanner()
 	{
 		AdsManager.Log("Ads: AdsManager.OnHideBanner");
-		if ((bool)AdsManager.instance)
+		if (AdsManager.instance)
 		{
 			AdsManager adsManager = AdsManager.instance;
 			adsManager.showBannerCounter = adsManager.showBannerCounter - 1;
@@ -107,7 +107,7 @@ public class AdsManager : MonoBehaviour
 	{
 		AdsManager.Log("Ads: AdsManager.ShowFullScreen");
 		bool result;
-		if ((bool)AdsManager.instance)
+		if (AdsManager.instance)
 		{
 			result = AdsManager.instance.ShowFullScreenInternal();
 		}
@@ -129,7 +129,7 @@ public class AdsManager : MonoBehaviour
 	{
 		AdsManager.Log("Ads: AdsManager.ShowVideoReward");
 		bool result;
-		if ((bool)AdsManager.instance)
+		if (AdsManager.instance)
 		{
 			result = AdsManager.instance.ShowVideoRewardInternal();
 		}
@@ -144,7 +144,7 @@ public class AdsManager : MonoBehaviour
 	public static void UpdateRemovedAds()
 	{
 		AdsManager.Log("Ads: AdsManager.UpdateRemovedAds");
-		if ((bool)AdsManager.instance)
+		if (AdsManager.instance)
 		{
 			AdsManager.instance.UpdateRemovedAdsInternal();
 		}
@@ -157,7 +157,7 @@ public class AdsManager : MonoBehaviour
 	public static void SetRemovedAds()
 	{
 		AdsManager.Log("Ads: AdsManager.UpdateRemovedAds");
-		if ((bool)AdsManager.instance)
+		if (AdsManager.instance)
 		{
 			AdsManager.instance.SetRemovedAdsInternal();
 		}
@@ -170,7 +170,7 @@ public class AdsManager : MonoBehaviour
 	public static void ShowVideoRewardViewQuestion(string msg, ICallable finishedCallback)
 	{
 		AdsManager.Log("Ads: AdsManager.ShowVideoRewardViewQuestion");
-		if ((bool)AdsManager.instance)
+		if (AdsManager.instance)
 		{
 			AdsManager.instance.finishedRewardCallback = finishedCallback;
 			AdsManager.instance.ShowRewardWindow(msg, true);
@@ -184,7 +184,7 @@ public class AdsManager : MonoBehaviour
 	public static void ShowVideoRewardedMessage(string msg)
 	{
 		AdsManager.Log("Ads: AdsManager.ShowVideoRewardedMessage");
-		if ((bool)AdsManager.instance)
+		if (AdsManager.instance)
 		{
 			AdsManager.instance.ShowRewardWindow(msg, false);
 		}
@@ -207,13 +207,13 @@ public class AdsManager : MonoBehaviour
 
 	public virtual void Start()
 	{
-		float num = (float)60;
+		int testingDelay = 60;
 		AdsManager.Log("Ads: Start");
 		if (this.testing)
 		{
-			this.firstInterstitialDelay = (int)num;
-			this.nextInterstitialDelay = (int)num;
-			this.nextVideoRewardDelay = (int)num;
+			this.firstInterstitialDelay = testingDelay;
+			this.nextInterstitialDelay = testingDelay;
+			this.nextVideoRewardDelay = testingDelay;
 		}
 		else
 		{
@@ -375,7 +375,7 @@ public class AdsManager : MonoBehaviour
 	private void OnAdinCubeRewardCompleted()
 	{
 		AdsManager.Log("Ads: OnAdinCubeRewardCompleted");
-		this.videRewardRequested = false;
+		this.videoRewardRequested = false;
 		// SDK callbacks only set a flag; the user callback then runs in Update on the main loop.
 		this.finishedReward = true;
 	}
@@ -394,7 +394,7 @@ public class AdsManager : MonoBehaviour
 	private void OnAdinCubeRewardError(string errorCode)
 	{
 		AdsManager.Log(RuntimeServices.op_Addition("Ads: OnAdinCubeRewardError: ", errorCode));
-		this.videRewardRequested = false;
+		this.videoRewardRequested = false;
 		// After an error the next fetch waits a third of the normal delay: 900 s becomes 300 s.
 		this.nextShowVideoRewardTime = DateTime.Now.AddSeconds((double)((float)this.nextVideoRewardDelay / 3f));
 	}
@@ -409,7 +409,7 @@ public class AdsManager : MonoBehaviour
 	{
 		AdsManager.Log("Ads: OnAdinCubeRewardHidden");
 		this.OnShowInterstitial(false);
-		this.videRewardRequested = false;
+		this.videoRewardRequested = false;
 	}
 
 	/// <summary>
@@ -457,7 +457,7 @@ public class AdsManager : MonoBehaviour
 		}
 		// Interstitial preload starts when within 60 seconds of its allowed time, once per show
 		// cycle; interstitialRequested clears when one is shown.
-		if (this.adinCubeInitialized && !this.noAds && !((float)this.firstInterstitialDelay <= (float)0) && !((this.nextShowInterstitialTime - DateTime.Now).TotalSeconds >= 60f) && !this.interstitialRequested)
+		if (this.adinCubeInitialized && !this.noAds && !(this.firstInterstitialDelay <= 0) && !((this.nextShowInterstitialTime - DateTime.Now).TotalSeconds >= 60f) && !this.interstitialRequested)
 		{
 			this.interstitialRequested = true;
 			AdsManager.Log("Ads: AdinCube.Interstitial.Init()");
@@ -465,9 +465,9 @@ public class AdsManager : MonoBehaviour
 		}
 		if (this.adinCubeInitialized && !Platform.noRewardAds)
 		{
-			if (!((this.nextShowVideoRewardTime - DateTime.Now).TotalSeconds >= 60f) && !this.videRewardRequested)
+			if (!((this.nextShowVideoRewardTime - DateTime.Now).TotalSeconds >= 60f) && !this.videoRewardRequested)
 			{
-				this.videRewardRequested = true;
+				this.videoRewardRequested = true;
 				AdsManager.Log("Ads: AdinCube.Rewarded.Fetch()");
 				AdinCube.Rewarded.Fetch();
 			}
@@ -510,7 +510,7 @@ public class AdsManager : MonoBehaviour
 
 	protected virtual bool CanShowNextFullScreenAd()
 	{
-		return this.adinCubeInitialized && !this.noAds && (float)this.firstInterstitialDelay > (float)0 && (this.nextShowInterstitialTime - DateTime.Now).TotalSeconds <= 0 && AdinCube.Interstitial.IsReady();
+		return this.adinCubeInitialized && !this.noAds && this.firstInterstitialDelay > 0 && (this.nextShowInterstitialTime - DateTime.Now).TotalSeconds <= 0 && AdinCube.Interstitial.IsReady();
 	}
 
 	protected virtual bool ShowFullScreenInternal()
@@ -582,15 +582,14 @@ public class AdsManager : MonoBehaviour
 
 	protected virtual void ShowRewardWindow(string text, bool yesno)
 	{
-		if ((bool)this.rewardWindow && (bool)MUI_Input.GetCamera())
+		if (this.rewardWindow && MUI_Input.GetCamera())
 		{
 			this.rewardWindowText.text = text;
 			this.rewardWindow.SetActive(true);
 			this.rewardWindow.gameObject.transform.position = MUI_Input.GetCamera().gameObject.transform.position;
 			// Window is placed one unit in front of the UI camera along z so it renders in view.
-			float num = this.rewardWindow.gameObject.transform.position.z + 1f;
 			Vector3 position = this.rewardWindow.gameObject.transform.position;
-			position.z = num;
+			position.z += 1f;
 			this.rewardWindow.gameObject.transform.position = position;
 			this.rewardWindowButtonYes.SetActive(yesno);
 			this.rewardWindowButtonNo.SetActive(yesno);
